@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class CFX_AutodestructWhenNoChildren : MonoBehaviour 
+{
+	void Update () 
+	{	
+		// Also destroys on the first frame if the object starts with no children.
+		if(transform.childCount == 0)
+		{		
+			Destroy(gameObject);	
+		}	
+	}
+}

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class FreeFlightMissionScreen : UIScreen {
+	[SerializeField]
+	GameObject _listItem;
+
+    [SerializeField]
+    UIScrollView _listAnchor;
+
+    [SerializeField]
+    UISprite _triangleSprite;
+
+    [SerializeField]
+    TweenPosition _tweener;
+
+    [SerializeField]
+    TweenAlpha _bgTweener;
+
+    [SerializeField]
+    UITexture _planePicture;
+
+    [SerializeField]
+    UIProgressBar _maxSpeedBar;
+
+    [SerializeField]
+    UIProgressBar _handlingBar;
+
+    [SerializeField]
+    UIProgressBar _weightBar;
+
+    [SerializeField]
+    UILabel _planeName;
+
+    [SerializeField]
+    UILabel _seatsLabel;
+
+	List<FreeFlightObjective> _objectivesList;
+    bool _showing;
+
+    public Action<FreeFlightObjective> EventMissionSelected;
+
+    private void Start() 
+    {
+        AirplaneData plane = App.User.SelectedAirplane;
+        _planePicture.mainTexture = plane.Thumbnail2D;
+        _maxSpeedBar.value = plane.AirplaneHangar.GetComponent<HangarAirplane>().MaxSpeed;
+        _handlingBar.value = plane.AirplaneHangar.GetComponent<HangarAirplane>().Handling;
+        _weightBar.value = plane.AirplaneHangar.GetComponent<HangarAirplane>().Weight;
+        _planeName.text = plane.Name;
+        _seatsLabel.text = plane.PassengersCapacity.ToString();
+    }
+
+    /// <summary>
+    /// Stacks items downward. pos is the running offset and grows by each item's collider height
+    /// times its scale.
+    /// </summary>
+    GameObject InstantiateListItem(ref float pos, GameObject item, Transform parent) 
+    {
+    	GameObject newItem = Instantiate(item);
+    	newItem.SetActive(true);
+    	newItem.transform.parent = parent;
+    	newItem.transform.localPosition = Vector3.zero;
+        newItem.transform.localScale = Vector3.one;
+
+    	float itemHeight = newItem.GetComponent<BoxCollider2D>().size.y;
+    	Vector3 itemScale = newItem.transform.localScale;
+    	float itemFinalHeight = itemHeight * itemScale.y;
+
+    	newItem.transform.localPosition += new Vector3(0, -pos, 0);
+    	pos += itemFinalHeight;
+
+    	return newItem;
+    }
+
+    /// <summary>
+    /// Clears the old list in place, so a caller still holding that list sees it emptied.
+    /// </summary>
+    public void SetUpList(List<FreeFlightObjective> objectives)
+    {
+        if (_objectivesList != null)
+        {
+            _objectivesList.Clear();
+        }
+        _objectivesList = objectives;
+        float pos = 0;
+        BuildVerticalList(ref pos);
+        _listAnchor.ResetPosition();
+    }
+
+    void BuildVerticalList(ref float pos) {
+    	for(int i = 0; i < _objectivesList.Count; i++) {
+            GameObject newItem = InstantiateListItem(ref pos, _listItem, _listAnchor.transform);
+    		FreeFlightMissionButton comp = newItem.GetComponent<FreeFlightMissionButton>();
+    		comp.SetUp(_objectivesList, i);
+            // A new handler is attached to each new item; Hide destroys the items, so old handlers
+            // go with them.
+            comp.EventAcceptedMission += this.MissionSelected;
+    	}
+    }
+
+    void MissionSelected(FreeFlightObjective objective)
+    {
+        if (EventMissionSelected != null)
+            EventMissionSelected(objective);
+    }
+
+    void TabClicked() {
+        if(_showing)
+            CloseWindow();
+        else
+            OpenWindow();
+    }
+
+    void ToggleTriangle(bool _toDown) {
+        if(_toDown)
+            _triangleSprite.transform.localEulerAngles = new Vector3(0, 0, 90f);
+        else
+            _triangleSprite.transform.localEulerAngles = new Vector3(0, 0, -90f);
+    }
+
+    void OpenWindow() {
+        _showing = true;
+
+        _tweener.PlayForward();
+        _bgTweener.PlayForward();
+
+        ToggleTriangle(false);
+    }
+
+    void CloseWindow() {
+        // Closing starts right away, even if the last open was delayed.
+        _tweener.delay = 0;
+        _bgTweener.delay = 0;
+
+        _showing = false;
+
+        _tweener.PlayReverse();
+        _bgTweener.PlayReverse();
+
+        ToggleTriangle(true);
+    }
+
+    public void HideWindow() {
+        if(!_showing) {
+            Hide();
+        } else {
+            CloseWindow();
+            // Hides only after the slide-out ends. ShowWindow removes this hook again so a reopen
+            // is not hidden by it.
+            EventDelegate.Add(_tweener.onFinished, Hide);
+        }
+    }
+
+    public void ShowWindow(bool isDelayed = true) {
+        EventDelegate.Remove(_tweener.onFinished, Hide);
+        if(isDelayed) {
+            _tweener.delay = 0.5f;
+            _bgTweener.delay = 0.5f;
+        }
+
+        Show();
+        OpenWindow();
+    }
+
+    public override void Hide() {
+        foreach(Transform child in _listAnchor.transform)
+            Destroy(child.gameObject);
+
+        base.Hide();
+    }
+
+    /// <summary>
+    /// Saves passenger, rescue and drop objectives so they survive the trip to the hangar. Other
+    /// objective types are dropped.
+    /// </summary>
+    public void HangarButton()
+    {
+        if(_objectivesList == null)
+        {
+            App.GotoAirplaneSelect();
+            return;
+        }
+        List<PassengersObjectiveSave> list = new List<PassengersObjectiveSave>();
+        foreach (FreeFlightObjective obj in _objectivesList)
+        {
+            if (obj is PassengersObjective)
+            {
+                PassengersObjectiveSave newP = new PassengersObjectiveSave();
+                newP.CreateP(((PassengersObjective)obj)._from.SpotName, ((PassengersObjective)obj)._to.SpotName, ((PassengersObjective)obj).ProgressTotal);
+                list.Add(newP);
+            }
+            else if (obj is RescueObjective)
+            {
+                PassengersObjectiveSave newP2 = new PassengersObjectiveSave();
+                newP2.CreateR(((RescueObjective)obj)._areanumber, obj.MissionSpot.SpotName);
+                list.Add(newP2);
+            }
+            else if (obj is DropObjective)
+            {
+                PassengersObjectiveSave newP2 = new PassengersObjectiveSave();
+                newP2.CreateD(((DropObjective)obj)._areanumber, ((DropObjective)obj)._dropnumber, obj.MissionSpot.SpotName);
+                list.Add(newP2);
+            }
+        }
+        App.SavedObjectives = list;
+        App.GotoAirplaneSelect();
+    }
+}

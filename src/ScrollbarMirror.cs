@@ -1,0 +1,82 @@
+using UnityEngine;
+
+public class ScrollbarMirror : MonoBehaviour {
+    [SerializeField]
+    private UIScrollBar _scrollbar;
+    [SerializeField]
+    private GameObject _pageIcon;
+    [SerializeField]
+    private GameObject _selectorIcon;
+
+    private int _pages;
+    private int _currentIdx;
+
+    private Transform[] _icons;
+
+    /// <summary>
+    /// Builds one icon per scrollbar step, and needs at least one step. Item width is collider
+    /// width times scale.
+    /// </summary>
+    void Start () 
+    {
+        _pages = _scrollbar.numberOfSteps;
+        _icons = new Transform[_pages];
+        _pageIcon.SetActive(true);
+
+        float columWitdh = _pageIcon.GetComponent<BoxCollider2D>().size.x;
+        Vector3 scale = _pageIcon.transform.localScale;
+
+        float itemWidth = columWitdh*scale.x;
+
+        _pageIcon.SetActive(false);
+
+        float totalWidth = itemWidth*_pages;
+
+        // Item width 20 and 4 pages give a start of -40, so icons sit at -40, -20, 0, 20. With 5
+        // pages the start is -40, and icons sit at -40..40, centred.
+        float xPos = -(totalWidth/2-itemWidth/2*(_pages%2));
+
+        for(int i=0; i<_pages; ++i)
+        {
+            _icons[i] = InstantiateListItem(ref xPos, _pageIcon, transform).transform;
+        }
+
+        _selectorIcon.transform.localPosition = _icons[0].localPosition;
+    }
+
+    void Update () 
+    {
+        // Maps the value to a step, for example 5 pages at 0.6 gives round(2.4) = 2. The selector
+        // springs there.
+        int num = Mathf.RoundToInt((_pages-1) * _scrollbar.value);
+
+        if (num != _currentIdx) {
+            _currentIdx = num;
+            SpringPanel.Begin(_selectorIcon, _icons[_currentIdx].localPosition, 8); 
+        }
+    }
+
+    private GameObject InstantiateListItem(ref float pos, GameObject item, Transform parent)
+    {
+        GameObject itInstantiate_ = Instantiate(item) as GameObject;
+
+        itInstantiate_.SetActive(true);
+
+        itInstantiate_.transform.parent = parent;
+        itInstantiate_.transform.localPosition = Vector3.zero;
+        // Scale is reset before the width is read, so each icon advances pos by its collider
+        // width.
+        itInstantiate_.transform.localScale = Vector3.one;
+
+        float columWitdh = itInstantiate_.GetComponent<BoxCollider2D>().size.x;
+        Vector3 scale = itInstantiate_.transform.localScale;
+
+        float itemWidth = columWitdh*scale.x;
+
+        itInstantiate_.transform.localPosition += new Vector3(pos, 0, 0) ; 
+
+        pos += itemWidth;        
+
+        return itInstantiate_; 
+    }
+}

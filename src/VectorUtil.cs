@@ -1,0 +1,46 @@
+using UnityEngine;
+
+public class VectorUtil
+{
+	/// <summary>
+	/// Angles are in radians. x and y are copied first because v.x is overwritten before v.y uses
+	/// it.
+	/// </summary>
+	public static void RotateZ(ref Vector3 v, float angle)
+	{
+		float num = Mathf.Sin(angle);
+		float num2 = Mathf.Cos(angle);
+		float x = v.x;
+		float y = v.y;
+		// Example: (1,0,0) turned by PI/2 gives (0,1,0).
+		v.x = num2 * x - num * y;
+		v.y = num2 * y + num * x;
+	}
+
+	public static void RotateY(ref Vector3 v, float angle)
+	{
+		float num = Mathf.Sin(angle);
+		float num2 = Mathf.Cos(angle);
+		float x = v.x;
+		float z = v.z;
+		v.x = num2 * x - num * z;
+		v.z = num2 * z + num * x;
+	}
+
+	public static void RotateX(ref Vector3 v, float angle)
+	{
+		float num = Mathf.Sin(angle);
+		float num2 = Mathf.Cos(angle);
+		float y = v.y;
+		float z = v.z;
+		v.y = num2 * y - num * z;
+		v.z = num2 * z + num * y;
+	}
+
+	public static float Dot2d(float xa, float ya, float xb, float yb)
+	{
+		Vector2 lhs = new Vector2(xa, ya);
+		Vector2 rhs = new Vector2(xb, yb);
+		return Vector2.Dot(lhs, rhs);
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using UnityEngine;
+using System.Collections;
+using BRIBEVEL;
+
+
+public class WidgetFreeCoins : MonoBehaviour
+{
+    public bool Visible
+    {
+        set
+        {
+            NGUITools.SetActive(gameObject, value);
+        }
+    }
+    private void Start()
+    {
+        PopupShowRewards();
+    }
+
+    private void OnApplicationFocus(bool hasFocus)
+    {
+        if (hasFocus == true)
+        {
+            PopupShowRewards();
+        }
+    }
+
+    private void OnApplicationPause(bool paused)
+    {
+        if (paused == false)
+        {
+            PopupShowRewards();
+        }
+    }
+
+    public void PopupChooseMethod()
+    {
+        FindObjectOfType<ScreenController>().GetScreen<FreeCoinsPopUp>().Show();
+    }
+
+    void PopupShowRewards()
+    {
+
+    }
+
+    /// <summary>
+    /// Waits one second, then shows the info popup with the coin amount formatted into the
+    /// localized message.
+    /// </summary>
+    IEnumerator DoPopupShowRewardsDelayed()
+    {
+
+        yield return new WaitForSeconds(1);
+
+        InfoPopupScreen screen = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
+        screen.Show();
+
+        const int numCoins = 5000;
+
+        string message = string.Format(Localization.Get("PopupFreeCoinsSuccessMessage"), numCoins);
+
+        screen.Setup(Localization.Get("PopupFreeCoinsSuccessTitle")
+            , message
+            , Localization.Get("PopupButtonOK"));
+
+        // CollectReward removes this handler again, so one press grants the coins once.
+        screen.EventButtonPressed += CollectReward;
+    }
+
+    void CollectReward()
+    {
+        DateTime now = AppDateTime.UtcNow;
+
+        // The next reward opens at the start of the following day, not 24 hours later: collecting
+        // at 18:30 makes it available at 00:00 the next day.
+        CrossRewards.NextDateCrossRewardIsAvailable = new DateTime(now.Year, now.Month, now.Day).AddDays(1);
+
+        App.User.SoftCurrency += 5000;
+
+        InfoPopupScreen screen = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
+
+        screen.EventButtonPressed -= CollectReward;
+    }
+}
