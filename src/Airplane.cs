@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Framework;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using UITools;
 
 
 [RequireComponent(typeof(Aircraft))]
@@ -881,15 +880,14 @@ public class Airplane : MonoBehaviour
 			Explode( _crashedInWater );
 		}
 
-		// The power-up is notified only when at least one EventStateChanged subscriber exists.
 		if( EventStateChanged != null )
 		{
 			EventStateChanged( this, previousState, currentState );
+		}
 
-			if( _powerUp != null )
-			{
-				_powerUp.OnAirplaneStateChange( previousState, currentState );
-			}
+		if( _powerUp != null )
+		{
+			_powerUp.OnAirplaneStateChange( previousState, currentState );
 		}
 	}
 
@@ -1202,7 +1200,7 @@ public class Airplane : MonoBehaviour
 		if (	_paused == false )
 		{
 			_paused = true;
-			_speedEffect.gameObject.SetActive( false );
+			if( _speedEffect != null ) _speedEffect.gameObject.SetActive( false );
 			StopMovement();
 			if( _powerUp != null )
 			{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using StorySDK.Core;
 
 public class AirplaneSelectUIController : UIScreen
 {
@@ -173,7 +172,6 @@ public class AirplaneSelectUIController : UIScreen
 			}
 		}
 		SpawnAirplane(list[a]);
-		// Subscribed once here and never removed in OnDestroy, unlike the product list handler.
 		_screenController.GetScreen<StoreBoxScreen>().EventBoughtPlanePack += RefreshItems;
 		MusicContainer.PlayMusic();
 		StartAutoScroll();
@@ -182,6 +180,9 @@ public class AirplaneSelectUIController : UIScreen
     void OnDestroy()
     {
         App.Store.ProductListReceived -= OnProductListReceived;
+        _topbar.UnregisterBack(TopBarBackPressed);
+        _topbar.EventMoreCoinsPressed -= MoreCoinsPressed;
+        _screenController.GetScreen<StoreBoxScreen>().EventBoughtPlanePack -= RefreshItems;
     }
 
 	private void TopBarBackPressed()

@@ -52,12 +52,10 @@ public class AnimatedNumericalText : MonoBehaviour
 		_myLabel.text = string.Format(_stringFormat, _currentValue);
 	}
 
-	/// <summary>
-	/// _currentAnimationTime is not reset here, so a second call continues the earlier timer.
-	/// </summary>
 	public void SetValue(float setValue, float animationTime = 1f)
 	{
 		_animating = true;
+		_currentAnimationTime = 0f;
 		_animationTime = animationTime;
 		_goalValue = setValue;
 	}

@@ -13,7 +13,7 @@ public class AnrManager : AutoCreateManager<AnrManager>
 		var anrManager = AutoCreateManager<AnrManager>.Instance;
 		// The supervisor is attached to the auto-created manager object before its static setup
 		// and session start run.
-		anrManager.gameObject.AddComponent<AnrSupervisor>();
+		anrManager._anrSupervisor = anrManager.gameObject.AddComponent<AnrSupervisor>();
 		AnrSupervisor.Initialize(true, 6, 8, "anr");
 		AnrSupervisor.StartSession();
 	}

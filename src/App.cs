@@ -8,7 +8,6 @@ using FlighPilot;
 using BRIBEVEL;
 using BRIBEVEL.Core;
 using BRIBEVEL.Modules;
-using BRIBEVEL.Core.UserSpace;
 using User;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -861,7 +860,7 @@ public class App : AppBase<App>
 			}
 			else
 			{
-				PlayerPrefs.SetFloat("TotalSessionTimes", PlayerPrefs.GetFloat("TotalSessionTimes", 0) - SessionLength + _pauseTime);
+				PlayerPrefs.SetFloat("TotalSessionTimes", PlayerPrefs.GetFloat("TotalSessionTimes", 0) - SessionLength + (Time.realtimeSinceStartup - _pauseTime));
 			}
 		}
 	}
@@ -882,14 +881,13 @@ public class App : AppBase<App>
     {
         _sessionStartTime = Time.realtimeSinceStartup;
 
-        if (SessionStartedInternal != null)
+        if (SessionStarted != null)
         {
-            SessionStartedInternal();
+            SessionStarted();
         }
     }
 
     public static event Action SessionStarted;
-    private event Action SessionStartedInternal;
     public static event Action<string, int> LevelLoaded;
     public static event Action MapLoaded;
     public static event Action<string> SceneLoaded;

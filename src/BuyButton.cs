@@ -1,4 +1,3 @@
-using Assets.Scripts.PersistenceLayer;
 using UnityEngine;
 using System;
 

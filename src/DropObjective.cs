@@ -85,6 +85,9 @@ public class DropObjective : FreeFlightObjective
     _currentArea.Deactivate();
     _currentArea.EnterAreaEvent -= EnterArea;
     _currentArea.ExitAreaEvent -= ExitArea;
+    Airplane airplane = Object.FindObjectOfType<Airplane>();
+    if (airplane != null && airplane.IsInsideDropZone)
+      ExitArea(_currentArea, airplane.gameObject);
   }
   
   private void EnterArea(MissionArea area, GameObject go)

@@ -1,4 +1,5 @@
 using Framework;
+using BRIBEVEL.Core;
 using UnityEngine;
 
 /// <summary>
@@ -49,6 +50,10 @@ public class Exploder : MonoBehaviour, GameObjectPool.IPoolable
         
         for (int i = 0; i < _bodies.Length; i++)
         {
+            //Saving the initial state of the object part
+            _bodiesInitialPosition[i] = _bodies[i].transform.localPosition;
+            _bodiesInitialRotation[i] = _bodies[i].transform.localRotation;
+
             if (_toFollowAirplaneDirection)
             {
                 //setting the initial velocity
@@ -60,10 +65,7 @@ public class Exploder : MonoBehaviour, GameObjectPool.IPoolable
                 _bodies[i].gameObject.SetActive(false);
             }
             else{
-                //Saving the initial state of the object part
                 Rigidbody body = _bodies[i];
-                _bodiesInitialPosition[i] = body.transform.localPosition;
-                _bodiesInitialRotation[i] = body.transform.localRotation;
 
                 //Adding force to the object so it flys
                 //Random direction

@@ -75,7 +75,7 @@ public class FollowTargetMissionObjective : MissionObjective
 
     // Protected Methods (1) 
 
-    protected virtual void Update()
+    protected override void Update()
     {
         if (Active && !Completed && _countDown)
         {

@@ -12,7 +12,8 @@ public class GameCamera : Orbitable {
 
   private Animation animation;
 
-  private void Awake() {
+  public override void Awake() {
+    base.Awake();
     animation = GetComponent<Animation>();
   }
 

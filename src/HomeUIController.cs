@@ -1,5 +1,6 @@
 using UnityEngine;
 using BRIBEVEL;
+using Modules = BRIBEVEL.Modules;
 
 public class HomeUIController : MonoBehaviour{
   [SerializeField] private HangarCamera _hangarCamera;
@@ -45,6 +46,12 @@ public class HomeUIController : MonoBehaviour{
     // The download status selection is cleared before the spawn attempt.
     _downloadStatus.SelectedAirplane = null;
     SpawnAirplane(string.Empty);
+    // A plane that is not ready yet is requested and spawned when its bundle arrives.
+    if (!App.User.SelectedAirplane.IsReady && App.User.SelectedAirplane != _startPlane) {
+      _downloadStatus.SelectedAirplane = App.User.SelectedAirplane;
+      App.User.SelectedAirplane.Request();
+      App.Bundles.EventFinishedRequest += SpawnAirplane;
+    }
 
   }
   private void Start() {
@@ -221,8 +228,6 @@ public class HomeUIController : MonoBehaviour{
 
   private void DeclinedCoinsOffer() {
     _screenController.GetScreen<CoinsPopUp>().EventCancelled -= DeclinedCoinsOffer;
-    // Invoke resolves the method by name at runtime, so a rename is not caught by the compiler.
-    this.Invoke("NoCoinstTip", 0.3f);
   }
   
 

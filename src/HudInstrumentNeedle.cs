@@ -29,7 +29,8 @@ public class HudInstrumentNeedle : MonoBehaviour
         _rotationAxis.Normalize();
         _initialRotation = this.gameObject.transform.localRotation;
 
-        // Add the danger and cruise speed positions 
+        // Add the danger and cruise speed positions (only the airspeed needle has them)
+        if (_cruiseSpeed == null) return;
         _cruiseSpeed.SetValues(App.User.SelectedAirplane, true, _maxValue, _minValue, _minAngleDegrees, _maxAngleDegrees);
         _dangerSpeed.SetValues(App.User.SelectedAirplane, false, _maxValue, _minValue, _minAngleDegrees, _maxAngleDegrees);
     }
@@ -38,11 +39,11 @@ public class HudInstrumentNeedle : MonoBehaviour
     {
         var cruiseSpeed = App.User.SelectedAirplane.CruiseSpeedStart;
         // The alert only plays below the plane's cruise start speed and above an altitude of 10.
-        if (instrumentValue < cruiseSpeed && altitude > 10f)
+        if (_cruiseSpeed != null && instrumentValue < cruiseSpeed && altitude > 10f)
         {
             if (!_alertTween.enabled) _alertTween.PlayForward();
         }
-        else if (_alertTween.enabled)
+        else if (_cruiseSpeed != null && _alertTween.enabled)
         {
             _alertTween.ResetToBeginning();
             _alertTween.enabled = false;

@@ -209,6 +209,7 @@ public class IapWrapper : MonoBehaviour
     {
         _restorePurchasesCallback = result;
         _numberOfRestoredPurchases = 0;
+        _restorePurchasesTime = 0;
         _purchasedSkus = AllPurchasedSkus();
 
         Iap.UpdateItems();
@@ -228,6 +229,8 @@ public class IapWrapper : MonoBehaviour
     //MonoBehaviour's Update function
     private void Update()
     {
+        CheckRestoreTimeout();
+
         if (_response == null)
         {
             return;
@@ -339,6 +342,24 @@ public class IapWrapper : MonoBehaviour
         _waitingProductList = false;
         _receivedProductList = true;
 
+        _productInfos.Clear();
+        foreach (IapId id in _iapIds)
+        {
+            foreach (string productId in id.GetProductsIds())
+            {
+                Iap.ProductInfo info = Iap.GetProductInfo(productId);
+                if (info != null)
+                {
+                    var productInfo = new ProductInfo(info.Sku, info.Name, info.Price);
+                    _productInfos.Add(productInfo);
+                    if (ProductInfoReceived != null)
+                    {
+                        ProductInfoReceived(id, productInfo);
+                    }
+                }
+            }
+        }
+
         if (ProductListReceived != default)
         {
             ProductListReceived();
@@ -386,6 +407,10 @@ public class IapWrapper : MonoBehaviour
     {
         string productSku = transaction.ProductSku;
         IapId id = FindId(productSku);
+        if (id == null)
+        {
+            return;
+        }
         if (id.Consumable)
         {
             Iap.ConsumeItem(productSku);
@@ -543,6 +568,10 @@ public class IapWrapper : MonoBehaviour
             if (productId != null)
             {
                 IapId id = FindId(productId);
+                if (id == null)
+                {
+                    continue;
+                }
 
                 if (id.Consumable)
                 {
@@ -573,6 +602,10 @@ public class IapWrapper : MonoBehaviour
         {
             foreach (string productId in id.GetProductsIds())
             {
+                if (Iap.IsItemOwned(productId))
+                {
+                    skus.Push(productId);
+                }
             }
         }
 

@@ -132,7 +132,7 @@ public class LevelData : ScriptableObject , ISaveable, ISerializationCallbackRec
             case 2:
             {
                 Star1IsCompleted = true;
-                Star3IsCompleted = true;
+                Star2IsCompleted = true;
                 break;
             }
             case 3:

@@ -73,7 +73,8 @@ public class LotteryScreen : UIScreen
 
         UIWidget widget = _baseCell.GetComponent<UIWidget>();
 
-        int count = App.User.LotteryRewardsData.Count;
+        var list = App.User.LotteryRewardsData.Distinct().ToList();
+        int count = list.Count;
         // Picks the upper-middle item for even counts: 5 items gives index 2, 4 items gives index
         // 1. Max keeps it at 0 for an empty list.
         _middleCellIndex = Mathf.CeilToInt((float)count / 2) - 1; // <- get the near to half bigger list item
@@ -86,9 +87,6 @@ public class LotteryScreen : UIScreen
         // Recycle threshold half a cell below the list's lower half: with 5 items and height 100
         // it is panel y minus 250. Spacing is not included here, unlike the cell positions.
         _listEndingY = viewportPos.y - (Mathf.Floor((float)count / 2) + (float)0.5) * _cellHeight;
-        // Distinct removes repeated rewards, so the reel can have fewer cells than count, while
-        // the middle index and threshold still use the full count.
-        var list = App.User.LotteryRewardsData.Distinct().ToList();
         MyExtensions.Shuffle(list);
         foreach (var i in list)
         {

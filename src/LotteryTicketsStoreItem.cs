@@ -6,12 +6,12 @@ public class LotteryTicketsStoreItem : StoreItem
     public int Amount { get { return _amount; } }
 
     /// <summary>
-    /// Adds quantity tickets. _amount is only logged and does not change the total.
+    /// Adds _amount tickets per unit.
     /// </summary>
     public override bool Apply(int quantity)
     {
         Debug.Log("quantity = " + quantity + "      _amount = " + _amount);
-        App.User.LotteryTickets += quantity;
+        App.User.LotteryTickets += _amount * quantity;
         return true;
     }
 }

@@ -1,7 +1,5 @@
-using Flurry.Unity;
 using UnityEngine;
 
-using com.adjust.sdk;
 
 /// <summary>
 /// Briefing screen for one mission: objectives, remaining rewards, XP and play availability, which

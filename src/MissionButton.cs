@@ -1,8 +1,6 @@
 using System;
-using Flurry.Unity;
 using UnityEngine;
 
-using com.adjust.sdk;
 
 public class MissionButton : MonoBehaviour
 {

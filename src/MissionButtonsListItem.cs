@@ -1,8 +1,6 @@
 using System;
-using Flurry.Unity;
 using UnityEngine;
 
-using com.adjust.sdk;
 
 /// <summary>
 /// One region row in the mission list: a fixed set of mission buttons, a region lock overlay, and a

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Runtime.InteropServices;
-using Flurry.Unity;
 
-using com.adjust.sdk;
 
 /// <summary>
 /// Results screen: stars, reward, optional video reward and doubling, then XP bar animation,
@@ -103,8 +101,6 @@ public class MissionCompleteScreen : UIScreen
         _audio = GetComponent<AudioSource>();
         _audio.Play();
 
-        // Star sounds all play on _star1's AudioSource, and each PlayDelayed call restarts it, so
-        // only the last delay is heard.
         switch (((System.Convert.ToInt32(star1) + System.Convert.ToInt32(star2)) + System.Convert.ToInt32(star3)))
         {
             case 1:
@@ -118,7 +114,7 @@ public class MissionCompleteScreen : UIScreen
                 _star1.gameObject.SetActive(true);
                 _star1.GetComponent<AudioSource>().PlayDelayed(0.2f);
                 _star2.gameObject.SetActive(true);
-                _star1.GetComponent<AudioSource>().PlayDelayed(0.3f);
+                _star2.GetComponent<AudioSource>().PlayDelayed(0.3f);
                 _star3.gameObject.SetActive(false);
                 break;
 
@@ -126,9 +122,9 @@ public class MissionCompleteScreen : UIScreen
                 _star1.gameObject.SetActive(true);
                 _star1.GetComponent<AudioSource>().PlayDelayed(0.2f);
                 _star2.gameObject.SetActive(true);
-                _star1.GetComponent<AudioSource>().PlayDelayed(0.3f);
+                _star2.GetComponent<AudioSource>().PlayDelayed(0.3f);
                 _star3.gameObject.SetActive(true);
-                _star1.GetComponent<AudioSource>().PlayDelayed(0.4f);
+                _star3.GetComponent<AudioSource>().PlayDelayed(0.4f);
                 break;
         }
 

@@ -252,7 +252,13 @@ public class MissionController : MonoBehaviour, ISerializationCallbackReceiver
     /// </summary>
     public void Restart()
     {
+		if(_currentMissionIndex>0)
+		{
+			_objectives[_currentMissionIndex-1].EventCompleted -= ObjectiveCompleted;
+			_objectives[_currentMissionIndex-1].EventTimeOut   -= ObjectiveTimeOut;
+		}
 		_currentMissionIndex = 0;
+		_countDown = false;
 
 		int id = 0;
 		foreach(MissionObjective objective in _objectives)
@@ -398,10 +404,8 @@ public class MissionController : MonoBehaviour, ISerializationCallbackReceiver
         }
         if(_isWingWalking && _player)
         {
-            if(!CheckUpNormal(_player,_maxWingAngle))
+            if(!CheckUpNormal(_player,_maxWingAngle) && EventObjectiveFailWing!=null)
             {
-                // Invoked without a null check, so a wing-walking mission with no listener throws
-                // here.
                 EventObjectiveFailWing();
             }
         }

@@ -489,7 +489,8 @@ public class MissionSelectController : UIScreen {
 
         if (App.User.Regions.Top.Number > 0)
         {
-            int timesShown = PlayerPrefs.GetInt("RouletteCount", 0);
+            int timesShown = PlayerPrefs.GetInt("RouletteCount", 0) + 1;
+            PlayerPrefs.SetInt("RouletteCount", timesShown);
             // Shows only once the stored count exceeds the manager's threshold, then resets the
             // count.
             if (timesShown > App.RouletteManager.RouletteCount)
@@ -507,8 +508,9 @@ public class MissionSelectController : UIScreen {
     {
         if (App.User.Regions.Top.Number > 0)
         {
-            int timesShown = PlayerPrefs.GetInt("OneTimeOfferCount", 0);
-            if (timesShown > App.OneTimeOfferManager.OneTimeOfferCount && GetComponentInParent<ScreenController>().GetScreen<OneTimeOfferScreen>().FindOffer() != null)
+            int timesShown = PlayerPrefs.GetInt("OneTimeOfferCount", 0) + 1;
+            PlayerPrefs.SetInt("OneTimeOfferCount", timesShown);
+            if (timesShown > App.OneTimeOfferManager.OneTimeOfferCount && GetComponentInParent<ScreenController>().GetScreen<OneTimeOfferScreen>().FindOffer())
             {
                 PlayerPrefs.SetInt("OneTimeOfferCount", 0);
                 Invoke("ShowOntTimeOfferScreen", 0);
@@ -549,7 +551,8 @@ public class MissionSelectController : UIScreen {
         }
         else
         {
-            GetComponentInParent<ScreenController>().GetScreen<OneTimeOfferScreen>().FindOffer();
+            if (GetComponentInParent<ScreenController>().GetScreen<OneTimeOfferScreen>().FindOffer())
+                GetComponentInParent<ScreenController>().ShowScreen<OneTimeOfferScreen>();
             lotteryScreen.EventLotteryClosed -= ShowOntTimeOfferScreen;
         }
     }
@@ -568,7 +571,8 @@ public class MissionSelectController : UIScreen {
         }
         else
         {
-            GetComponentInParent<ScreenController>().GetScreen<DiscountStoreScreen>().PlanesAvailable();
+            if (GetComponentInParent<ScreenController>().GetScreen<DiscountStoreScreen>().PlanesAvailable())
+                GetComponentInParent<ScreenController>().GetScreen<RouletteScreen>().Show();
             lotteryScreen.EventLotteryClosed -= ShowRouletteScreen;
         }
     }

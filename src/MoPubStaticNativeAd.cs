@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Adds nothing of its own; all behaviour comes from AbstractNativeAd.

@@ -131,8 +131,8 @@ public class Offers : MonoBehaviour
 				{
 					continue;
 				}
-				// Discounted price; e.g. cost 10000 with discount 2000 gives 8000.
-				int num = (int)((float)airplaneStoreItem.SoftCurrencyCost * 1f - (float)airplaneStoreItem.SoftCurrencyDiscount);
+				// Discounted price; e.g. cost 10000 with discount 0.2 gives 8000.
+				int num = (int)((float)airplaneStoreItem.SoftCurrencyCost * (1f - airplaneStoreItem.SoftCurrencyDiscount));
 				// With 5000 coins, a min of 1000 and a max of 5000, a price of 6000 to 10000
 				// qualifies.
 				if (num - _coinsAtStart >= _minOfferDelta && num - _coinsAtStart <= _maxOfferDelta)

@@ -121,6 +121,11 @@ public class OneTimeOfferScreen : UIScreen
 			// Shows 80% for a discount of 0.8.
 			_percentage.text = ((int)(_discount * 100f)).ToString() + "%";
 			_originalPrice.text = $"{_selected.StoreItem.SoftCurrencyCost:N0}";
+			// The model of an earlier Show is removed first.
+			foreach (Transform child in _spawnPoint)
+			{
+				Destroy(child.gameObject);
+			}
 			GameObject gameObject = UnityEngine.Object.Instantiate(obj.AirplaneHangar);
 			if (gameObject == null)
 			{

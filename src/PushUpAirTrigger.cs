@@ -114,8 +114,8 @@ public class PushUpAirTrigger : MonoBehaviour {
     }
 
     /// <summary>
-    /// Returns the nearest ancestor with a Rigidbody, searching from the collider's grandparent
-    /// upward.
+    /// Returns the nearest ancestor with a Rigidbody, searching from the collider's parent upward,
+    /// or null.
     /// </summary>
     GameObject FindParetnWithRigidBody(GameObject gameObject)
     {
@@ -123,13 +123,13 @@ public class PushUpAirTrigger : MonoBehaviour {
 
         while(test != null)
         {
-            if (test.parent && test.parent.GetComponent<Rigidbody>())
-                return test.parent.gameObject;
+            if (test.GetComponent<Rigidbody>())
+                return test.gameObject;
 
             test = test.parent;
         }
 
-        return test.gameObject;
+        return null;
     }
 
     public void PlaceRandom()

@@ -38,9 +38,9 @@ public class RotateChildren : MonoBehaviour
     private void Update()
     {
         int i = 0;
+        _currentFactor = Mathf.Lerp(_currentFactor, _targetFactor, GameTime.DeltaTime * _speed);
 
         foreach (Transform child in transform) {
-            _currentFactor = Mathf.Lerp(_currentFactor, _targetFactor, GameTime.DeltaTime * _speed);
 
             child.localRotation = _rotation[i++] * Quaternion.AngleAxis(Mathf.LerpAngle(_angleMin, _angleMax, _currentFactor), _axis);
         }

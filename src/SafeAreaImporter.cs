@@ -34,8 +34,8 @@ public static class SafeAreaImporter
 			refRect.y = refRect.y / Screen.height;
 		} else
 		{
-			refRect.x = refRect.x / Screen.height;
-			refRect.y = refRect.y / Screen.width;
+			refRect.x = refRect.x / Screen.width;
+			refRect.y = refRect.y / Screen.height;
 		}
 		// Converts pixels to the 0..1 fraction a camera rect expects.
 		refRect.width = refRect.width / Screen.width;

@@ -32,7 +32,7 @@ public class SpeedHelper : MonoBehaviour
         // The angle is negated so a rising value turns the needle clockwise.
         transform.localEulerAngles = new Vector3(0f, 0f, -angle);
 
-        endValue /= maxValue;
+        endValue = (endValue - minValue) / (maxValue - minValue);
         endValue -= t;
         _sprite.fillAmount = endValue;
     }

@@ -1,4 +1,3 @@
-using Evnorix.Utilities;
 using UnityEngine;
 
 public class SpeedMissionObjective : MissionObjective

@@ -1,9 +1,6 @@
-using UI;
 using UnityEngine;
 using System.Linq;
-using Core.UIData;
 using System;
-using Ellavio.Mission;
 
 public class StarterPackScreen : UIScreen
 {
@@ -23,7 +20,7 @@ public class StarterPackScreen : UIScreen
         }
     }
 
-    void OnEnable()
+    void Awake()
     {
         foreach (var item in packItems) {
             // Every purchase both hides the screen and runs BoughtPack.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class Tip : MonoBehaviour
+public class Tip : MonoBehaviour, ITutorialTip
 {
     [SerializeField]
     private string _nameId;

@@ -115,8 +115,8 @@ public class TipSystemManager : Manager<TipSystemManager>
         {
             if (a.NameId == nameId && _active.Contains(a))
             {
-                // Returns right after removing, so the foreach never continues over the changed
-                // list.
+                // Leaves the loop right after removing, so the foreach never continues over the
+                // changed list.
                 _active.Remove(a);
                 if (time > 0.001f)
                 {
@@ -129,7 +129,7 @@ public class TipSystemManager : Manager<TipSystemManager>
                     // through Invoke.
                     a.TipDone();
                 }
-                return;
+                break;
             }
         }
 

@@ -136,7 +136,7 @@ public class TopBarController : MonoBehaviour
 	{
 		_starsLabel.text = App.User.TotalStars().ToString();
 
-        Debug.Log("${App.User.SoftCurrency:N0}" + App.User.SoftCurrency);
+        Debug.Log($"{App.User.SoftCurrency:N0}" + App.User.SoftCurrency);
         _coinsLabel.text = string.Format("{0:N0}", App.User.SoftCurrency);
 
         _levelLabel.text = Localization.Get("LevelUpPopUpLevelLabel") + " " + App.User.Level.ToString();

@@ -46,6 +46,7 @@ public class VideoPlayer : MonoBehaviour
 	{
 		SingleData<UnityCallSDK>.Instance.Resurgence(delegate
 		{
+			videoHasFinished(true);
 		});
 	}
 

@@ -41,7 +41,10 @@ public class WidgetFreeCoins : MonoBehaviour
 
     void PopupShowRewards()
     {
-
+        if (CrossRewards.IsAvailable())
+        {
+            StartCoroutine(DoPopupShowRewardsDelayed());
+        }
     }
 
     /// <summary>

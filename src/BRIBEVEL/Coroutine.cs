@@ -99,7 +99,7 @@ namespace BRIBEVEL
 		{
 			// Only a still-running coroutine can be cancelled; a second call or a call after an
 			// error does nothing.
-			if (_exception == null)
+			if (_owner != null)
 			{
 				_owner.StopCoroutine(_wrapper);
 				_exception = new OperationCanceledException();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace BRIBEVEL
@@ -42,11 +43,12 @@ namespace BRIBEVEL
             UpdateInfo();
         }
 
-        /// <summary>
-        /// Static, so it cannot set the instance fields; Locale, Id and TimeZone stay null.
-        /// </summary>
-        private static void UpdateInfo()
+        private void UpdateInfo()
         {
+            var culture = CultureInfo.CurrentCulture;
+            locale = culture.Name;
+            id = RegionInfo.CurrentRegion.TwoLetterISORegionName + "_" + culture.TwoLetterISOLanguageName;
+            timeZone = TimeZoneInfo.Local.Id;
         }
     }
 }

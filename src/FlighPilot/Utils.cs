@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System;
 using System.Text;
 using System.Linq;
-using System.ComponentModel;
 
 
 namespace FlighPilot

@@ -490,9 +490,9 @@ namespace User
 			save[SaveTag.LotteryTickets] = _lotteryTickets;
 
 			save[SaveTag.CurrentLotteryPrize] = _currentLotteryPrize;
-			// The round-trip format keeps the UTC offset, and DateTime.Parse in Load reads that
-			// back. DateTime.MinValue is also written this way when no date has been set.
-			save[SaveTag.LotteryRewardDate] = _lotteryRewardDate.ToString("yyyy-MM-ddTHH:mm:sszzz");
+			// The round-trip format keeps the kind, and DateTime.Parse in Load reads that back.
+			// DateTime.MinValue is also written this way when no date has been set.
+			save[SaveTag.LotteryRewardDate] = _lotteryRewardDate.ToString("O");
 
 			save[SaveTag.SmokePowerup] = _unlockedSmokePowerUp;
 			save[SaveTag.WaterPowerup] = _unlockedWaterPowerUp;
@@ -509,10 +509,10 @@ namespace User
 		/// <param name="saveValue">Save from where to load.</param>
 		public void Load(SaveValue saveValue, SaveDocument document)
 		{
-			_isLoading = true;
 			var saveObj = saveValue as SaveObject;
 			if (saveObj != null)
 			{
+				_isLoading = true;
 				if (saveObj.Has(SaveTag.Regions))
 				{
 					_regions.Load(saveObj[SaveTag.Regions], document);
@@ -558,7 +558,7 @@ namespace User
 
 				if(saveObj.Has(SaveTag.LotteryRewardDate))
 				{
-					LotteryRewardDate = DateTime.Parse(saveObj[SaveTag.LotteryRewardDate]);
+					LotteryRewardDate = DateTime.Parse(saveObj[SaveTag.LotteryRewardDate], null, System.Globalization.DateTimeStyles.RoundtripKind);
 				}
 
 				if(saveObj.Has(SaveTag.CurrentLotteryPrize))

@@ -61,7 +61,7 @@ namespace User
                 var oldRegion = _selected;
                 // This reads the level from the region being replaced, so the event reports the
                 // move from the old region's level to the new one's.
-                var oldLevel = Selected.SelectedLevel;
+                var oldLevel = Selected != null ? Selected.SelectedLevel : null;
                 _selected = value;
 
                 if(SelectedRegionChanged != null)

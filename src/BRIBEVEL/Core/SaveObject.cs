@@ -124,6 +124,16 @@ namespace BRIBEVEL.Core
             }
         }
 
+        public void Add(Enum key, SaveValue value)
+        {
+            this[key] = value;
+        }
+
+        public void Add(string key, SaveValue value)
+        {
+            this[key] = value;
+        }
+
         /// <summary>
         /// Returns the save value type.
         /// </summary>

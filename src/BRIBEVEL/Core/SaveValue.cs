@@ -16,7 +16,7 @@ namespace BRIBEVEL.Core
             return new SaveString(val);
         }
 
-        public static explicit operator string(SaveValue val)
+        public static implicit operator string(SaveValue val)
         {
             var saveString = val as SaveString;
             if (saveString == null)
@@ -32,7 +32,7 @@ namespace BRIBEVEL.Core
             return new SaveNumber(val);
         }
 
-        public static explicit operator float(SaveValue val)
+        public static implicit operator float(SaveValue val)
         {
             var saveNumber = val as SaveNumber;
             if (saveNumber == null)
@@ -48,7 +48,7 @@ namespace BRIBEVEL.Core
             return new SaveNumber(val);
         }
 
-        public static explicit operator int(SaveValue val)
+        public static implicit operator int(SaveValue val)
         {
             var saveNumber = val as SaveNumber;
             if (saveNumber == null)
@@ -80,7 +80,7 @@ namespace BRIBEVEL.Core
             return new SaveBool(val);
         }
 
-        public static explicit operator bool(SaveValue val)
+        public static implicit operator bool(SaveValue val)
         {
             var saveBool = val as SaveBool;
             if (saveBool == null)

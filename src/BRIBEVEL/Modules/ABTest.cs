@@ -82,7 +82,7 @@ namespace BRIBEVEL.Modules
 		{
 			private const string remoteConfigRoot = "TFGABTests";
 
-			public event Action Update;
+			public event Action Update { add { RemoteConfig.Changed += value; } remove { RemoteConfig.Changed -= value; } }
 			
 			public Config Get() => RemoteConfig.Get<Config>(remoteConfigRoot, null);
 
@@ -340,10 +340,8 @@ namespace BRIBEVEL.Modules
 			// order.
 			var concatenatedList = testsCopy.Aggregate(string.Empty, (current, test) => current + test);
 			
-			// string.GetHashCode is not guaranteed stable across runtimes or processes, and this
-			// value is persisted, so a mismatch can come from that alone and cause an extra
-			// update.
-			return concatenatedList.GetHashCode();
+			// A hash of the characters, the same in every process, since this value is persisted.
+			return concatenatedList.Aggregate(17, (hash, c) => hash * 31 + c);
 		}
 
 		#endregion

@@ -192,6 +192,18 @@ namespace BRIBEVEL.Modules
                 videoCrosspromoController = value;
             }
         }
+
+        private BannerController BannerController
+        {
+            get
+            {
+                if (bannerController == null)
+                {
+                    bannerController = new BannerController(this);
+                }
+                return bannerController;
+            }
+        }
         #endregion
 
         [RuntimeInitializeOnLoadMethod]
@@ -201,10 +213,13 @@ namespace BRIBEVEL.Modules
 
         private void Start()
         {
+            RemoteConfig.Changed += OnRemoteConfigChanged;
+            InitializeProviders();
         }
 
         protected override void OnDestroy()
         {
+            RemoteConfig.Changed -= OnRemoteConfigChanged;
             base.OnDestroy();
         }
 
@@ -248,8 +263,8 @@ namespace BRIBEVEL.Modules
         }
 
         /// <summary>
-        /// DisplayingAd is set before the enable check. On the disabled path the wrapper is not
-        /// used, so the flag stays true after that early return.
+        /// DisplayingAd is set before the enable check and cleared by the wrapped completion action
+        /// on every path.
         /// </summary>
         public static void Show(Ad adType, string analyticsLocation, Action<bool> completed = null)
         {
@@ -265,11 +280,11 @@ namespace BRIBEVEL.Modules
 
             if (!Config.enable)
             {
-                AutoCreateSingleton<Ads>.Instance.TriggerCompletedAction(completed, false);
+                AutoCreateSingleton<Ads>.Instance.TriggerCompletedAction(action, false);
                 return;
             }
 
-            // Banner has no case here, so showing a banner does nothing.
+            // Banners are not shown through Show (see LoadBanner); the caller is told false.
             switch (AutoCreateSingleton<Ads>.Instance.FixAdTypeForPayingUser(adType))
             {
                 case Ad.Video:
@@ -283,6 +298,9 @@ namespace BRIBEVEL.Modules
                     break;
                 case Ad.InterstitialCrosspromo:
                     AutoCreateSingleton<Ads>.Instance.TryToShowInterstitial(Ad.InterstitialCrosspromo, AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController, analyticsLocation, action);
+                    break;
+                default:
+                    AutoCreateSingleton<Ads>.Instance.TriggerCompletedAction(action, false);
                     break;
             }
         }
@@ -356,48 +374,147 @@ namespace BRIBEVEL.Modules
 
         #region Tracking
 
+        /// <summary>
+        /// Provider callbacks go to the controller of the reported ad type, with the timing and the
+        /// waterfall step (timeout executor) kept for that entry.
+        /// </summary>
         internal static void DidCacheSuccess(Ad adType, AttributedProvider attrProvider)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            long elapsedTime = ads.GetCacheRequestElapsedTime(attrProvider);
+            OneTimeExecutor executor;
+            ads.providerExecutors.TryGetValue(attrProvider, out executor);
+            ads.InterstitialControllerFor(adType)?.DidCacheSuccess(attrProvider, elapsedTime, executor);
+            ads.VideoControllerFor(adType)?.DidCacheSuccess(attrProvider, elapsedTime, executor);
         }
 
         internal static void DidCacheFail(Ad adType, AttributedProvider attrProvider)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            long elapsedTime = ads.GetCacheRequestElapsedTime(attrProvider);
+            OneTimeExecutor executor;
+            ads.providerExecutors.TryGetValue(attrProvider, out executor);
+            ads.InterstitialControllerFor(adType)?.DidCacheFail(attrProvider, elapsedTime, executor);
+            ads.VideoControllerFor(adType)?.DidCacheFail(attrProvider, elapsedTime, executor);
         }
 
         internal static void DidViewError(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            if (adType == Ad.Banner)
+            {
+                ads.BannerController.DidViewError(attrProvider, analyticsLocation);
+                return;
+            }
+            long elapsedTime = ads.GetViewRequestElapsedTime(attrProvider);
+            ads.InterstitialControllerFor(adType)?.DidViewError(attrProvider, analyticsLocation, elapsedTime);
+            ads.VideoControllerFor(adType)?.DidViewError(attrProvider, analyticsLocation, elapsedTime);
+            ads.CompleteAction(adType, attrProvider, false);
         }
 
         internal static void DidViewStart(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            ads.viewStartTimers[attrProvider] = Stopwatch.StartNew();
+            if (adType == Ad.Banner)
+            {
+                ads.BannerController.DidViewStart(attrProvider, analyticsLocation);
+                return;
+            }
+            long elapsedTime = ads.GetViewRequestElapsedTime(attrProvider);
+            ads.InterstitialControllerFor(adType)?.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
+            ads.VideoControllerFor(adType)?.DidViewStart(attrProvider, analyticsLocation, elapsedTime);
         }
 
         internal static void DidViewClick(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            if (adType == Ad.Banner)
+            {
+                ads.BannerController.DidViewClick(attrProvider, analyticsLocation);
+            }
+            ads.InterstitialControllerFor(adType)?.DidViewClick(attrProvider, analyticsLocation);
+            ads.VideoControllerFor(adType)?.DidViewClick(attrProvider, analyticsLocation);
         }
 
+        /// <summary>
+        /// A closed interstitial completes with true; a closed video that reported no reward
+        /// either way completes with false.
+        /// </summary>
         internal static void DidViewClose(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            long viewDuration = ads.GetViewStartElapsedTime(attrProvider);
+            ads.InterstitialControllerFor(adType)?.DidViewClose(attrProvider, analyticsLocation, viewDuration);
+            ads.VideoControllerFor(adType)?.DidViewClose(attrProvider, analyticsLocation, viewDuration);
+            if (ads.InterstitialControllerFor(adType) != null)
+            {
+                ads.CompleteAction(adType, attrProvider, true);
+            }
+            else if (ads.videoActions.ContainsKey(attrProvider))
+            {
+                ads.CompleteAction(adType, attrProvider, false);
+            }
         }
 
         internal static void DidViewReward(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            ads.VideoControllerFor(adType)?.DidViewReward(attrProvider, analyticsLocation);
+            ads.CompleteAction(adType, attrProvider, true);
         }
 
         internal static void DidViewNoReward(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
+            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            ads.VideoControllerFor(adType)?.DidViewNoReward(attrProvider, analyticsLocation);
+            ads.CompleteAction(adType, attrProvider, false);
+        }
+
+        private InterstitialController InterstitialControllerFor(Ad adType)
+        {
+            switch (adType)
+            {
+                case Ad.Interstitial:
+                    return InterstitialController;
+                case Ad.InterstitialCrosspromo:
+                    return InterstitialCrosspromoController;
+            }
+            return null;
+        }
+
+        private VideoController VideoControllerFor(Ad adType)
+        {
+            switch (adType)
+            {
+                case Ad.Video:
+                    return VideoController;
+                case Ad.VideoCrosspromo:
+                    return VideoCrosspromoController;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Runs the completion action stored by the controller's Show once, then forgets it.
+        /// </summary>
+        private void CompleteAction(Ad adType, AttributedProvider attrProvider, bool success)
+        {
+            bool video = VideoControllerFor(adType) != null;
+            TriggerCompletedAction(video ? GetVideoAction(attrProvider) : GetInterstitialAction(attrProvider), success);
+            (video ? videoActions : interstitialActions).Remove(attrProvider);
         }
         #endregion
 
         #region Banner
         public static void LoadBanner(string analyticsLocation, int width = 320, int height = 50)
         {
-            // Do nothing
+            AutoCreateSingleton<Ads>.Instance.BannerController.LoadBanner(analyticsLocation, width, height);
         }
 
         public static void StopLoadingBanner()
         {
-            // Do nothing
+            AutoCreateSingleton<Ads>.Instance.BannerController.StopLoadingBanners();
         }
         #endregion
 
@@ -450,6 +567,20 @@ namespace BRIBEVEL.Modules
         #region Showing Logic
         internal void TryToShowVideo(Ad adType, VideoController controller, string analyticsLocation, Action<bool> completed)
         {
+            AdsLogger.Log(adType, "Ads: Trying to show Video");
+            // As for interstitials: a show counts towards the session cap only when the controller
+            // accepts it; on failure the caller is told false and a new cache is started.
+            if (controller.Show(analyticsLocation, completed))
+            {
+                numVideoShownInSession++;
+            }
+            else
+            {
+                TriggerCompletedAction(completed, false);
+
+                AdsLogger.Log(adType, "No video was displayed, caching one video.");
+                CacheAd(adType);
+            }
         }
 
         internal bool TryToShowInterstitial(Ad adType, InterstitialController controller, string analyticsLocation, Action<bool> completed)
@@ -475,8 +606,19 @@ namespace BRIBEVEL.Modules
         #endregion
 
         #region Interstitial/Video Initialization
+        /// <summary>
+        /// Builds the waterfalls from config. Regular controllers fall back to the crosspromo
+        /// networks under their own ad type; the crosspromo controllers use only those.
+        /// </summary>
         internal void SetupProvidersConfigs()
         {
+            InterstitialController.SetWaterfall(SetupAttributedProviders(Config.networks.interstitials, Ad.Interstitial));
+            InterstitialController.SetCrosspromoWaterfall(SetupAttributedProviders(Config.crossPromoNetworks.interstitials, Ad.Interstitial));
+            InterstitialCrosspromoController.SetCrosspromoWaterfall(SetupAttributedProviders(Config.crossPromoNetworks.interstitials, Ad.InterstitialCrosspromo));
+            VideoController.SetWaterfall(SetupAttributedProviders(Config.networks.videos, Ad.Video));
+            VideoController.SetCrosspromoWaterfall(SetupAttributedProviders(Config.crossPromoNetworks.videos, Ad.Video));
+            VideoCrosspromoController.SetCrosspromoWaterfall(SetupAttributedProviders(Config.crossPromoNetworks.videos, Ad.VideoCrosspromo));
+            BannerController.SetupBannersWaterfall(SetupAttributedProviders(Config.networks.banners, Ad.Banner));
         }
 
         internal Dictionary<string, List<string>> GetAllPlacementsForProvider(string providerId)
@@ -803,6 +945,9 @@ namespace BRIBEVEL.Modules
 
         private void ClearBlacklist(Ad adType)
         {
+            adType = FixAdTypeForPayingUser(adType);
+            InterstitialControllerFor(adType)?.ClearBlacklist();
+            VideoControllerFor(adType)?.ClearBlacklist();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BRIBEVEL.Modules.AnalyticsModule;
 
 namespace BRIBEVEL.Modules
 {
@@ -19,6 +20,8 @@ namespace BRIBEVEL.Modules
 		const string TYPE_KEY = "type";
 		const string COUNTRY_KEY = "country";
 		const string CONFIGURED_TIMEOUT_KEY = "configuredTimeout";
+
+		private static readonly IAnalyticsLogger logger = new ConsoleAnalyticsLogger();
 
 		enum AdEvent
 		{
@@ -199,6 +202,7 @@ namespace BRIBEVEL.Modules
 			}
 			customParams.Add(TYPE_KEY, AdTypeCode(adType));
 			customParams.Add(COUNTRY_KEY, Region.Id);
+			logger.LogEvent(EventCode(adEvent), customParams);
 		}
 
 		/// <summary>

@@ -49,36 +49,34 @@ namespace BRIBEVEL.Modules
 				// the handler twice.
 				AppLovinCallbackReceiver.EventReceived = null;
 				AppLovinCallbackReceiver.EventReceived += CallbackHandler;
-				AppLovinData.Config.AppKey.Trim();
+				AppLovin.SetSdkKey(AppLovinData.Config.AppKey.Trim());
 				Initialized = true;
 			}
 		}
 
 		void IInterstitial.Show(AttributedProvider attrProvider, string analyticsLocation)
 		{
-			_ = attrProvider.Placement;
+			AppLovin.ShowInterstitial(attrProvider.Placement);
 			interstitialProvider = attrProvider;
 			interstitialAnalyticsLocation = analyticsLocation;
 			lastAnalyticsLocation = analyticsLocation;
 			lastProviderUsed = attrProvider;
 		}
 
-		/// <summary>
-		/// Always reports nothing available, so availability must come from the load callbacks.
-		/// </summary>
 		bool IInterstitial.HasInterstitialAvailable(AttributedProvider attrProvider)
 		{
-			return false;
+			return AppLovin.HasInterstitial();
 		}
 
 		void IInterstitial.CacheInterstitial(AttributedProvider attrProvider)
 		{
 			interstitialProvider = attrProvider;
+			AppLovin.CacheInterstitial();
 		}
 
 		void IVideo.Show(AttributedProvider attrProvider, string analyticsLocation)
 		{
-			_ = attrProvider.Placement;
+			AppLovin.ShowRewarded(attrProvider.Placement);
 			videoProvider = attrProvider;
 			videoAnalyticsLocation = analyticsLocation;
 			lastAnalyticsLocation = analyticsLocation;
@@ -87,12 +85,13 @@ namespace BRIBEVEL.Modules
 
 		bool IVideo.HasVideoAvailable(AttributedProvider attrProvider)
 		{
-			return false;
+			return AppLovin.HasRewarded();
 		}
 
 		void IVideo.CacheVideo(AttributedProvider attrProvider)
 		{
 			videoProvider = attrProvider;
+			AppLovin.CacheRewarded();
 		}
 
 		/// <summary>

@@ -171,6 +171,9 @@ namespace BRIBEVEL.Modules
 
 		private void ShowCustomPopup(IAppRaterPopup customPopup)
 		{
+			RegisterCallbacks(customPopup);
+			customPopup.SetupReviewLayout();
+			customPopup.Show();
 		}
 
 		private void PopupOnCancel()

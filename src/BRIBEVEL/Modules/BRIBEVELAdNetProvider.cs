@@ -10,8 +10,8 @@ namespace BRIBEVEL.Modules
 {
 
 /// <summary>
-/// Regular and crosspromo placements share the same event handlers; the ad type reported depends
-/// only on whether a placement was registered as video or interstitial.
+/// Regular and crosspromo placements share the same event handlers; events report the ad type of
+/// the attributed provider they are credited to.
 /// </summary>
 public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, IInterstitialCrosspromo
 {
@@ -82,9 +82,9 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 			// Throws KeyNotFoundException when the placement was cached but never shown, because
 			// the location maps are filled only by Show.
 			if (isInterstitial)
-				Ads.DidViewError (Ads.Ad.Interstitial, _lastAttrProvider, interstitialAnalyticsLocations[_lastAttrProvider.Placement]);
+				Ads.DidViewError (_lastAttrProvider.AdType, _lastAttrProvider, interstitialAnalyticsLocations[_lastAttrProvider.Placement]);
 			else if (isVideo)
-				Ads.DidViewError (Ads.Ad.Video, _lastAttrProvider, videoAnalyticsLocations[_lastAttrProvider.Placement]);
+				Ads.DidViewError (_lastAttrProvider.AdType, _lastAttrProvider, videoAnalyticsLocations[_lastAttrProvider.Placement]);
 		}
 	}
 
@@ -139,7 +139,7 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 			string analyticsLocation = GetInterstitialAnalyticsLocation (placement);
 			AdNetLog (string.Format ("OnFinishEvent: {0}, placement: {1}, state: {2}", this, placement, state));
 			// Interstitials report close without a reward; videos report reward before close.
-			Ads.DidViewClose (Ads.Ad.InterstitialCrosspromo, _lastAttrProvider, analyticsLocation);
+			Ads.DidViewClose (_lastAttrProvider.AdType, _lastAttrProvider, analyticsLocation);
 		});
 
 		BRIBEVELAdNetMessageReceiver.AddOnReadyListener (placement, () =>
@@ -153,7 +153,7 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 		{
 			string analyticsLocation = GetInterstitialAnalyticsLocation (placement);
 			AdNetLog (string.Format ("OnStart: {0}, placement: {1}", this, placement));
-			Ads.DidViewStart (Ads.Ad.InterstitialCrosspromo, _lastAttrProvider, analyticsLocation);
+			Ads.DidViewStart (_lastAttrProvider.AdType, _lastAttrProvider, analyticsLocation);
 		});
 	}
 
@@ -162,9 +162,9 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 		BRIBEVELAdNetMessageReceiver.AddOnFinishEventListener (placement, (int state) =>
 		{
 			string analyticsLocation = GetVideoAnalyticsLocation (placement);
-			Ads.DidViewReward(Ads.Ad.VideoCrosspromo, _lastAttrProvider, analyticsLocation);
+			Ads.DidViewReward(_lastAttrProvider.AdType, _lastAttrProvider, analyticsLocation);
 			AdNetLog (string.Format ("OnFinishEvent: {0}, placement: {1}, state: {2}", this, placement, state));
-			Ads.DidViewClose (Ads.Ad.VideoCrosspromo, _lastAttrProvider, analyticsLocation);
+			Ads.DidViewClose (_lastAttrProvider.AdType, _lastAttrProvider, analyticsLocation);
 		});
 
 		BRIBEVELAdNetMessageReceiver.AddOnReadyListener (placement, () =>
@@ -176,7 +176,7 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 		{
 			string analyticsLocation = GetVideoAnalyticsLocation (placement);
 			AdNetLog (string.Format ("OnStart: {0}, placement: {1}", this, placement));
-			Ads.DidViewStart (Ads.Ad.VideoCrosspromo, _lastAttrProvider, analyticsLocation);
+			Ads.DidViewStart (_lastAttrProvider.AdType, _lastAttrProvider, analyticsLocation);
 		});
 	}
 

@@ -343,7 +343,7 @@ namespace BRIBEVEL.Modules {
                         return;
                     }
                     // the current banner has higher priority
-                    if (currentBannerAttrProvider == attrProvider) {
+                    if (currentBannerAttrProvider.Equals(attrProvider)) {
                         AdsLogger.Log(Ads.Ad.Banner, "Already showing banner: closing new banner with less priority with " + thisProvider);
                         this.CloseBanner(thisProvider);
                         return;

@@ -19,6 +19,7 @@ namespace BRIBEVEL.Modules {
 
         // This is used in the CI to lazy init the monitor.
         private static void Initialize() {
+            Create();
         }
 
         private static bool _gameInitialized;
@@ -44,9 +45,14 @@ namespace BRIBEVEL.Modules {
         }
 
         private void InitializeGameMonitor() {
+            logger = new Monitor("GameMonitor");
         }
 
         private void MarkGameAsInitialized() {
+            if (!_gameInitialized) {
+                _gameInitialized = true;
+                StartCoroutine(PerformanceReporter());
+            }
         }
 
         private IEnumerator PerformanceReporter() {

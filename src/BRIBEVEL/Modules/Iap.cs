@@ -10,6 +10,10 @@ namespace BRIBEVEL.Modules {
         
         private const string _keyIsPayingUser = "BRIBEVEL.Iap.IsPayingUserCache";
 
+        private static List<string> _itemIds = new List<string>();
+        private static List<string> _ownedItems = new List<string>();
+        private static readonly Dictionary<string, ProductInfo> _products = new Dictionary<string, ProductInfo>();
+
         /// <summary>
         /// Reading this logs an error each time the class is used before Initialize.
         /// </summary>
@@ -129,8 +133,24 @@ namespace BRIBEVEL.Modules {
                 }
 
                 Initialized = true;
+                _itemIds = itemIds.ToList();
+                // The store reports the owned items once it is ready.
+                StandIns.AppStore.Restore(owned => {
+                    _ownedItems = owned;
+                    InitializedEvent?.Invoke(new IapEvent(true));
+                });
             }
         }
+
+        /// <summary>
+        /// Null until the store's product list has this item.
+        /// </summary>
+        public static ProductInfo GetProductInfo(string itemId) {
+            _products.TryGetValue(itemId, out ProductInfo info);
+            return info;
+        }
+
+        public static bool IsItemOwned(string itemId) => _ownedItems.Contains(itemId);
 
         private static void UpdatePlayerId() {
             var playerId = PlayerProfile.PlayerId;
@@ -152,6 +172,19 @@ namespace BRIBEVEL.Modules {
             if (!notInitialized && quantity != 1) {
                 throw new Exception("IAP Exception: Buying in quantity is not supported in Android!");
             }
+            if (!Initialized) {
+                return;
+            }
+
+            StandIns.AppStore.Purchase(itemId, (paid, error) => {
+                if (paid) {
+                    MarkAsPayingUser();
+                }
+                PurchaseEvent?.Invoke(new Transaction {
+                    Success = paid, ProductSku = itemId, Id = itemId, Quantity = quantity,
+                    Error = paid ? TransactionError.None : error == StandIns.AppStore.Cancelled ? TransactionError.Cancel : TransactionError.Fail
+                });
+            });
         }
 
         public static void ResetSubscriptionExpirations() {
@@ -164,16 +197,27 @@ namespace BRIBEVEL.Modules {
             if (notInitialized) {
                 return;
             }
+            StandIns.AppStore.Restore(owned => {
+                _ownedItems = owned;
+                ItemUpdateEvent?.Invoke(new IapEvent(true));
+            });
         }
 
         public static void UpdateProducts() {
             if (notInitialized) {
                 return;
             }
+            StandIns.AppStore.RequestProducts(_itemIds, products => {
+                foreach (var product in products) {
+                    _products[product.Sku] = new ProductInfo { Name = product.Name, Sku = product.Sku, Price = product.Price };
+                }
+                ProductsUpdateEvent?.Invoke(new IapEvent(true));
+            });
         }
 
         public static void MarkAsPayingUser() {
-            if (IsPayingUser) {
+            if (!IsPayingUser) {
+                PlayerPrefs.SetInt(_keyIsPayingUser, 1);
             }
         }
 
@@ -191,6 +235,9 @@ namespace BRIBEVEL.Modules {
             if (notInitialized) {
                 return;
             }
+            StandIns.AppStore.Consume(itemId, consumed => {
+                ConsumeEvent?.Invoke(new ProductEvent { Success = consumed, ProductSku = itemId });
+            });
         }
     }
 }

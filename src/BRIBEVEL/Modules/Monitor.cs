@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using BRIBEVEL.Modules.AnalyticsModule;
 
 namespace BRIBEVEL.Modules
 {
@@ -22,7 +23,11 @@ namespace BRIBEVEL.Modules
                 finalParams = finalParams.Concat(parameters).GroupBy(d => d.Key)
                                          .ToDictionary(d => d.Key, d => d.Last().Value);
             }
+
+            Logger.LogEvent(eventId, finalParams.ToDictionary(d => d.Key, d => (object)d.Value));
         }
+
+        static readonly IAnalyticsLogger Logger = new ConsoleAnalyticsLogger();
 
         string Id;
         IDictionary<string, string> DefaultParameters;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using BRIBEVEL.Modules.NotificationsModule.NotificationsData;
+using static BRIBEVEL.Modules.NotificationsModule.NotificationsData;
 using UnityEngine;
 
 namespace BRIBEVEL.Modules
@@ -180,7 +180,7 @@ namespace BRIBEVEL.Modules
 
         private static void CancelAllLocalNotifications()
         {
-
+            StandIns.LocalNotifications.CancelAll();
         }
 
         private static void ScheduleLocalNotification(GameNotification notification)
@@ -190,6 +190,8 @@ namespace BRIBEVEL.Modules
             {
                 return;
             }
+
+            StandIns.LocalNotifications.Schedule(notification.AnalyticsId, notification.Title, notification.Message, notification.FireUtcDate);
         }
 
         private static void ScheduleNotifications()

@@ -265,7 +265,7 @@ namespace BRIBEVEL.Modules
                 var queryParameters = GetQueryParameters();
                 DateTime startTime = AppDateTime.UtcNow;
 
-                httpClientGet(
+                try { httpClientGet(
                     "https://remote-config.example",
                     "/config",
                     "rcuser",
@@ -304,7 +304,8 @@ namespace BRIBEVEL.Modules
 
                         LogMonitorEvent("download", downloadParams);
                     },
-                    queryParameters);
+                    queryParameters); }
+                catch { _downloading = false; throw; }
             }
         }
 

@@ -53,7 +53,8 @@ namespace BRIBEVEL.Core.Ntp
             {
                 Dns.BeginGetHostEntry(srvs[m_lastSrv], (dnsResult) =>
                 {
-                    IPAddress[] addressList = Dns.EndGetHostEntry(dnsResult).AddressList;
+                    IPAddress[] addressList = null;
+                    try { addressList = Dns.EndGetHostEntry(dnsResult).AddressList; } catch (SocketException) { }
                     if (addressList == null || addressList.Length == 0)
                     {
                         Debug.LogWarning("No NTP server found!");
@@ -99,25 +100,25 @@ namespace BRIBEVEL.Core.Ntp
                                 data[i] = 0;
                             socket.BeginSend(data, 0, 48, SocketFlags.None, (sendResult) =>
                             {
-                                socket.EndSend(sendResult);
+                                try { socket.EndSend(sendResult); } catch (SocketException) { return; }
                                 socket.BeginReceive(data, 0, 48, SocketFlags.None, (receiveResult) =>
                                 {
-                                    socket.EndReceive(receiveResult);
+                                    try { socket.EndReceive(receiveResult); } catch (SocketException) { return; }
 
                                     byte[] secsbytes = new byte[4];
-                                    secsbytes[3] = data[43];
-                                    secsbytes[2] = data[42];
-                                    secsbytes[1] = data[41];
-                                    secsbytes[0] = data[40];
+                                    secsbytes[3] = data[40];
+                                    secsbytes[2] = data[41];
+                                    secsbytes[1] = data[42];
+                                    secsbytes[0] = data[43];
 
                                     byte[] msbytes = new byte[4];
-                                    msbytes[3] = data[47];
-                                    msbytes[2] = data[46];
-                                    msbytes[1] = data[45];
-                                    msbytes[0] = data[44];
+                                    msbytes[3] = data[44];
+                                    msbytes[2] = data[45];
+                                    msbytes[1] = data[46];
+                                    msbytes[0] = data[47];
 
-                                    long packetTime = BitConverter.ToUInt32(secsbytes, 0) * 1000
-                                                    + (long)(BitConverter.ToUInt32(msbytes, 0) * 1000 / 0x100000000L);
+                                    long packetTime = (long)BitConverter.ToUInt32(secsbytes, 0) * 1000
+                                                    + (long)BitConverter.ToUInt32(msbytes, 0) * 1000 / 0x100000000L;
                                     DateTime netTime = new DateTime(1900, 1, 1);
                                     netTime += TimeSpan.FromTicks(packetTime * 10000);
 

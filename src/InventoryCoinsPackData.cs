@@ -1,0 +1,6 @@
+/// <summary>
+/// A pack entry worth coins; its store item gives them.
+/// </summary>
+public class InventoryCoinsPackData : InventoryItemData
+{
+}

@@ -1,0 +1,111 @@
+// Stand-in for UnityEngine's Application, Debug, SystemInfo, PlayerPrefs and UnityException (the engine is not rebuilt here).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum SystemLanguage
+	{
+		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German,
+		Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian,
+		Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+	}
+
+	public class UnityException : Exception
+	{
+		public UnityException() { }
+		public UnityException(string message) : base(message) { }
+		public UnityException(string message, Exception inner) : base(message, inner) { }
+	}
+
+	public static class Application
+	{
+		static string pdp;
+		/// Settable here (the start or a test points it at a folder).
+		public static string persistentDataPath { get { return pdp ??= Path.Combine(AppContext.BaseDirectory, "PersistentData"); } set { pdp = value; } }
+		public static string dataPath { get; set; } = AppContext.BaseDirectory;
+		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+		public static string version { get; set; } = "1.0";
+		public static string identifier { get; set; } = "";
+		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+		public static bool isPlaying { get { return true; } }
+		public static bool isEditor { get { return false; } }
+		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
+		public static int targetFrameRate { get; set; } = -1;
+		public static bool runInBackground { get; set; }
+		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+		public static void Quit() { Runner.Quit(); }
+	}
+
+	public static class SystemInfo
+	{
+		public static string operatingSystem { get; set; } = "Android OS";
+		public static string deviceModel { get; set; } = "Stand-in device";
+		public static string deviceUniqueIdentifier { get; set; } = "standin-device-id";
+	}
+
+	public static class Debug
+	{
+		static void W(string level, object m) { Console.WriteLine("[" + level + "] " + m); }
+		public static void Log(object message) { W("Log", message); }
+		public static void Log(object message, Object context) { W("Log", message); }
+		public static void LogWarning(object message) { W("Warning", message); }
+		public static void LogWarning(object message, Object context) { W("Warning", message); }
+		public static void LogError(object message) { W("Error", message); }
+		public static void LogError(object message, Object context) { W("Error", message); }
+		public static void LogException(Exception exception) { W("Exception", exception); }
+		public static void LogException(Exception exception, Object context) { W("Exception", exception); }
+		public static void LogFormat(string format, params object[] args) { W("Log", string.Format(format, args)); }
+		public static void LogWarningFormat(string format, params object[] args) { W("Warning", string.Format(format, args)); }
+		public static void LogErrorFormat(string format, params object[] args) { W("Error", string.Format(format, args)); }
+		public static void Assert(bool condition) { if (!condition) W("Assert", "Assertion failed"); }
+		public static void Assert(bool condition, object message) { if (!condition) W("Assert", message); }
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
+	}
+
+	/// Kept in PlayerPrefs.json under persistentDataPath, loaded lazily, written by Save (and at quit).
+	public static class PlayerPrefs
+	{
+		static Dictionary<string, object> d;
+		static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+		static Dictionary<string, object> D
+		{
+			get
+			{
+				if (d != null) return d;
+				d = new Dictionary<string, object>();
+				if (File.Exists(File_))
+					foreach (var p in JObject.Parse(File.ReadAllText(File_)).Properties())
+						d[p.Name] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value : p.Value.Type == JTokenType.Float ? (object)(float)p.Value : (string)p.Value;
+				return d;
+			}
+		}
+		internal static void Clear() { d = null; }
+		static T Get<T>(string key, T def) { return D.TryGetValue(key, out var v) && v is T t ? t : def; }
+		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
+		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
+		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
+		public static void SetInt(string key, int value) { D[key] = value; }
+		public static void SetFloat(string key, float value) { D[key] = value; }
+		public static void SetString(string key, string value) { D[key] = value ?? ""; }
+		public static bool HasKey(string key) { return D.ContainsKey(key); }
+		public static void DeleteKey(string key) { D.Remove(key); }
+		public static void DeleteAll() { D.Clear(); }
+		public static void Save()
+		{
+			if (d == null) return;
+			var o = new JObject();
+			foreach (var kv in d) o[kv.Key] = kv.Value is float f ? new JValue((double)f) : JToken.FromObject(kv.Value);
+			Directory.CreateDirectory(Application.persistentDataPath);
+			File.WriteAllText(File_, o.ToString());
+		}
+	}
+}
