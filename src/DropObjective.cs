@@ -131,7 +131,7 @@ public class DropObjective : FreeFlightObjective
     messages.Add(msg);
 
     msg = ScriptableObject.CreateInstance<RadioMsg>();
-    msg.Init("FreeFlightDropRadioMessage1_2", 60f, false, true, true, false);
+    msg.Init("FreeFlightDropRadioMessage1_3", 60f, false, true, true, false);
     messages.Add(msg);
 
     return messages;

@@ -49,9 +49,9 @@ public class FollowTrackAI : MonoBehaviour
         _pathPoints = _track.GetPath();
         _controlPoints = _track.ControlPoints;
         _betweenNodeCount = _track.BetweenNodeCount+1;
-		// Each control point begins a run of BetweenNodeCount path points, so node 2 with 4
-		// between nodes starts at path point 8.
-		_currentPathPoint = initialNode * _track.BetweenNodeCount;
+		// Each control point begins a run of BetweenNodeCount+1 path points, so node 2 with 4
+		// between nodes starts at path point 10.
+		_currentPathPoint = initialNode * _betweenNodeCount;
         if (!_currentPositionAsInitial)
             transform.position = _pathPoints[_currentPathPoint];
         _currentSpeed = _moveSpeed * _controlPoints[initialNode].SpeedFactor;
@@ -94,10 +94,9 @@ public class FollowTrackAI : MonoBehaviour
                     }
                     else
                     {
-                        // Without looping the target parks at the final point, and the division
-                        // below is still done on the last segment.
-                        leftDistance = 0f;
-                        _currentPathPointFactor = 1f;
+                        // Without looping the target parks at the final point: the whole last
+                        // segment gives a factor of 1 below.
+                        leftDistance = distance;
                     }
                     displacement = (_currentPathPointFactor = leftDistance / Vector3.Distance(_pathPoints[_currentPathPoint], _pathPoints[_currentPathPoint + 1]));
                 }

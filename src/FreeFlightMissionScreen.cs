@@ -74,15 +74,10 @@ public class FreeFlightMissionScreen : UIScreen {
     	return newItem;
     }
 
-    /// <summary>
-    /// Clears the old list in place, so a caller still holding that list sees it emptied.
-    /// </summary>
     public void SetUpList(List<FreeFlightObjective> objectives)
     {
-        if (_objectivesList != null)
-        {
-            _objectivesList.Clear();
-        }
+        foreach(Transform child in _listAnchor.transform)
+            Destroy(child.gameObject);
         _objectivesList = objectives;
         float pos = 0;
         BuildVerticalList(ref pos);

@@ -60,9 +60,6 @@ public class PassengersObjectiveCreator : MonoBehaviour
 
 	public PassengersObjective Create(MissionSpot from1, MissionSpot to1, int passengers)
 	{
-		MissionSpot from = _missionSpots[0];
-		MissionSpot to = _missionSpots[1];
-		
 		return new PassengersObjective(from1, from1, to1, passengers, _icon);
 	}
 }

@@ -149,9 +149,8 @@ public class TriggerAngleMissionObjective : MissionObjective
         return Mathf.Abs(Mathf.DeltaAngle(shadow, trigger)) < _maxAngleDifference;
     }
 
-    protected override void Update()
+    private void Update()
     {
-        base.Update();
         if (_shadow != null)
         {
             if(_airplane != null){
