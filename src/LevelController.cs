@@ -82,19 +82,18 @@ public class LevelController : MonoBehaviour
 
     private IEnumerator Start()
     {
-        _missionController = FindObjectOfType<MissionController>();
-        _freeFlightController = FindObjectOfType<FreeFlightController>();
-        _mapBounds = FindObjectOfType<MapBounds>();
-        _environment = FindObjectOfType<EnviromentEffectsController>();
-        _spawner = FindObjectOfType<AirplaneSpawner>();
-        _mission = App.User.Regions.SelectedLevel as MissionData;
-
         // The mission or free-flight controller loads the light map and the base scene, then
         // readies its objectives on the next frame.
         while (_scenesLoaded < 2)
             yield return null;
         yield return null;
 
+        _missionController = FindObjectOfType<MissionController>();
+        _freeFlightController = FindObjectOfType<FreeFlightController>();
+        _mapBounds = FindObjectOfType<MapBounds>();
+        _environment = FindObjectOfType<EnviromentEffectsController>();
+        _spawner = FindObjectOfType<AirplaneSpawner>();
+        _mission = App.User.Regions.SelectedLevel as MissionData;
         _checkpoint = FindObjectOfType<CheckpointController>();
         if (_checkpoint == null)
             _checkpoint = gameObject.AddComponent<CheckpointController>();
@@ -194,8 +193,7 @@ public class LevelController : MonoBehaviour
     {
         _finished = true;
         var mc = _missionController;
-        if (mc.EndCutseneStartPosition != null)
-            _airplane.StartCutseneState(mc.EndCutseneStartPosition, mc.EndCutseneEndPosition, _cutsceneSeconds);
+        _airplane.StartCutseneState(mc.EndCutseneStartPosition, mc.EndCutseneEndPosition, _cutsceneSeconds);
 
         var stars = new[] { true, _starsCollected >= 1, _starsCollected >= 2 };
         var had = new[] { _mission.Star1IsCompleted, _mission.Star2IsCompleted, _mission.Star3IsCompleted };

@@ -149,8 +149,9 @@ public class TriggerAngleMissionObjective : MissionObjective
         return Mathf.Abs(Mathf.DeltaAngle(shadow, trigger)) < _maxAngleDifference;
     }
 
-    private void Update()
+    protected override void Update()
     {
+        base.Update();
         if (_shadow != null)
         {
             if(_airplane != null){

@@ -207,8 +207,11 @@ namespace UnityEngine
 		}
 		internal static void Wake(Component c)
 		{
-			if (!c.awoken) { c.awoken = true; if (c is Behaviour) Msg.Send(c, "Awake"); }
+			bool first = !c.awoken;
+			if (first) { c.awoken = true; if (c is Behaviour) Msg.Send(c, "Awake"); }
 			if (c is Behaviour b && b.en && !b.enabledCalled && !c.destroyed && c.go.activeInHierarchy) { b.enabledCalled = true; Msg.Send(b, "OnEnable"); }
+			// As Unity does, every MonoBehaviour hears OnApplicationPause(false) while it initializes.
+			if (first && c is MonoBehaviour && !c.destroyed) Msg.Send(c, "OnApplicationPause", false);
 		}
 
 		internal static void DestroyNow(Object o)

@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BRIBEVEL.Modules;
+using Mediation = BRIBEVEL.Modules.Ads;
+using StandIns;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Ads mediation on the ad network stand-ins: registration at load, the waterfalls from remote config,
+	/// caps and intervals, and the video bonus panel.
+	/// </summary>
+	public class AdsTests : GameTest
+	{
+		/// <summary>The ads section of the remote config, as the server sends it: waterfalls, caps and interval.</summary>
+		const string RemoteAds = @"{""BRIBEVELAds"": {""interstitialsMinIntervalSec"": 30, ""videosMaxImpressionsPerSession"": 1,
+			""networks"": {""videos"": [{""vungle"": ""VIDEO1""}, {""adcolony"": ""ZONE1""}], ""interstitials"": [{""applovin"": ""INTER1""}]}}}";
+
+		/// <summary>What the start does: the [RuntimeInitializeOnLoadMethod]s, before then after the scene loads, then a frame.</summary>
+		static void Launch()
+		{
+			var methods = typeof(Mediation).Assembly.GetTypes()
+				.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null).ToList();
+			foreach (var when in new[] { RuntimeInitializeLoadType.BeforeSceneLoad, RuntimeInitializeLoadType.AfterSceneLoad })
+				foreach (var m in methods.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType == when))
+					m.Invoke(null, null);
+			Runner.Frame();
+		}
+
+		/// <summary>Launches, receives the remote config, and comes to the foreground, which caches ads.</summary>
+		static void LaunchWithRemoteConfig()
+		{
+			Launch();
+			RemoteConfig.UpdateLocalConfig(RemoteAds);
+			Runner.Broadcast("OnApplicationPause", false);
+			Runner.Frames(3);
+		}
+
+		static bool Show(Mediation.Ad ad)
+		{
+			bool? result = null;
+			Mediation.Show(ad, "Test", r => result = r);
+			Assert.True(Runner.RunUntil(() => result != null, 5));
+			return result.Value;
+		}
+
+		[Fact]
+		public void NetworksRegisterAtLoad()
+		{
+			Launch();
+			Assert.Equal(new[] { "adcolony", "adspot", "applovin", "vungle" }, Mediation.RegisteredProviders.Select(p => p.Id).OrderBy(id => id));
+		}
+
+		[Fact]
+		public void RegistrationIsRefusedWhenTheConfigDisablesAds()
+		{
+			PlayerPrefs.SetString("RemoteConfig.CacheData", @"{""BRIBEVELAds"": {""enable"": false}}");
+			Launch();
+			Assert.Empty(Mediation.RegisteredProviders);
+			Assert.False(Show(Mediation.Ad.Video));
+			Assert.False(Mediation.DisplayingAd);
+		}
+
+		[Fact]
+		public void VideoCompletesWithTrueAndCountsTowardsTheCap()
+		{
+			LaunchWithRemoteConfig();
+			Assert.True(Show(Mediation.Ad.Video));
+			Assert.False(Mediation.DisplayingAd);
+			Runner.Frames(3);
+			Assert.False(Show(Mediation.Ad.Video));
+			// A new session resets the count; the video cached after the first one is there.
+			Runner.Broadcast("OnApplicationPause", true);
+			Runner.Broadcast("OnApplicationPause", false);
+			Assert.True(Show(Mediation.Ad.Video));
+		}
+
+		[Fact]
+		public void WaterfallFallsThroughToTheNextNetworkAfterNoFill()
+		{
+			AdNetworks.NoFill.Add("Vungle");
+			LaunchWithRemoteConfig();
+			Runner.RunSeconds(Mediation.Config.videosCacheTimeout + 1);
+			Assert.True(Show(Mediation.Ad.Video));
+		}
+
+		[Fact]
+		public void InterstitialIsRefusedInsideItsInterval()
+		{
+			LaunchWithRemoteConfig();
+			Runner.RunSeconds(30);
+			Assert.True(Show(Mediation.Ad.Interstitial));
+			Runner.Frames(3);
+			Assert.False(Show(Mediation.Ad.Interstitial));
+			Runner.RunSeconds(30);
+			Assert.True(Show(Mediation.Ad.Interstitial));
+		}
+
+		[Fact]
+		public void VideoPanelGrantsTheBonusAfterTheVideo()
+		{
+			BRIBEVEL.AutoLoadSingleton<App>.Create();
+			var panel = new GameObject("VideoPlayer");
+			panel.SetActive(false);
+			var player = panel.AddComponent<VideoPlayer>();
+			var button = new GameObject("Play");
+			button.AddComponent<UIButton>();
+			button.AddComponent<UISprite>();
+			button.transform.parent = panel.transform;
+			var fields = new Dictionary<string, object>
+			{
+				["_playButton"] = button, ["_percentageLabel"] = panel.AddComponent<UILabel>(), ["_checkMark"] = panel.AddComponent<UISprite>(),
+				["_whiteBoxTween"] = panel.AddComponent<TweenAlpha>(),
+			};
+			foreach (var f in fields) typeof(VideoPlayer).GetField(f.Key, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(player, f.Value);
+			panel.SetActive(true);
+			Assert.Equal("+50%", ((UILabel)fields["_percentageLabel"]).text);
+			Assert.False(App.User.VideoRewardAvailable);
+
+			player.Play();
+			Runner.Frame();
+			Assert.True(App.User.VideoRewardAvailable);
+			Assert.Equal(1f, ((UISprite)fields["_checkMark"]).alpha);
+		}
+	}
+}
