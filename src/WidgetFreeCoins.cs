@@ -43,7 +43,6 @@ public class WidgetFreeCoins : MonoBehaviour
     {
         if (CrossRewards.IsAvailable())
         {
-            StartCoroutine(DoPopupShowRewardsDelayed());
         }
     }
 

@@ -85,9 +85,15 @@ namespace Framework
             ChangingScene = false;
         }
 
+        private int _fadeCount;
+
+        /// <summary>
+        /// A newer fade takes over: the older one stops where it is.
+        /// </summary>
         private IEnumerator Fade(float target)
         {
-            while (FadeAlpha != target)
+            int fade = ++_fadeCount;
+            while (FadeAlpha != target && fade == _fadeCount)
             {
                 FadeAlpha = _fadeDuration > 0f ? Mathf.MoveTowards(FadeAlpha, target, Time.unscaledDeltaTime / _fadeDuration) : target;
                 yield return null;

@@ -117,6 +117,8 @@ namespace UnityEngine
 		{
 			return t.IsClass && !t.IsAbstract && t.IsSerializable && t.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t);
 		}
+		// Unity's serializer keeps a collection only of elements it can serialize.
+		static bool Element(Type e) { return e.IsValueType || e == typeof(string) || typeof(Object).IsAssignableFrom(e) || UserClass(e); }
 		static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 		internal static IEnumerable<FieldInfo> Fields(Type t)
 		{
@@ -132,8 +134,8 @@ namespace UnityEngine
 			{
 				if (!Serialized(f) || f.GetValue(o) != null) continue;
 				var t = f.FieldType;
-				if (t.IsArray && t.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
-				else if (IsList(t)) f.SetValue(o, Activator.CreateInstance(t));
+				if (t.IsArray && t.GetArrayRank() == 1) { if (Element(t.GetElementType())) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0)); }
+				else if (IsList(t)) { if (Element(t.GetGenericArguments()[0])) f.SetValue(o, Activator.CreateInstance(t)); }
 				else if (UserClass(t) && !t.IsGenericType) { var v = New(t); Defaults(v, depth + 1); f.SetValue(o, v); }
 			}
 		}

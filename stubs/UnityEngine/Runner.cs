@@ -161,8 +161,12 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var go in Objects.ToArray()) if (go.transform._parent == null) DestroyNow(go);
-			foreach (var so in Scriptables.ToArray()) DestroyNow(so);
+			// Objects made by OnDestroy/OnDisable handlers (an auto-loaded singleton, say) go too.
+			for (int pass = 0; pass < 5 && (Objects.Count > 0 || Scriptables.Count > 0); pass++)
+			{
+				foreach (var go in Objects.ToArray()) if (go.transform._parent == null) DestroyNow(go);
+				foreach (var so in Scriptables.ToArray()) DestroyNow(so);
+			}
 			Resources.Clear();
 			Objects.Clear(); Behaviours.Clear(); Scriptables.Clear(); PendingDestroy.Clear();
 			Coroutines.Clear(); Invokes.Clear(); timers.Clear(); later.Clear();

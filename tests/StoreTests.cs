@@ -1,0 +1,105 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Tests.MissionSelectTests;
+
+namespace Tests
+{
+	/// <summary>
+	/// The App prefab's Store, with the store items and airplanes of src/Resources and the billing
+	/// stand-in's product list; purchases are answered unpaid unless a test pays.
+	/// </summary>
+	public class StoreTests : GameTest
+	{
+		const string JetSku = "com.bribevel.flight.jetplane";
+
+		static StoreItem Item(string plane)
+		{
+			return App.Store.GetItems<AirplaneStoreItem>().Single(i => i.Item.name == plane);
+		}
+
+		static AirplaneData Plane(string name)
+		{
+			return Resources.Load<AirplaneData>("Data/Airplanes/" + name);
+		}
+
+		static Store.BuyResult? Buy(StoreItem item, float maxSeconds = 2)
+		{
+			Store.BuyResult? result = null;
+			App.Store.Buy(item, r => result = r);
+			Runner.RunUntil(() => result != null, maxSeconds);
+			return result;
+		}
+
+		[Fact]
+		public void ACoinPurchaseTakesTheCostAndAddsThePlaneAndTooFewCoinsChangeNothing()
+		{
+			BootApp();
+			Runner.Frame();
+			var sea = Item("SeaPlane");
+			App.User.SoftCurrency = sea.SoftCurrencyCost - 1;
+			Assert.Equal(Store.BuyResult.FailedNotEnoughCurrency, Buy(sea));
+			Assert.Equal(sea.SoftCurrencyCost - 1, App.User.SoftCurrency);
+			Assert.False(App.User.Inventory.Contains(Plane("SeaPlane")));
+
+			App.User.SoftCurrency = sea.SoftCurrencyCost + 100;
+			Assert.Equal(Store.BuyResult.Succeeded, Buy(sea));
+			Assert.Equal(100, App.User.SoftCurrency);
+			Assert.True(App.User.Inventory.Contains(Plane("SeaPlane")));
+
+			Restart();
+			BootApp();
+			Assert.True(App.User.Inventory.Contains(Plane("SeaPlane")));
+			Assert.Equal(100, App.User.SoftCurrency);
+		}
+
+		[Fact]
+		public void AnUnpaidInAppPurchaseFailsAndAPaidOneAppliesThePlane()
+		{
+			BootApp();
+			Runner.Frame();
+			var jet = Item("JetPlane");
+			// Answered by the store within a second, not by the 15 s timeout.
+			Assert.Equal(Store.BuyResult.FailedIap, Buy(jet, 1));
+			Assert.False(App.User.Inventory.Contains(Plane("JetPlane")));
+
+			StandIns.AppStore.SetPaid(JetSku);
+			Assert.Equal(Store.BuyResult.Succeeded, Buy(jet, 1));
+			Assert.True(App.User.Inventory.Contains(Plane("JetPlane")));
+			Assert.Same(Plane("JetPlane"), App.User.SelectedAirplane);
+		}
+
+		[Fact]
+		public void PricesReachTheBuyButtonOnceTheProductListArrives()
+		{
+			// App made, before its first frame: the store asks for its product list once it runs.
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+			Runner.Frame();
+			BRIBEVEL.AutoLoadSingleton<App>.Create();
+			var button = Fill(Make<BuyButton>(null));
+			button.gameObject.SetActive(true);
+			var jet = Item("JetPlane");
+			button.Setup(jet);
+			Assert.Equal(Localization.Get("PopupButtonGetIt"), Get<UILabel>(button, "_priceIap").text);
+
+			bool received = false;
+			App.Store.ProductListReceived += () => { received = true; button.Setup(jet); };
+			Assert.True(Runner.RunUntil(() => received, 2));
+			Assert.Equal("$2.99", Get<UILabel>(button, "_priceIap").text);
+		}
+
+		[Fact]
+		public void ARestoreEndsWithTheStoresAnswer()
+		{
+			BootApp();
+			Runner.Frame();
+			bool? success = null;
+			int restored = -1;
+			App.Store.GetComponent<IapWrapper>().RestorePurchases((ok, count) => { success = ok; restored = count; });
+			Assert.True(Runner.RunUntil(() => success != null, 16));
+			Assert.True(success);
+			Assert.Equal(0, restored);
+			Assert.False(App.User.Inventory.Contains(Plane("JetPlane")));
+		}
+	}
+}
