@@ -317,7 +317,8 @@ public class LevelController : MonoBehaviour
 
     private void SpotLanded(MissionSpot spot)
     {
-        if (_freeFlightController.IsObjectiveActive())
+        // An open menu (the objectives restored after a hangar trip, say) is kept.
+        if (_freeFlightController.IsObjectiveActive() || _freeFlightScreen.IsActive())
             return;
         _freeFlightScreen.SetUpList(spot.GetObjectives());
         _freeFlightScreen.ShowWindow();

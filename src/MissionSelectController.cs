@@ -552,7 +552,7 @@ public class MissionSelectController : UIScreen {
         else
         {
             if (GetComponentInParent<ScreenController>().GetScreen<OneTimeOfferScreen>().FindOffer())
-                ;
+                GetComponentInParent<ScreenController>().ShowScreen<OneTimeOfferScreen>();
             lotteryScreen.EventLotteryClosed -= ShowOntTimeOfferScreen;
         }
     }

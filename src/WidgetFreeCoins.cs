@@ -43,6 +43,7 @@ public class WidgetFreeCoins : MonoBehaviour
     {
         if (CrossRewards.IsAvailable())
         {
+            StartCoroutine(DoPopupShowRewardsDelayed());
         }
     }
 

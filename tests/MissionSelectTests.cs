@@ -29,29 +29,6 @@ namespace Tests
 			Assert.Equal("RegionSelect", SceneManager.GetActiveScene().name);
 		}
 
-		/// <summary>
-		/// Destroys the scene's objects before the App, as leaving the scene does: screens that read
-		/// App.User when destroyed would otherwise make a new App.
-		/// </summary>
-		internal static void LeaveScene()
-		{
-			foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
-				if (go && go.transform.parent == null && !go.GetComponent<App>())
-					UnityEngine.Object.DestroyImmediate(go);
-		}
-
-		protected new void Restart()
-		{
-			LeaveScene();
-			base.Restart();
-		}
-
-		public override void Dispose()
-		{
-			LeaveScene();
-			base.Dispose();
-		}
-
 		/// <summary>A new inactive object (holding T) under parent: its fields are set before it wakes.</summary>
 		internal static T Make<T>(Transform parent, string name = null) where T : Component
 		{
@@ -154,7 +131,10 @@ namespace Tests
 				if (screen is LotteryScreen)
 					Lottery((LotteryScreen)screen);
 				if (screen is RouletteScreen)
+				{
 					Set(screen, "_rouletteDiscountStore", ui.GetComponentInChildren<DiscountStoreScreen>(true));
+					Set(screen, "_roulettet", Enumerable.Range(0, 4).Select(i => Make<UITexture>(screen.transform, "Slot" + i)).ToArray());
+				}
 				Fill(screen);
 				screen.gameObject.SetActive(active);
 			}
@@ -180,7 +160,7 @@ namespace Tests
 		}
 
 		/// <summary>The lottery's reel cell and result cell prefabs, its spin button and sound.</summary>
-		internal static void Lottery(LotteryScreen lottery)
+		static void Lottery(LotteryScreen lottery)
 		{
 			lottery.gameObject.AddComponent<AudioSource>();
 			foreach (var name in new[] { "_baseCell", "_baseResultCell" })
