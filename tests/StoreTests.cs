@@ -70,6 +70,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ThePaidStarterPackExpandsIntoItsPlanesWithinTheirCap()
+		{
+			BootApp();
+			Runner.Frame();
+			var pack = App.Store.GetItems<PackageStoreItem>().Single();
+			App.User.Inventory.Add(Plane("SeaPlane"));
+			StandIns.AppStore.SetPaid("com.bribevel.flight.starterpack");
+			Assert.Equal(Store.BuyResult.Succeeded, Buy(pack, 1));
+			Assert.Equal(1, App.User.Inventory[Plane("SeaPlane")].Amount);
+			Assert.Equal(1, App.User.Inventory[Plane("JetPlane")].Amount);
+			Assert.Same(Plane("JetPlane"), App.User.SelectedAirplane);
+		}
+
+		[Fact]
 		public void PricesReachTheBuyButtonOnceTheProductListArrives()
 		{
 			// App made, before its first frame: the store asks for its product list once it runs.
