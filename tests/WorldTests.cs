@@ -47,7 +47,22 @@ namespace Tests
 		public void AiPlaneStartedAtNodeTwoOfALoopedTrackStartsThereAndComesRoundToIt()
 		{
 			var points = Enumerable.Range(0, 7).Select(i => new Vector3(100f * Mathf.Cos(i * Mathf.PI / 3f), 200f, 100f * Mathf.Sin(i * Mathf.PI / 3f))).ToArray();
-			var ai = AiPlane(BuildTrack(points), true, 2);
+			// Spawned as a mission scene does once its planes are downloaded: the land plane's AI prefab.
+			AppTests.Launch();
+			var landPlane = Resources.Load<AirplaneData>("Data/Airplanes/LandPlane");
+			landPlane.Request();
+			Assert.True(Runner.RunUntil(() => landPlane.IsReady, 2f));
+			var spawner = new GameObject("Spawner");
+			spawner.SetActive(false);
+			var spawn = spawner.AddComponent<AirplanePrefabSpawner>();
+			Set(spawn, "_track", BuildTrack(points));
+			Set(spawn, "_loop", true);
+			Set(spawn, "_initialNode", 2);
+			Set(spawn, "_airplaneData", landPlane);
+			spawner.SetActive(true);
+			Runner.Frame();
+			var ai = spawner.GetComponentInParent<FollowTrackAI>();
+			Assert.NotNull(ai);
 			Assert.True(Vector3.Distance(ai.transform.position, points[2]) < 0.01f);
 
 			Assert.True(Runner.RunUntil(() => Vector3.Distance(ai.transform.position, points[2]) > 150f, 60f));
