@@ -133,6 +133,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AppDateTime_WithNoNtp_ValidatesAgainstTheHttpClock()
+		{
+			var served = new DateTime(2032, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+			var certificates = X509CertificateLoader.LoadPkcs12CollectionFromFile(Path.Combine(AppContext.BaseDirectory, "Data", "server.p12"), "test");
+			HostMap.Trust(certificates.First(c => !c.HasPrivateKey));
+			using var clock = new ClockServer(_serverCert, served);
+			HostMap.Map("clock.example", "127.0.0.1:" + clock.Start());
+			PointNtpAt("ntp.invalid", 123);
+
+			Assert.True(Wait(() => AppDateTime.Validated));
+			Assert.InRange(AppDateTime.UtcNow, served, served.AddMinutes(1));
+		}
+
+		[Fact]
 		public void AppDateTime_WithNoServer_StaysUnvalidated()
 		{
 			HostMap.Map("clock.example", "127.0.0.1:1");

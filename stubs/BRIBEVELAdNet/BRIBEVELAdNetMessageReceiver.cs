@@ -1,7 +1,6 @@
 // Stand-in for the native bridge of the company's own ad network, BRIBEVELAdNet (not rebuilt): keeps per-placement
-// listeners; a placement loads one frame after its ready listener is added and again after each show (no load
-// while StandIns.AdNetworks.NoFill has "BRIBEVELAdNet"). Show(placement) asks the network to show: start, then
-// finish a frame later, or a ShowError when nothing is loaded.
+// listeners; a placement loads one frame after its ready listener is added (no load
+// while StandIns.AdNetworks.NoFill has "BRIBEVELAdNet").
 using System;
 using System.Collections.Generic;
 using StandIns;
@@ -12,9 +11,6 @@ public static class BRIBEVELAdNetMessageReceiver
     public enum BRIBEVELAdNetErrorCode { ShowError }
 
     public static event Action<BRIBEVELAdNetErrorCode, string> OnErrorEvent;
-
-    /// <summary>Finish state reported for a view watched to its end.</summary>
-    public const int FinishedState = 1;
 
     private static readonly Dictionary<string, List<Action<int>>> finishListeners = new Dictionary<string, List<Action<int>>>();
     private static readonly Dictionary<string, List<Action>> readyListeners = new Dictionary<string, List<Action>>();
@@ -33,25 +29,6 @@ public static class BRIBEVELAdNetMessageReceiver
     {
         Add(readyListeners, placement, listener);
         Load(placement);
-    }
-
-    public static void Show(string placement)
-    {
-        Runner.Post(() =>
-        {
-            if (!ready.Remove(placement))
-            {
-                OnErrorEvent?.Invoke(BRIBEVELAdNetErrorCode.ShowError, "no ad loaded for " + placement);
-                Load(placement);
-                return;
-            }
-            Raise("start", startListeners, placement, l => l());
-            Runner.Post(() =>
-            {
-                Raise("finish", finishListeners, placement, l => l(FinishedState));
-                Load(placement);
-            });
-        });
     }
 
     private static void Load(string placement)

@@ -15,8 +15,6 @@ public class Engine : AircraftAttachment
 	float _power;
 	bool _reverse;
 
-	public float Power { get { return _power; } }
-
 	/// <summary>A reversed engine pushes backwards (engine failure).</summary>
 	public void Reverse(bool reverse) { _reverse = reverse; }
 

@@ -17,11 +17,8 @@ public class EventDelegate
 
 	public EventDelegate() { }
 	public EventDelegate(Callback call) { Set(call); }
-	public EventDelegate(MonoBehaviour target, string methodName) { Set(target, methodName); }
 
-	public MonoBehaviour target { get { return mTarget; } }
 	public string methodName { get { return mCallback != null ? mCallback.Method.Name : mMethodName; } }
-	public bool isValid { get { return mCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
 
 	void Set(Callback call)
 	{
@@ -29,8 +26,6 @@ public class EventDelegate
 		mTarget = call != null ? call.Target as MonoBehaviour : null;
 		mMethodName = call != null ? call.Method.Name : null;
 	}
-
-	void Set(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; mCallback = null; }
 
 	bool Matches(Callback call)
 	{
@@ -68,19 +63,6 @@ public class EventDelegate
 			d.Execute();
 			if (d.oneShot) list.Remove(d);
 		}
-	}
-
-	public static bool IsValid(List<EventDelegate> list)
-	{
-		if (list != null) foreach (EventDelegate d in list) if (d != null && d.isValid) return true;
-		return false;
-	}
-
-	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return null;
-		list.Clear();
-		return Add(list, callback);
 	}
 
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback) { return Add(list, callback, false); }

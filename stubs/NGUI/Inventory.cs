@@ -10,7 +10,6 @@ public class InvBaseItem
 	public enum Slot { None, Weapon, Shield, Head, Body, Hands, Feet, Trinket }
 
 	public int id16;
-	public string name;
 	public Slot slot = Slot.None;
 	public int minItemLevel = 1;
 	public int maxItemLevel = 50;
@@ -29,7 +28,6 @@ public class InvGameItem
 	public InvGameItem(int id, InvBaseItem bi) { mBaseItemID = id; mBaseItem = bi; }
 
 	public InvBaseItem baseItem { get { return mBaseItem ?? (mBaseItem = InvDatabase.FindByID(mBaseItemID)); } }
-	public string name { get { return baseItem != null ? quality + " " + baseItem.name : null; } }
 }
 
 /// An item database; an item's full ID is (databaseID << 16) | id16.
@@ -61,8 +59,6 @@ public class InvDatabase : MonoBehaviour
 public class InvEquipment : MonoBehaviour
 {
 	[NonSerialized] InvGameItem[] mItems = new InvGameItem[Enum.GetValues(typeof(InvBaseItem.Slot)).Length - 1];
-
-	public InvGameItem[] equippedItems { get { return mItems; } }
 
 	/// Puts the item in its base item's slot and returns the item that was there; an item with no
 	/// slot is returned as it is.

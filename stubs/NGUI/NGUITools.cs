@@ -5,14 +5,6 @@ public static class NGUITools
 {
 	public static void SetActive(GameObject go, bool state) { if (go != null) go.SetActive(state); }
 
-	/// A new empty child of parent, on the parent's layer.
-	public static GameObject AddChild(GameObject parent)
-	{
-		GameObject go = new GameObject();
-		Attach(parent, go);
-		return go;
-	}
-
 	/// A copy of prefab under parent, at the parent's origin with no rotation and unit scale.
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
@@ -75,6 +67,5 @@ public static class NGUITools
 /// Time that ignores the time scale, following the frame loop.
 public static class RealTime
 {
-	public static float time { get { return Time.unscaledTime; } }
 	public static float deltaTime { get { return Time.unscaledDeltaTime; } }
 }

@@ -16,7 +16,6 @@ public abstract class UITweener : MonoBehaviour
 	public bool ignoreTimeScale = true;
 	public float delay;
 	public float duration = 1f;
-	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	[System.NonSerialized] float mFactor;
@@ -24,10 +23,7 @@ public abstract class UITweener : MonoBehaviour
 	[System.NonSerialized] bool mStarted;
 	[System.NonSerialized] float mDelayLeft;
 
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 	public float amountPerDelta { get { return mSign * (duration > 0f ? 1f / duration : 1000f); } }
-	/// 1 forward, -1 reverse.
-	public int direction { get { return mSign < 0f ? -1 : 1; } }
 
 	void Update()
 	{
@@ -58,9 +54,6 @@ public abstract class UITweener : MonoBehaviour
 		else Sample(mFactor, false);
 	}
 
-	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
-	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
-
 	public void Sample(float factor, bool isFinished)
 	{
 		float v = Mathf.Clamp01(factor);
@@ -90,8 +83,6 @@ public abstract class UITweener : MonoBehaviour
 		mFactor = mSign < 0f ? 1f : 0f;
 		Sample(mFactor, false);
 	}
-
-	public void Toggle() { Play(mFactor <= 0f); }
 
 	protected abstract void OnUpdate(float factor, bool isFinished);
 }

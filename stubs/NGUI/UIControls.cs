@@ -68,8 +68,6 @@ public class UIPopupList : MonoBehaviour
 		}
 	}
 
-	public void AddItem(string text) { items.Add(text); }
-	public void Clear() { items.Clear(); }
 }
 
 public class UIProgressBar : MonoBehaviour
@@ -163,11 +161,10 @@ public class UIEventListener : MonoBehaviour
 /// Nothing is rendered, so nothing is ever under the pointer; a test may set hoveredObject/lastHit.
 public class UICamera : MonoBehaviour
 {
-	public static UICamera current;
 	public static RaycastHit lastHit;
 	public static GameObject hoveredObject;
 
-	static UICamera() { Runner.Resetting += () => { current = null; lastHit = default(RaycastHit); hoveredObject = null; }; }
+	static UICamera() { Runner.Resetting += () => { lastHit = default(RaycastHit); hoveredObject = null; }; }
 
 	public static bool Raycast(Vector3 inPos) { return false; }
 }

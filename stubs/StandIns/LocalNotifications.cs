@@ -10,7 +10,6 @@ namespace StandIns
         public class Notification
         {
             public string Id;
-            public string Title;
             public string Message;
             public DateTime FireUtc;
         }
@@ -22,7 +21,7 @@ namespace StandIns
 
         public static void Schedule(string id, string title, string message, DateTime fireUtc)
         {
-            scheduled.Add(new Notification { Id = id, Title = title, Message = message, FireUtc = fireUtc });
+            scheduled.Add(new Notification { Id = id, Message = message, FireUtc = fireUtc });
             Debug.Log("[LocalNotifications] scheduled " + id + " at " + fireUtc.ToString("o") + ": " + title + " / " + message);
         }
 

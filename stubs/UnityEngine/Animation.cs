@@ -68,7 +68,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying { get { foreach (var s in states.Values) if (s.enabled) return true; return false; } }
-		public bool IsPlaying(string name) => this[name]?.enabled ?? false;
 
 		public bool Play() => clip != null && Play(clip.name);
 		// Stops the other states and runs this one from its current time.
@@ -82,7 +81,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void Stop() { foreach (var s in states.Values) { s.enabled = false; s.time = 0f; } }
 		public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
 	}
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
 	{
 		public UnityException() { }
 		public UnityException(string message) : base(message) { }
-		public UnityException(string message, Exception inner) : base(message, inner) { }
 	}
 
 	public static class Application
@@ -27,7 +26,6 @@ namespace UnityEngine
 		static string pdp;
 		/// Settable here (the start or a test points it at a folder).
 		public static string persistentDataPath { get { return pdp ??= Path.Combine(AppContext.BaseDirectory, "PersistentData"); } set { pdp = value; } }
-		public static string dataPath { get; set; } = AppContext.BaseDirectory;
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static string version { get; set; } = "1.0";
 		public static string identifier { get; set; } = "";
@@ -35,40 +33,24 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
-		public static void Quit() { Runner.Quit(); }
 	}
 
 	public static class SystemInfo
 	{
 		public static string operatingSystem { get; set; } = "Android OS";
-		public static string deviceModel { get; set; } = "Stand-in device";
-		public static string deviceUniqueIdentifier { get; set; } = "standin-device-id";
 	}
 
 	public static class Debug
 	{
 		static void W(string level, object m) { Console.WriteLine("[" + level + "] " + m); }
 		public static void Log(object message) { W("Log", message); }
-		public static void Log(object message, Object context) { W("Log", message); }
 		public static void LogWarning(object message) { W("Warning", message); }
-		public static void LogWarning(object message, Object context) { W("Warning", message); }
 		public static void LogError(object message) { W("Error", message); }
-		public static void LogError(object message, Object context) { W("Error", message); }
 		public static void LogException(Exception exception) { W("Exception", exception); }
-		public static void LogException(Exception exception, Object context) { W("Exception", exception); }
 		public static void LogFormat(string format, params object[] args) { W("Log", string.Format(format, args)); }
 		public static void LogWarningFormat(string format, params object[] args) { W("Warning", string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { W("Error", string.Format(format, args)); }
-		public static void Assert(bool condition) { if (!condition) W("Assert", "Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) W("Assert", message); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
 	}
 
 	/// Kept in PlayerPrefs.json under persistentDataPath, loaded lazily, written by Save (and at quit).
@@ -98,7 +80,6 @@ namespace UnityEngine
 		public static void SetString(string key, string value) { D[key] = value ?? ""; }
 		public static bool HasKey(string key) { return D.ContainsKey(key); }
 		public static void DeleteKey(string key) { D.Remove(key); }
-		public static void DeleteAll() { D.Clear(); }
 		public static void Save()
 		{
 			if (d == null) return;

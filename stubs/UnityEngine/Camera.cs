@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f, depth;
+		public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f;
 		public bool orthographic;
 		public Rect rect = new Rect(0, 0, 1, 1);
 		float _aspect = -1f;
@@ -28,7 +28,6 @@ namespace UnityEngine
 			get { if (_aspect > 0f) return _aspect; Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
 			set => _aspect = value;
 		}
-		public void ResetAspect() => _aspect = -1f;
 
 		// Viewport x, y in 0..1 over the camera rect; z is the distance along the camera's forward axis.
 		public Vector3 WorldToViewportPoint(Vector3 position)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider and BoxCollider2D
+// Stand-in for UnityEngine's Collider, BoxCollider, SphereCollider, CapsuleCollider and BoxCollider2D
 // (the engine is not rebuilt here): shapes reduced to their world axis-aligned bounds, which Physics uses for every
 // test; the 2D box only holds its size (no 2D physics runs).
 namespace UnityEngine
@@ -60,22 +60,6 @@ namespace UnityEngine
 			{
 				float r = radius, h = Mathf.Max(height * 0.5f, radius);
 				return Box(center, direction == 0 ? new Vector3(h, r, r) : direction == 2 ? new Vector3(r, r, h) : new Vector3(r, h, r));
-			}
-		}
-	}
-
-	public class MeshCollider : Collider
-	{
-		public Mesh sharedMesh;
-		public override Bounds bounds
-		{
-			get
-			{
-				Vector3[] v = sharedMesh != null ? sharedMesh.vertices : null;
-				if (v == null || v.Length == 0) return base.bounds;
-				Vector3 min = v[0], max = v[0];
-				foreach (var p in v) { min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
-				return Box((min + max) * 0.5f, (max - min) * 0.5f);
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's Component, Behaviour, MonoBehaviour and ScriptableObject (the engine is not rebuilt here).
 using System;
 using System.Collections;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -16,18 +15,15 @@ namespace UnityEngine
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return go.GetComponentsInChildren(type, includeInactive); }
 		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return go.GetComponentsInParent<T>(includeInactive); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
 		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(methodName, parameter, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessageUpwards(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -45,13 +41,10 @@ namespace UnityEngine
 				else if (!value && enabledCalled) { enabledCalled = false; Msg.Send(this, "OnDisable"); }
 			}
 		}
-		public bool isActiveAndEnabled { get { return en && go != null && go.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; } = true;
-		public static void print(object message) { Debug.Log(message); }
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -69,7 +62,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { owner = this, routine = routine, method = name };
+			var c = new Coroutine { owner = this, routine = routine };
 			c.stack.Push(routine);
 			Runner.Coroutines.Add(c);
 			c.Step();
@@ -77,7 +70,6 @@ namespace UnityEngine
 		}
 		public void StopCoroutine(IEnumerator routine) { foreach (var c in Runner.Coroutines) if (c.owner == (object)this && c.routine == routine) c.done = true; }
 		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == (object)this) routine.done = true; }
-		public void StopCoroutine(string methodName) { foreach (var c in Runner.Coroutines) if (c.owner == (object)this && c.method == methodName) c.done = true; }
 		public void StopAllCoroutines() { foreach (var c in Runner.Coroutines) if (c.owner == (object)this) c.done = true; }
 
 		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
@@ -87,8 +79,6 @@ namespace UnityEngine
 		}
 		public void CancelInvoke() { Runner.Invokes.RemoveAll(i => i.mb == (object)this); }
 		public void CancelInvoke(string methodName) { Runner.Invokes.RemoveAll(i => i.mb == (object)this && i.name == methodName); }
-		public bool IsInvoking() { return Runner.Invokes.Any(i => i.mb == (object)this); }
-		public bool IsInvoking(string methodName) { return Runner.Invokes.Any(i => i.mb == (object)this && i.name == methodName); }
 	}
 
 	public class ScriptableObject : Object

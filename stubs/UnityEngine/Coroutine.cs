@@ -7,31 +7,20 @@ namespace UnityEngine
 {
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal readonly float s; public WaitForSeconds(float seconds) { s = seconds; } }
-	public sealed class WaitForSecondsRealtime : YieldInstruction { public float waitTime { get; set; } public WaitForSecondsRealtime(float time) { waitTime = time; } }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public class AsyncOperation : YieldInstruction
 	{
-		bool allow = true;
-		Action<AsyncOperation> done;
 		internal Action onFinish;
 		public bool isDone { get; internal set; }
 		public float progress { get; private set; }
-		public int priority { get; set; }
-		public bool allowSceneActivation
-		{
-			get { return allow; }
-			set { allow = value; if (value && progress >= 0.9f && !isDone) Runner.Later(Finish); }
-		}
-		public event Action<AsyncOperation> completed { add { if (isDone) value(this); else done += value; } remove { done -= value; } }
-		internal void Ready() { progress = 0.9f; if (allow) Finish(); }
+		internal void Ready() { progress = 0.9f; Finish(); }
 		internal void Finish()
 		{
 			if (isDone) return;
 			onFinish?.Invoke();
 			progress = 1f; isDone = true;
-			done?.Invoke(this);
 		}
 	}
 
@@ -45,7 +34,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string method;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
 		internal object wait;
@@ -66,7 +54,6 @@ namespace UnityEngine
 				if (y is IEnumerator ie) { stack.Push(ie); continue; }
 				wait = y; frame = Time.frameCount; step = Runner.FixedSteps;
 				if (y is WaitForSeconds ws) until = Time.timeD + ws.s;
-				else if (y is WaitForSecondsRealtime wr) until = Time.realD + wr.waitTime;
 				return;
 			}
 			done = true;
@@ -85,7 +72,6 @@ namespace UnityEngine
 			switch (wait)
 			{
 				case WaitForSeconds _: return Time.timeD >= until - 1e-9;
-				case WaitForSecondsRealtime _: return Time.realD >= until - 1e-9;
 				case Coroutine c: return c.done;
 				case AsyncOperation op: return op.isDone;
 				default: return true;

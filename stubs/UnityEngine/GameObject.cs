@@ -23,7 +23,6 @@ namespace UnityEngine
 		public bool activeSelf { get { return activeSelf0; } }
 		internal bool ActiveTree { get { return activeSelf0 && (transform._parent == null || transform._parent.go.ActiveTree); } }
 		public bool activeInHierarchy { get { return live && !destroyed && ActiveTree; } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -37,8 +36,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (rt != null && rt != typeof(Transform) && GetComponent(rt) == null) AddComponent(rt);
+				if (rc.m_Type0 != null && rc.m_Type0 != typeof(Transform) && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			var c = (Component)Ser.New(type);
 			c.go = this;
 			comps.Add(c);
@@ -54,10 +52,8 @@ namespace UnityEngine
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) { foreach (var c in comps) if (type.IsInstanceOfType(c)) return c; return null; }
 		public T[] GetComponents<T>() { return comps.OfType<T>().ToArray(); }
-		public Component[] GetComponents(Type type) { return comps.Where(type.IsInstanceOfType).ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).Cast<T>().FirstOrDefault(); }
-		public Component GetComponentInChildren(Type type) { return (Component)InChildren(type, false).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return InChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return InChildren(type, includeInactive).Cast<Component>().ToArray(); }
@@ -66,12 +62,6 @@ namespace UnityEngine
 		{
 			for (var t = transform; t != null; t = t._parent) { var c = t.go.GetComponent(type); if (c != null) return c; }
 			return null;
-		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			var l = new List<T>();
-			for (var t = transform; t != null; t = t._parent) if (includeInactive || t.go.ActiveTree) l.AddRange(t.go.GetComponents<T>());
-			return l.ToArray();
 		}
 		IEnumerable<object> InChildren(Type type, bool inactive)
 		{
@@ -82,9 +72,7 @@ namespace UnityEngine
 					foreach (var c in k.go.InChildren(type, inactive)) yield return c;
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool any = false;
@@ -95,27 +83,6 @@ namespace UnityEngine
 		{
 			foreach (var mb in InChildren(typeof(MonoBehaviour), false).Cast<MonoBehaviour>().ToArray()) if (!mb.destroyed) Msg.Send(mb, methodName, parameter);
 		}
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			for (var t = transform; t != null; t = t._parent) t.go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
 
-		public static GameObject Find(string name)
-		{
-			foreach (var go in Runner.Objects.ToArray())
-			{
-				if (!go.activeInHierarchy) continue;
-				if (go._name == name) return go;
-				if (name.Contains("/") && go.transform._parent == null)
-				{
-					var p = name.TrimStart('/'); int i = p.IndexOf('/');
-					if (i > 0 && p.Substring(0, i) == go._name) { var t = go.transform.Find(p.Substring(i + 1)); if (t != null && t.go.activeInHierarchy) return t.go; }
-				}
-			}
-			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Runner.Objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
 	}
 }

@@ -9,21 +9,6 @@ namespace UnityEngine
 	{
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-
-		public static Rect zero => new Rect(0, 0, 0, 0);
-		public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
-		public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-		public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-		public Vector2 min => new Vector2(xMin, yMin);
-		public Vector2 max => new Vector2(xMax, yMax);
-		public float xMin { get => Math.Min(x, x + width); set { float m = xMax; x = value; width = m - value; } }
-		public float yMin { get => Math.Min(y, y + height); set { float m = yMax; y = value; height = m - value; } }
-		public float xMax { get => Math.Max(x, x + width); set => width = value - x; }
-		public float yMax { get => Math.Max(y, y + height); set => height = value - y; }
-		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-		public bool Contains(Vector3 p) => Contains((Vector2)p);
-		public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
 
 		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
 		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
@@ -47,37 +32,12 @@ namespace UnityEngine
 		public void SetMinMax(Vector3 mn, Vector3 mx) { m_Extents = (mx - mn) * 0.5f; m_Center = mn + m_Extents; }
 		public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
 		public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
-		public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
-		public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
 		public bool Contains(Vector3 p)
 		{
 			Vector3 a = min, b = max;
 			return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
 		}
-		public bool Intersects(Bounds o)
-		{
-			Vector3 a = min, b = max, c = o.min, d = o.max;
-			return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
-		}
-		public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
-		public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
 		// Slab test; distance is 0 when the origin is inside.
-		public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			float tMin = 0f, tMax = float.PositiveInfinity;
-			Vector3 o = ray.origin, d = ray.direction, a = min, b = max;
-			for (int i = 0; i < 3; i++)
-			{
-				if (Math.Abs(d[i]) < 1e-12f) { if (o[i] < a[i] || o[i] > b[i]) { distance = 0f; return false; } continue; }
-				float t1 = (a[i] - o[i]) / d[i], t2 = (b[i] - o[i]) / d[i];
-				if (t1 > t2) (t1, t2) = (t2, t1);
-				tMin = Math.Max(tMin, t1); tMax = Math.Min(tMax, t2);
-				if (tMin > tMax) { distance = 0f; return false; }
-			}
-			distance = tMin;
-			return true;
-		}
 
 		public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
 		public static bool operator !=(Bounds a, Bounds b) => !(a == b);
@@ -93,7 +53,6 @@ namespace UnityEngine
 		public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 		public Vector3 origin { get => m_Origin; set => m_Origin = value; }
 		public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-		public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 		public override string ToString() => $"Origin: {m_Origin}, Dir: {m_Direction}";
 	}
 }

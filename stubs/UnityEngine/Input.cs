@@ -33,9 +33,6 @@ namespace UnityEngine
 
 		// Setters for the start and tests.
 		public static void SetAxis(string axisName, float value) { _axes[axisName] = Mathf.Clamp(value, -1f, 1f); }
-		public static void SetKey(KeyCode key, bool down) { if (down) _keys.Add(key); else _keys.Remove(key); }
-		public static void SetMouseButton(int button, bool down) { _mouse[button] = down; }
-		public static void SetTouches(params Touch[] t) { _touches = t ?? new Touch[0]; }
 
 		/// <summary>End of frame: what is held now is what was held last frame.</summary>
 		public static void NextFrame() { _prevKeys.Clear(); _prevKeys.UnionWith(_keys); }

@@ -22,7 +22,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying => _playing && (loop || Now - _start < duration);
-		public bool isStopped => !_playing && !IsAlive(false);
 
 		// When particles were last being emitted (now while still emitting).
 		float EmitEnd
@@ -53,13 +52,11 @@ namespace UnityEngine
 			if (_playing) { _stopAt = EmitEnd; _playing = false; }
 			if (withChildren) foreach (var p in Children()) p.Stop(false);
 		}
-		public void Clear() => Clear(true);
 		public void Clear(bool withChildren)
 		{
 			_clearedAt = Now;
 			if (withChildren) foreach (var p in Children()) p.Clear(false);
 		}
-		public bool IsAlive() => IsAlive(true);
 		public bool IsAlive(bool withChildren)
 		{
 			if (SelfAlive) return true;

@@ -31,7 +31,6 @@ namespace UnityEngine
 	{
 		static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "", "Terrain" };
 		[SerializeField] int m_Mask;
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
 		public static implicit operator int(LayerMask m) { return m.m_Mask; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { m_Mask = v }; }
 		public static int NameToLayer(string name) { int i = System.Array.IndexOf(Names, name); return string.IsNullOrEmpty(name) ? -1 : i; }

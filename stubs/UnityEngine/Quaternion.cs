@@ -13,9 +13,6 @@ namespace UnityEngine
 
 		public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
-		public void Set(float nx, float ny, float nz, float nw) { x = nx; y = ny; z = nz; w = nw; }
-		public Quaternion normalized => Normalize(this);
-		public void Normalize() => this = Normalize(this);
 		public static Quaternion Normalize(Quaternion q)
 		{
 			float m = (float)Math.Sqrt(Dot(q, q));
@@ -42,19 +39,10 @@ namespace UnityEngine
 			double h = angle * Mathf.Deg2Rad * 0.5, s = Math.Sin(h);
 			return new Quaternion((float)(a.x * s), (float)(a.y * s), (float)(a.z * s), (float)Math.Cos(h));
 		}
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			angle = 2f * (float)Math.Acos(Math.Min(1f, q.w)) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(Math.Max(0f, 1f - q.w * q.w));
-			axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
-		}
 
 		public static Quaternion Euler(float ex, float ey, float ez) =>
 			AngleAxis(ey, Vector3.up) * AngleAxis(ex, Vector3.right) * AngleAxis(ez, Vector3.forward);
 		public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-		public void SetEulerAngles(Vector3 e) => this = Euler(e);
 
 		// Rotation = Ry(yaw) * Rx(pitch) * Rz(roll): read pitch from the forward axis, yaw and roll from the others.
 		static Vector3 ToEuler(Quaternion q)
@@ -81,8 +69,6 @@ namespace UnityEngine
 			xr = xr.normalized;
 			return FromBasis(xr, Vector3.Cross(zf, xr), zf);
 		}
-		public void SetLookRotation(Vector3 view, Vector3 up) => this = LookRotation(view, up);
-		public void SetLookRotation(Vector3 view) => this = LookRotation(view);
 
 		// Quaternion from an orthonormal basis (the rotated right, up and forward axes as matrix columns).
 		static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2)
@@ -111,13 +97,6 @@ namespace UnityEngine
 			Vector3 c = Vector3.Cross(a, b);
 			return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
 		}
-		public void SetFromToRotation(Vector3 from, Vector3 to) => this = FromToRotation(from, to);
-
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return d > 0.999999f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
-		}
 
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -134,11 +113,6 @@ namespace UnityEngine
 			if (d > 0.9995) return LerpUnclamped(a, b, t);
 			double th = Math.Acos(d), s = Math.Sin(th), wa = Math.Sin((1 - t) * th) / s, wb = Math.Sin(t * th) / s;
 			return new Quaternion((float)(a.x * wa + b.x * wb), (float)(a.y * wa + b.y * wb), (float)(a.z * wa + b.z * wb), (float)(a.w * wa + b.w * wb));
-		}
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float ang = Angle(from, to);
-			return ang == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / ang));
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(

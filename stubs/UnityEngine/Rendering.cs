@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's renderers, meshes, materials, shaders and textures (the engine is not rebuilt here):
 // they hold their values and draw nothing; a texture is a blank placeholder.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -51,7 +50,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh;
-		public Mesh mesh { get => sharedMesh ?? (sharedMesh = new Mesh()); set => sharedMesh = value; }
 	}
 
 	public class Mesh : Object
@@ -65,7 +63,6 @@ namespace UnityEngine
 
 		public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set { _vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
 		public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])value.Clone(); }
-		public int vertexCount => _vertices.Length;
 
 		public void Clear() { _vertices = new Vector3[0]; uv = new Vector2[0]; tangents = new Vector4[0]; normals = new Vector3[0]; _triangles = new int[0]; bounds = default; }
 
@@ -96,10 +93,8 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, float> globalFloats = new Dictionary<string, float>();
 		public static int globalMaximumLOD = int.MaxValue;
-		public int maximumLOD = -1;
 
 		public static void SetGlobalFloat(string name, float value) => globalFloats[name] = value;
-		public static float GetGlobalFloat(string name) => globalFloats.TryGetValue(name, out var v) ? v : 0f;
 	}
 
 	public class Material : Object
@@ -118,15 +113,11 @@ namespace UnityEngine
 		}
 
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-		public Texture mainTexture { get => props.TryGetValue("_MainTex", out var t) ? t as Texture : null; set => props["_MainTex"] = value; }
 		public Vector2 mainTextureOffset { get => _offset; set => _offset = value; }
-		public Vector2 mainTextureScale { get => _scale; set => _scale = value; }
 
 		public bool HasProperty(string name) => props.ContainsKey(name);
 		public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : default;
 		public void SetColor(string name, Color value) => props[name] = value;
-		public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0f;
-		public void SetFloat(string name, float value) => props[name] = value;
 	}
 
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
@@ -177,12 +168,10 @@ namespace UnityEngine
 	{
 		static int level = 2;
 		public static int GetQualityLevel() => level;
-		public static void SetQualityLevel(int index) => level = index;
 	}
 
 	public static class RenderSettings
 	{
-		public static bool fog;
 		public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
 		public static float fogDensity = 0.01f, fogStartDistance = 0f, fogEndDistance = 300f;
 	}

@@ -35,7 +35,6 @@ namespace UnityEngine
 			return systemTypeInstance.IsInstanceOfType(o) ? o : null;
 		}
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
 			var r = new ResourceRequest { a = Load(path, type) };
@@ -43,7 +42,6 @@ namespace UnityEngine
 			return r;
 		}
 		public static void UnloadAsset(Object assetToUnload) { }
-		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); Runner.Later(op.Ready); return op; }
 		internal static void Clear()
 		{
 			foreach (var o in cache.Values) if (o != null) { if (o is GameObject g) Runner.DestroyNow(g); else o.destroyed = true; }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's Rigidbody (the engine is not rebuilt here): a rigid body moved by Physics.Simulate
 // each fixed step (gravity, drag, semi-implicit Euler for position and rotation about the centre of mass).
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -14,12 +14,9 @@ namespace UnityEngine
 		internal static bool inFixed;
 		static float dt;
 		public static float time { get { return (float)(inFixed ? fixedD : timeD); } }
-		public static float unscaledTime { get { return (float)unscaledD; } }
 		public static float realtimeSinceStartup { get { return (float)realD; } }
-		public static float fixedTime { get { return (float)fixedD; } }
 		public static float timeSinceLevelLoad { get { return (float)(timeD - levelD); } }
 		public static float deltaTime { get { return inFixed ? fixedDeltaTime : dt; } internal set { dt = value; } }
-		public static float smoothDeltaTime { get { return dt; } }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;

@@ -6,7 +6,6 @@ namespace UnityEngine
 
 	public struct WheelHit
 	{
-		public Vector3 point, normal;
 		public float force;
 		public Collider collider;
 	}
@@ -49,7 +48,7 @@ namespace UnityEngine
 			float lat = Mathf.Clamp(-vs * share, -fn, fn);
 			rb.AddForceAtPosition(h.normal * fn + fwd * roll + side * lat, p);
 			_grounded = true;
-			_hit = new WheelHit { point = p, normal = h.normal, force = fn, collider = h.collider };
+			_hit = new WheelHit { force = fn, collider = h.collider };
 		}
 	}
 }
