@@ -131,6 +131,11 @@ public class LevelController : MonoBehaviour
             _mapBounds.EventBackToBounds += () => _outOfBoundsTime = -1f;
         }
 
+        // The level's thermals, when it has any, are spread over the map.
+        var currents = FindObjectOfType<PushUpAirCurrents>();
+        if (currents != null)
+            currents.PlaceCurrentsRandom();
+
         if (FreeFlight)
             StartFreeFlight(spot, saved, radar);
         else
@@ -450,7 +455,8 @@ public class LevelController : MonoBehaviour
     /// </summary>
     private void PlayRadio(List<RadioMsg> messages, string description)
     {
-        StopCoroutine(_radio);
+        if (_radio != null)
+            StopCoroutine(_radio);
         _radio = StartCoroutine(Radio(messages, description));
     }
 

@@ -20,6 +20,12 @@ public class Store : MonoBehaviour
     [SerializeField]
     private List<StoreItem> _items;
 
+    /// <summary>
+    /// The overlay shown while the app store handles a purchase.
+    /// </summary>
+    [SerializeField]
+    private IapProcessing _processing;
+
     private IapWrapper _iap;
     private bool _restoring;
 
@@ -57,8 +63,10 @@ public class Store : MonoBehaviour
     {
         if (item.IapId != null)
         {
+            _processing.ShowProcessing();
             _iap.Buy(item.IapId, iapResult =>
             {
+                _processing.CloseMessage();
                 if (iapResult != IapWrapper.BuyResult.Succeeded)
                 {
                     result(BuyResult.FailedIap);

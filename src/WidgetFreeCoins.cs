@@ -43,6 +43,8 @@ public class WidgetFreeCoins : MonoBehaviour
     {
         if (CrossRewards.IsAvailable())
         {
+            // A resume sends both focus and unpause: the popup is set up once.
+            StopAllCoroutines();
             StartCoroutine(DoPopupShowRewardsDelayed());
         }
     }

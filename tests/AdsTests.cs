@@ -83,9 +83,12 @@ namespace Tests
 		public void WaterfallFallsThroughToTheNextNetworkAfterNoFill()
 		{
 			AdNetworks.NoFill.Add("Vungle");
+			string opened = null;
+			global::AdColony.Ads.OnOpened += ad => opened = ad.ZoneId;
 			LaunchWithRemoteConfig();
 			Runner.RunSeconds(Mediation.Config.videosCacheTimeout + 1);
 			Assert.True(Show(Mediation.Ad.Video));
+			Assert.Equal("ZONE1", opened);
 		}
 
 		[Fact]

@@ -71,10 +71,14 @@ namespace Tests
 			Assert.True(Framework.Music.Mute);
 			Assert.True(AudioListener.pause);
 			Restart();
+			// A new process starts unmuted.
+			Framework.Music.Mute = false;
+			AudioListener.pause = false;
 			Launch();
 			Assert.False(App.MusicEnabled);
 			Assert.False(App.AudioEnabled);
 			Assert.True(Framework.Music.Mute);
+			Assert.True(AudioListener.pause);
 		}
 
 		[Fact]

@@ -276,9 +276,11 @@ namespace Tests
 			_hud.ToggleLandingGear();
 			Runner.Frames(5);
 			Assert.False(_plane.LandingGearEnabled);
+			Assert.True(_plane.GetComponent<LandingGear>().Retracted);
 			_hud.ToggleLandingGear();
 			Runner.Frames(5);
 			Assert.True(_plane.LandingGearEnabled);
+			Assert.False(_plane.GetComponent<LandingGear>().Retracted);
 			Assert.Empty(Runner.Errors);
 		}
 

@@ -58,6 +58,12 @@ namespace Tests
 			Assert.Equal(0, inventory[sea].Amount);
 			Assert.False(inventory.Contains(sea));
 			Assert.Equal(2, changes);
+
+			// A pack expands into its items, each within its own cap.
+			var pack = Resources.Load<PackageData>("Data/Packs/StarterPack");
+			inventory.Add(pack, 2);
+			Assert.Equal(1, inventory[sea].Amount);
+			Assert.Equal(1, inventory[Plane("JetPlane")].Amount);
 		}
 
 		[Fact]

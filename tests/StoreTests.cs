@@ -60,13 +60,21 @@ namespace Tests
 			Runner.Frame();
 			var jet = Item("JetPlane");
 			// Answered by the store within a second, not by the 15 s timeout.
-			Assert.Equal(Store.BuyResult.FailedIap, Buy(jet, 1));
+			var overlay = App.Store.GetComponentInChildren<IapProcessing>(true).gameObject;
+			Store.BuyResult? unpaid = null;
+			App.Store.Buy(jet, r => unpaid = r);
+			Assert.True(overlay.activeSelf);
+			Runner.RunUntil(() => unpaid != null, 1);
+			Assert.Equal(Store.BuyResult.FailedIap, unpaid);
+			Assert.False(overlay.activeSelf);
 			Assert.False(App.User.Inventory.Contains(Plane("JetPlane")));
+			Assert.False(BRIBEVEL.Modules.Iap.IsPayingUser);
 
 			StandIns.AppStore.SetPaid(JetSku);
 			Assert.Equal(Store.BuyResult.Succeeded, Buy(jet, 1));
 			Assert.True(App.User.Inventory.Contains(Plane("JetPlane")));
 			Assert.Same(Plane("JetPlane"), App.User.SelectedAirplane);
+			Assert.True(BRIBEVEL.Modules.Iap.IsPayingUser);
 		}
 
 		[Fact]

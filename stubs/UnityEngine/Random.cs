@@ -7,6 +7,9 @@ namespace UnityEngine
 	{
 		static System.Random rng = new System.Random(0);
 
+		// Every run repeats: the sequence starts again with the engine.
+		static Random() { Runner.Resetting += () => rng = new System.Random(0); }
+
 		public static float value => (float)rng.NextDouble();
 		public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
 		public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min > max ? rng.Next(max + 1, min + 1) : min;

@@ -27,10 +27,9 @@ namespace BRIBEVEL.Modules {
         }
         
         /// <summary>
-        /// True only before Initialize, and only when the cached key exists; once initialized it is
-        /// always false.
+        /// Read from the cache that MarkAsPayingUser writes, before and after Initialize.
         /// </summary>
-        public static bool IsPayingUser => !Initialized && PlayerPrefs.HasKey(_keyIsPayingUser);
+        public static bool IsPayingUser => PlayerPrefs.HasKey(_keyIsPayingUser);
         public static bool CanMakePayments => notInitialized ? false : true;
 
         public static event Action<IapEvent> InitializedEvent;

@@ -61,7 +61,8 @@ namespace BRIBEVEL.Core.Ntp
                     }
                     else
                     {
-                        address = addressList[0];
+                        // The socket is IPv4, so an IPv6 address listed first is passed over.
+                        address = Array.Find(addressList, a => a.AddressFamily == AddressFamily.InterNetwork);
                     }
 
 					if (complete != null)
