@@ -523,6 +523,7 @@ public class App : AppBase<App>
 	private IEnumerator Start()
     {
         AnrManager.Initialize();
+        GameMonitor.GameInitialized();
 
         if (_appState == AppState.Main)
         {

@@ -150,6 +150,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ThePerformanceReportReachesTheLogOnceTheGameIsReady()
+		{
+			// Once per process, as the game runs once: cleared for this test's launch.
+			typeof(GameMonitor).GetField("_gameInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			Launch();
+			var log = LogOf(() => Runner.RunSeconds(121));
+			Assert.Contains("Event: performanceReport", log);
+			Assert.Contains("fps: ", log);
+		}
+
+		[Fact]
 		public void AFailedConfigDownloadReachesTheAnalyticsLog()
 		{
 			RemoteConfig.Initialize((url, path, login, password, callback, query) => callback(false, "offline"));
