@@ -9,13 +9,13 @@ namespace StandIns
         public static readonly HashSet<string> NoFill = new HashSet<string>();
 
         /// <summary>Each network stand-in forgets its state (and its listeners) when the engine stand-in resets; NoFill is emptied.</summary>
-        internal static void OnReset(System.Action reset)
+        public static void OnReset(System.Action reset)
         {
             UnityEngine.Runner.Resetting += reset;
         }
 
         static AdNetworks() { OnReset(() => { lock (NoFill) NoFill.Clear(); }); }
 
-        internal static bool Fills(string network) { lock (NoFill) return !NoFill.Contains(network); }
+        public static bool Fills(string network) { lock (NoFill) return !NoFill.Contains(network); }
     }
 }
