@@ -26,22 +26,6 @@ namespace Tests
 			Runner.Frame();
 		}
 
-		/// <summary>A screen under the UI root, its widgets filled in, the tweens (abstract, left by Fill) as TweenAlpha.</summary>
-		static T Screen<T>(Transform ui) where T : Component
-		{
-			var screen = Fill(Make<T>(ui));
-			foreach (var c in screen.GetComponentsInChildren<MonoBehaviour>(true))
-				for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (f.FieldType == typeof(UITweener) && f.GetValue(c) == null)
-						{
-							var child = new GameObject(f.Name);
-							child.transform.SetParent(c.transform, false);
-							f.SetValue(c, child.AddComponent<TweenAlpha>());
-						}
-			return screen;
-		}
-
 		/// <summary>A spot or an area, on the Ignore Raycast layer so the altitude ray passes through it.</summary>
 		static T Trigger<T>(Transform parent, string name, Vector3 position) where T : Component
 		{
@@ -117,10 +101,10 @@ namespace Tests
 			var ui = new GameObject("UI");
 			ui.SetActive(false);
 			ui.AddComponent<UIRoot>();
-			_hud = Screen<HudScreen>(ui.transform);
+			_hud = MissionsTests.Screen<HudScreen>(ui.transform);
 			Set(_hud, "_activatedButton", new Texture2D(1, 1) { name = "On" });
 			Set(_hud, "_deactivatedButton", new Texture2D(1, 1) { name = "Off" });
-			_menu = Screen<FreeFlightMissionScreen>(ui.transform);
+			_menu = MissionsTests.Screen<FreeFlightMissionScreen>(ui.transform);
 			var item = Fill(Make<FreeFlightMissionButton>(null, "MissionItem"));
 			item.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(400f, 100f);
 			Set(item, "_distanceRangesObjects", new GameObject[0]);
@@ -130,12 +114,12 @@ namespace Tests
 
 			var level = Make<LevelController>(null);
 			Set(level, "_hud", _hud);
-			Set(level, "_pauseScreen", Screen<PauseScreen>(ui.transform));
-			Set(level, "_failScreen", Screen<MissionFailScreen>(ui.transform));
-			Set(level, "_completeScreen", Screen<MissionCompleteScreen>(ui.transform));
+			Set(level, "_pauseScreen", MissionsTests.Screen<PauseScreen>(ui.transform));
+			Set(level, "_failScreen", MissionsTests.Screen<MissionFailScreen>(ui.transform));
+			Set(level, "_completeScreen", MissionsTests.Screen<MissionCompleteScreen>(ui.transform));
 			Set(level, "_freeFlightScreen", _menu);
-			Set(level, "_warningOutOfBounds", Screen<WarningOutOfBounds>(ui.transform));
-			Set(level, "_warningMaxAltitude", Screen<WarningMaxAltitude>(ui.transform));
+			Set(level, "_warningOutOfBounds", MissionsTests.Screen<WarningOutOfBounds>(ui.transform));
+			Set(level, "_warningMaxAltitude", MissionsTests.Screen<WarningMaxAltitude>(ui.transform));
 			ui.SetActive(true);
 			level.gameObject.SetActive(true);
 

@@ -75,7 +75,7 @@ namespace Tests
 		}
 
 		/// <summary>A screen under the UI root, its widgets filled in, the tweens (abstract, left by Fill) as TweenAlpha.</summary>
-		static T Screen<T>(Transform ui) where T : Component
+		internal static T Screen<T>(Transform ui) where T : Component
 		{
 			var screen = Fill(Make<T>(ui));
 			foreach (var c in screen.GetComponentsInChildren<MonoBehaviour>(true))
