@@ -92,6 +92,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void APayingUsersVideoIsRedirectedToCrossPromotion()
+		{
+			// The cache a paid purchase writes (Iap.MarkAsPayingUser).
+			PlayerPrefs.SetInt("BRIBEVEL.Iap.IsPayingUserCache", 1);
+			Launch();
+			RemoteConfig.UpdateLocalConfig(RemoteAds.Replace(@"""networks"": {", @"""videosShowForPayingUser"": true, ""crossPromoNetworks"": {""videos"": [{""adspot"": ""XPROMO1""}]}, ""networks"": {"));
+			Runner.Broadcast("OnApplicationPause", false);
+			Runner.Frames(3);
+			var log = new System.IO.StringWriter();
+			var console = System.Console.Out;
+			System.Console.SetOut(log);
+			try { Assert.True(Show(Mediation.Ad.Video)); }
+			finally { System.Console.SetOut(console); }
+			Assert.Contains("[BRIBEVELAdNet] finish XPROMO1", log.ToString());
+			Assert.DoesNotContain("[Vungle]", log.ToString());
+		}
+
+		[Fact]
 		public void InterstitialIsRefusedInsideItsInterval()
 		{
 			LaunchWithRemoteConfig();

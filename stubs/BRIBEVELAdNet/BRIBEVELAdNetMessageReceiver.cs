@@ -1,6 +1,7 @@
 // Stand-in for the native bridge of the company's own ad network, BRIBEVELAdNet (not rebuilt): keeps per-placement
-// listeners; a placement loads one frame after its ready listener is added (no load
-// while StandIns.AdNetworks.NoFill has "BRIBEVELAdNet").
+// listeners; a placement loads one frame after its ready listener is added and again after each show (no load
+// while StandIns.AdNetworks.NoFill has "BRIBEVELAdNet"). Show(placement) raises start, then finish a frame later,
+// or a ShowError when nothing is loaded.
 using System;
 using System.Collections.Generic;
 using StandIns;
@@ -29,6 +30,25 @@ public static class BRIBEVELAdNetMessageReceiver
     {
         Add(readyListeners, placement, listener);
         Load(placement);
+    }
+
+    public static void Show(string placement)
+    {
+        Runner.Post(() =>
+        {
+            if (!ready.Remove(placement))
+            {
+                OnErrorEvent?.Invoke(BRIBEVELAdNetErrorCode.ShowError, "no ad loaded for " + placement);
+                Load(placement);
+                return;
+            }
+            Raise("start", startListeners, placement, l => l());
+            Runner.Post(() =>
+            {
+                Raise("finish", finishListeners, placement, l => l(1));
+                Load(placement);
+            });
+        });
     }
 
     private static void Load(string placement)

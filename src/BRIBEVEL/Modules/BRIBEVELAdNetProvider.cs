@@ -92,9 +92,9 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 	{
 		var placement = attrProvider.Placement;
 		_lastAttrProvider = attrProvider;
-		// Show only records state; the native side is expected to raise the start and finish
-		// events for this placement.
+		// The native side raises the start and finish events for this placement.
 		videoAnalyticsLocations [placement] = analyticsLocation;
+		BRIBEVELAdNetMessageReceiver.Show (placement);
 	}
 
 	bool IVideo.HasVideoAvailable (AttributedProvider attrProvider)
@@ -114,6 +114,7 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 		var placement = attrProvider.Placement;
 		_lastAttrProvider = attrProvider;
 		interstitialAnalyticsLocations [placement] = analyticsLocation;
+		BRIBEVELAdNetMessageReceiver.Show (placement);
 	}
 
 	bool IInterstitial.HasInterstitialAvailable(AttributedProvider attrProvider)
