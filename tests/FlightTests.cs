@@ -24,16 +24,22 @@ namespace Tests
 			return go;
 		}
 
+		/// <summary>What a flight scene holds under the plane: the main camera, flat ground and the spawner with both controllers.</summary>
+		internal static AirplaneSpawner FlightScene(float groundSize, int groundLayer = 0)
+		{
+			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			Box("Ground", new Vector3(0f, -1f, 0f), new Vector3(groundSize, 2f, groundSize), groundLayer);
+			var spawnerObject = new GameObject("Spawner");
+			spawnerObject.AddComponent<KeyboardAirplaneController>();
+			spawnerObject.AddComponent<SimulationAirplaneController>();
+			return spawnerObject.AddComponent<AirplaneSpawner>();
+		}
+
 		void Spawn(string airplane, int groundLayer = 0, bool watchStates = true)
 		{
 			var data = Resources.Load<AirplaneData>("Data/Airplanes/" + airplane);
 			App.User.SelectedAirplane = data;
-			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			Box("Ground", new Vector3(0f, -1f, 0f), new Vector3(20000f, 2f, 20000f), groundLayer);
-			var spawnerObject = new GameObject("Spawner");
-			var spawner = spawnerObject.AddComponent<AirplaneSpawner>();
-			spawnerObject.AddComponent<KeyboardAirplaneController>();
-			spawnerObject.AddComponent<SimulationAirplaneController>();
+			var spawner = FlightScene(20000f, groundLayer);
 			var point = new GameObject("SpawnPoint").transform;
 			point.position = new Vector3(0f, 1.6f, 0f);
 			_plane = spawner.SpawnAirplane(data, point);

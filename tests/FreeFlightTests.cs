@@ -57,14 +57,7 @@ namespace Tests
 			App.User.SelectedAirplane = Resources.Load<AirplaneData>("Data/Airplanes/" + airplane);
 			App.User.Regions.Selected = App.User.Regions[0];
 
-			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			var ground = new GameObject("Ground");
-			ground.transform.position = new Vector3(0f, -1f, 0f);
-			ground.AddComponent<BoxCollider>().size = new Vector3(40000f, 2f, 40000f);
-			var spawner = new GameObject("Spawner");
-			spawner.AddComponent<AirplaneSpawner>();
-			spawner.AddComponent<KeyboardAirplaneController>();
-			spawner.AddComponent<SimulationAirplaneController>();
+			FlightTests.FlightScene(40000f);
 
 			// The spots sit under the object holding the three creators, which list the areas and the cargo.
 			var spots = new GameObject("Spots");

@@ -98,14 +98,7 @@ namespace Tests
 			_mission = (MissionData)App.User.Regions[0].Levels[0];
 			App.User.Regions.SelectedLevel = _mission;
 
-			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			var ground = new GameObject("Ground");
-			ground.transform.position = new Vector3(0f, -1f, 0f);
-			ground.AddComponent<BoxCollider>().size = new Vector3(20000f, 2f, 20000f);
-			var spawner = new GameObject("Spawner");
-			spawner.AddComponent<AirplaneSpawner>();
-			spawner.AddComponent<KeyboardAirplaneController>();
-			spawner.AddComponent<SimulationAirplaneController>();
+			FlightTests.FlightScene(20000f);
 
 			_mc = Make<MissionController>(null);
 			var start = ScriptableObject.CreateInstance<AirplaneStartState>();
