@@ -8,7 +8,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-static class Program
+public static class Program
 {
 	/// <summary>The scene the player opens at launch (the first scene of the build).</summary>
 	const string FirstScene = "Main";
@@ -37,7 +37,8 @@ static class Program
 		return 0;
 	}
 
-	static void RunInitializers(Assembly game, RuntimeInitializeLoadType when)
+	/// <summary>Runs the game assembly's [RuntimeInitializeOnLoadMethod] methods of one load type.</summary>
+	public static void RunInitializers(Assembly game, RuntimeInitializeLoadType when)
 	{
 		var methods = game.GetTypes()
 			.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

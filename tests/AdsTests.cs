@@ -22,12 +22,8 @@ namespace Tests
 		/// <summary>What the start does: the [RuntimeInitializeOnLoadMethod]s, before then after the scene loads, then a frame.</summary>
 		static void Launch()
 		{
-			var methods = typeof(Mediation).Assembly.GetTypes()
-				.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null).ToList();
-			foreach (var when in new[] { RuntimeInitializeLoadType.BeforeSceneLoad, RuntimeInitializeLoadType.AfterSceneLoad })
-				foreach (var m in methods.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType == when))
-					m.Invoke(null, null);
+			Program.RunInitializers(typeof(Mediation).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
+			Program.RunInitializers(typeof(Mediation).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
 			Runner.Frame();
 		}
 

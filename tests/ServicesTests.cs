@@ -36,10 +36,7 @@ namespace Tests
 		/// <summary>The player's launch: BeforeSceneLoad initializers, then the first scene with the App prefab.</summary>
 		static void Launch()
 		{
-			foreach (var m in typeof(App).Assembly.GetTypes()
-				.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == RuntimeInitializeLoadType.BeforeSceneLoad))
-				m.Invoke(null, null);
+			Program.RunInitializers(typeof(App).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
 			SceneManager.LoadScene("Main");
 			Runner.Frame();
 			AutoLoadSingleton<App>.Create();
