@@ -5,6 +5,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using BRIBEVEL;
+using BRIBEVEL.Core.Ntp;
+using StandIns;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -19,22 +23,43 @@ public static class Program
 		Directory.CreateDirectory(Application.persistentDataPath);
 		float seconds = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : 10f;
 
+		// The device's world holds the game's servers: their loopback stand-ins, the game's names pointed at them.
+		string servers = Path.Combine(AppContext.BaseDirectory, "Servers");
+		var certificates = X509CertificateLoader.LoadPkcs12CollectionFromFile(Path.Combine(servers, "server.p12"), "test");
+		var certificate = certificates.First(c => c.HasPrivateKey);
+		HostMap.Trust(certificates.First(c => !c.HasPrivateKey));
+		using var config = new ConfigServer(certificate, Path.Combine(servers, "remote_config.json"));
+		HostMap.Map("remote-config.example", "127.0.0.1:" + config.Start());
+		using var clock = new ClockServer(certificate, DateTime.UtcNow);
+		HostMap.Map("clock.example", "127.0.0.1:" + clock.Start());
+		using var ntp = new NtpServer(DateTime.UtcNow);
+		Array.Fill((string[])typeof(NtpClock).GetField("srvs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null), "localhost");
+
+		Launch();
+		// The clock made at launch syncs in the first frame: on the NTP responder's port.
+		typeof(NtpClock).GetField("m_port", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(AppDateTime.NtpClock, ntp.Start());
+		Runner.RunSeconds(seconds);
+		Debug.Log(AppDateTime.Validated ? "Server time validated: " + AppDateTime.UtcNow.ToString("u") : "Server time not validated");
+		Runner.Quit();
+		return 0;
+	}
+
+	/// <summary>
+	/// Unity's launch order: the BeforeSceneLoad initializers, the first scene loaded with its root object
+	/// (App, from Resources "App" as AutoLoadSingleton&lt;App&gt;.Create does) awake, then the AfterSceneLoad
+	/// initializers. No frame runs yet: the first one calls Start.
+	/// </summary>
+	public static void Launch()
+	{
 		Assembly game = typeof(BRIBEVEL.Singleton<>).Assembly;
 		RunInitializers(game, RuntimeInitializeLoadType.BeforeSceneLoad);
-		SceneManager.LoadScene(FirstScene);
-		// The load applies on the next frame; the scene is open before its objects wake.
-		Runner.Frame();
-		// The first scene's root object: App, loaded from Resources "App" as AutoLoadSingleton<App>.Create does.
+		Runner.LoadFirstScene(FirstScene);
 		Type app = game.GetType("App");
 		if (app != null)
 		{
 			typeof(BRIBEVEL.AutoLoadSingleton<>).MakeGenericType(app).GetMethod("Create").Invoke(null, null);
 		}
 		RunInitializers(game, RuntimeInitializeLoadType.AfterSceneLoad);
-
-		Runner.RunSeconds(seconds);
-		Runner.Quit();
-		return 0;
 	}
 
 	/// <summary>Runs the game assembly's [RuntimeInitializeOnLoadMethod] methods of one load type.</summary>

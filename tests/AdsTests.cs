@@ -19,11 +19,10 @@ namespace Tests
 		const string RemoteAds = @"{""BRIBEVELAds"": {""interstitialsMinIntervalSec"": 30, ""videosMaxImpressionsPerSession"": 1,
 			""networks"": {""videos"": [{""vungle"": ""VIDEO1""}, {""adcolony"": ""ZONE1""}], ""interstitials"": [{""applovin"": ""INTER1""}]}}}";
 
-		/// <summary>What the start does: the [RuntimeInitializeOnLoadMethod]s, before then after the scene loads, then a frame.</summary>
+		/// <summary>The start's launch, then its first frame.</summary>
 		static void Launch()
 		{
-			Program.RunInitializers(typeof(Mediation).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
-			Program.RunInitializers(typeof(Mediation).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+			Program.Launch();
 			Runner.Frame();
 		}
 
@@ -103,6 +102,30 @@ namespace Tests
 			finally { System.Console.SetOut(console); }
 			Assert.Contains("[BRIBEVELAdNet] finish XPROMO1", log.ToString());
 			Assert.DoesNotContain("[Vungle]", log.ToString());
+		}
+
+		[Fact]
+		public void RelaunchWithTheSameConfigKeepsEveryNetworkInTheWaterfalls()
+		{
+			LaunchWithRemoteConfig();
+			PlayerPrefs.Save();
+			Restart();
+			AdNetworks.NoFill.Add("Vungle");
+			Launch();
+			Runner.RunSeconds(Mediation.Config.videosCacheTimeout + 30);
+			Assert.True(Show(Mediation.Ad.Video));
+			Assert.True(Show(Mediation.Ad.Interstitial));
+		}
+
+		[Fact]
+		public void FirstInterstitialAfterLaunchStartsAndCloses()
+		{
+			// The company network alone in the cached config's interstitial waterfall: it reports an ad available whatever its state.
+			PlayerPrefs.SetString("RemoteConfig.CacheData", @"{""BRIBEVELAds"": {""networks"": {""interstitials"": [{""adspot"": ""INTER1""}]}}}");
+			Launch();
+			Runner.RunSeconds(3);
+			Assert.True(Show(Mediation.Ad.Interstitial));
+			Assert.False(Mediation.DisplayingAd);
 		}
 
 		[Fact]

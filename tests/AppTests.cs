@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using BRIBEVEL;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -13,12 +12,10 @@ namespace Tests
 	/// <summary>Boot from the start, saves across launches, settings and scene navigation (App).</summary>
 	public class AppTests : GameTest
 	{
-		/// <summary>The launch path in this process: the first scene open, then App from Resources, as the start does.</summary>
+		/// <summary>The launch path in this process: the start's own launch, then its first frames.</summary>
 		public static void Launch()
 		{
-			SceneManager.LoadScene("Main");
-			Runner.Frame();
-			AutoLoadSingleton<App>.Create();
+			Program.Launch();
 			Runner.Frames(3);
 		}
 

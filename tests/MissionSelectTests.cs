@@ -19,9 +19,7 @@ namespace Tests
 		/// <summary>The launch: the App prefab in the main scene, which goes to the map; then the region select scene.</summary>
 		internal static void BootApp()
 		{
-			SceneManager.LoadScene("Main");
-			Runner.Frame();
-			AutoLoadSingleton<App>.Create();
+			Program.Launch();
 			var app = UnityEngine.Object.FindObjectOfType<App>();
 			Assert.True(Runner.RunUntil(() => !app.ChangingScene && App.State == App.AppState.Map, 5f));
 			App.GotoModeSelect();

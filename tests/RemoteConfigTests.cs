@@ -18,7 +18,7 @@ namespace Tests
 {
 	public class RemoteConfigTests : GameTest
 	{
-		static readonly string ConfigFile = Path.Combine(AppContext.BaseDirectory, "Data", "remote_config.json");
+		static readonly string ConfigFile = Path.Combine(AppContext.BaseDirectory, "Servers", "remote_config.json");
 		static readonly FieldInfo NtpServers = typeof(NtpClock).GetField("srvs", BindingFlags.NonPublic | BindingFlags.Static);
 		readonly string[] _ntpServers = ((string[])NtpServers.GetValue(null)).ToArray();
 		readonly X509Certificate2 _serverCert;
@@ -26,7 +26,7 @@ namespace Tests
 		public RemoteConfigTests()
 		{
 			HostMap.Clear();
-			_serverCert = X509CertificateLoader.LoadPkcs12CollectionFromFile(Path.Combine(AppContext.BaseDirectory, "Data", "server.p12"), "test").First(c => c.HasPrivateKey);
+			_serverCert = X509CertificateLoader.LoadPkcs12CollectionFromFile(Path.Combine(AppContext.BaseDirectory, "Servers", "server.p12"), "test").First(c => c.HasPrivateKey);
 		}
 
 		public override void Dispose()
@@ -136,7 +136,7 @@ namespace Tests
 		public void AppDateTime_WithNoNtp_ValidatesAgainstTheHttpClock()
 		{
 			var served = new DateTime(2032, 1, 2, 3, 4, 5, DateTimeKind.Utc);
-			var certificates = X509CertificateLoader.LoadPkcs12CollectionFromFile(Path.Combine(AppContext.BaseDirectory, "Data", "server.p12"), "test");
+			var certificates = X509CertificateLoader.LoadPkcs12CollectionFromFile(Path.Combine(AppContext.BaseDirectory, "Servers", "server.p12"), "test");
 			HostMap.Trust(certificates.First(c => !c.HasPrivateKey));
 			using var clock = new ClockServer(_serverCert, served);
 			HostMap.Map("clock.example", "127.0.0.1:" + clock.Start());

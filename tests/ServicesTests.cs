@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using BRIBEVEL;
 using BRIBEVEL.Modules;
 using StandIns;
 using UnityEngine;
@@ -33,13 +32,10 @@ namespace Tests
 			base.Dispose();
 		}
 
-		/// <summary>The player's launch: BeforeSceneLoad initializers, then the first scene with the App prefab.</summary>
+		/// <summary>The player's launch, through the start's own code.</summary>
 		static void Launch()
 		{
-			Program.RunInitializers(typeof(App).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
-			SceneManager.LoadScene("Main");
-			Runner.Frame();
-			AutoLoadSingleton<App>.Create();
+			Program.Launch();
 			// The main scene hands over to the map.
 			Assert.True(Runner.RunUntil(() => SceneManager.GetActiveScene().name == "Home", 10));
 			Runner.Frames(2);

@@ -95,9 +95,7 @@ namespace Tests
 		public void PricesReachTheBuyButtonOnceTheProductListArrives()
 		{
 			// App made, before its first frame: the store asks for its product list once it runs.
-			UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
-			Runner.Frame();
-			BRIBEVEL.AutoLoadSingleton<App>.Create();
+			Program.Launch();
 			var button = Fill(Make<BuyButton>(null));
 			button.gameObject.SetActive(true);
 			var jet = Item("JetPlane");

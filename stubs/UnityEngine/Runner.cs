@@ -58,6 +58,9 @@ namespace UnityEngine
 		internal static void At(double time, Action a) { timers.Add((time, a)); }
 		internal static void Fail(Exception e) { Errors.Add(e); Debug.LogException(e); }
 
+		/// The player's own load of the first scene at launch: at once, before any frame.
+		public static void LoadFirstScene(string name) { SceneManager.Load(name, LoadSceneMode.Single); }
+
 		public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
 		public static void RunSeconds(float s) { Frames(Math.Max(1, (int)Math.Ceiling(s / FrameTime - 1e-4))); }
 		public static bool RunUntil(Func<bool> cond, float maxSeconds)

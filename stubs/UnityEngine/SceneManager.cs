@@ -39,7 +39,7 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
-		static void Load(string name, LoadSceneMode mode)
+		internal static void Load(string name, LoadSceneMode mode)
 		{
 			if (mode == LoadSceneMode.Single)
 			{

@@ -214,12 +214,27 @@ namespace BRIBEVEL.Modules
         private void Start()
         {
             RemoteConfig.Changed += OnRemoteConfigChanged;
+            RemoteConfig.Changed += CacheAds;
             InitializeProviders();
+            CacheAds();
+        }
+
+        /// <summary>
+        /// Once the waterfalls are built, each ad kind is cached as a resume does, unless an ad is showing.
+        /// </summary>
+        private void CacheAds()
+        {
+            if (!DisplayingAd)
+            {
+                CacheAd(Ad.Interstitial);
+                CacheAd(Ad.Video);
+            }
         }
 
         protected override void OnDestroy()
         {
             RemoteConfig.Changed -= OnRemoteConfigChanged;
+            RemoteConfig.Changed -= CacheAds;
             base.OnDestroy();
         }
 
