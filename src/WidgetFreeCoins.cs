@@ -50,8 +50,8 @@ public class WidgetFreeCoins : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits one second, then shows the info popup with the coin amount formatted into the
-    /// localized message.
+    /// Waits one second and until the info popup holds no other question, then shows it with the
+    /// coin amount formatted into the localized message.
     /// </summary>
     IEnumerator DoPopupShowRewardsDelayed()
     {
@@ -59,6 +59,10 @@ public class WidgetFreeCoins : MonoBehaviour
         yield return new WaitForSeconds(1);
 
         InfoPopupScreen screen = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
+        while (screen.IsActive())
+        {
+            yield return null;
+        }
         screen.Show();
 
         const int numCoins = 5000;

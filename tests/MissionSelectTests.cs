@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using BRIBEVEL;
@@ -283,6 +284,31 @@ namespace Tests
 			BootApp();
 			Assert.Equal(2, App.User.LotteryTickets);
 			Assert.True(App.User.LotteryRewardDate > DateTime.UtcNow.AddHours(23));
+		}
+
+		[Fact]
+		public void OnANewDeviceTheFreeCoinsWaitForTheCloudQuestion()
+		{
+			// Another device uploaded a game further on; the new device has only that cloud save.
+			BootApp();
+			App.User.Level = 3;
+			App.UploadLocalData();
+			Restart();
+			foreach (var file in Directory.GetFiles(DataPath))
+				File.Delete(file);
+			BootApp();
+			int level = App.User.Level, coins = App.User.SoftCurrency;
+			var info = MissionSelect().GetComponentInParent<ScreenController>().GetScreen<InfoPopupScreen>();
+			Runner.RunSeconds(2);
+
+			// No keeps the local game and uploads it.
+			info.CancelPressed();
+			Assert.Equal(level, App.User.Level);
+			Assert.Equal(level, App.CloudSave.StoredLevel);
+			Assert.True(Runner.RunUntil(() => info.gameObject.activeSelf, 2));
+			info.ButtonPressed();
+			Assert.Equal(level, App.User.Level);
+			Assert.Equal(coins + 5000, App.User.SoftCurrency);
 		}
 
 		[Fact]
