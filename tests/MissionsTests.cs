@@ -192,7 +192,7 @@ namespace Tests
 
 			Runner.RunSeconds(1.5f);
 			Assert.True(_fail.gameObject.activeSelf);
-			Assert.Equal("MissionFailTimeOut", Get<UILabel>(_fail, "_causeLabel").text);
+			Assert.Equal("Time is up.", Get<UILabel>(_fail, "_causeLabel").text);
 			Assert.False(_hud.gameObject.activeSelf);
 			Assert.False(_mission.IsCompleted);
 			Assert.Equal(0f, GameTime.DeltaTime);
