@@ -201,6 +201,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheHudShowsTheMissionsRemainingTimeInMinutesAndSeconds()
+		{
+			Level(90.5f, Gate(5000f));
+			Runner.Frames(2);
+			var time = Get<UILabel>(_hud, "_objectiveTime");
+			Assert.True(time.gameObject.activeSelf);
+			Assert.Contains("01:30", time.text);
+			Assert.DoesNotContain("HudRemaningTime", time.text);
+			Assert.Empty(Runner.Errors);
+		}
+
+		[Fact]
 		public void RetryAfterAFailPaysAndFliesOnFromTheLastCheckpoint()
 		{
 			var first = Gate(250f);
