@@ -192,11 +192,23 @@ namespace Tests
 
 			Runner.RunSeconds(1.5f);
 			Assert.True(_fail.gameObject.activeSelf);
-			Assert.Equal("MissionFailTimeOut", Get<UILabel>(_fail, "_causeLabel").text);
+			Assert.Equal("Time is up.", Get<UILabel>(_fail, "_causeLabel").text);
 			Assert.False(_hud.gameObject.activeSelf);
 			Assert.False(_mission.IsCompleted);
 			Assert.Equal(0f, GameTime.DeltaTime);
 			Assert.False(gate.Completed);
+			Assert.Empty(Runner.Errors);
+		}
+
+		[Fact]
+		public void TheHudShowsTheMissionsRemainingTimeInMinutesAndSeconds()
+		{
+			Level(90.5f, Gate(5000f));
+			Runner.Frames(2);
+			var time = Get<UILabel>(_hud, "_objectiveTime");
+			Assert.True(time.gameObject.activeSelf);
+			Assert.Contains("01:30", time.text);
+			Assert.DoesNotContain("HudRemaningTime", time.text);
 			Assert.Empty(Runner.Errors);
 		}
 
