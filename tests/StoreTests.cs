@@ -110,6 +110,29 @@ namespace Tests
 			Assert.Equal("$2.99", Get<UILabel>(button, "_priceIap").text);
 		}
 
+		/// <summary>A card on a page of the store screen selling the pack of Data/Packs, as the scene holds it.</summary>
+		static PackageCard Card(StoreBoxScreen store, string page, string pack)
+		{
+			var card = Fill(Make<PackageCard>(Get<GameObject>(store, page).transform, pack));
+			Set(card, "_packagePack", Resources.Load<PackageData>("Data/Packs/" + pack));
+			card.gameObject.SetActive(true);
+			return card;
+		}
+
+		[Fact]
+		public void TheStarterPackCardShowsItsPrice()
+		{
+			BootApp();
+			var sc = Screens();
+			var store = sc.GetScreen<StoreBoxScreen>();
+			var card = Card(store, "_packagesPage", "StarterPack");
+			Set(store, "_packageCards", new[] { card });
+			sc.ShowScreen<StoreBoxScreen>().ShowPackages();
+			Runner.Frame();
+			Assert.Empty(Runner.Errors);
+			Assert.Equal("$4.99", Get<UILabel>(card, "_realPrices").text);
+		}
+
 		[Fact]
 		public void ARestoreEndsWithTheStoresAnswer()
 		{

@@ -50,6 +50,7 @@ namespace UnityEngine
 
 		static Object Asset(string path, bool text)
 		{
+			if (string.IsNullOrEmpty(path)) return null;
 			var key = (text ? "t:" : "a:") + path;
 			if (cache.TryGetValue(key, out var o) && o != null) return o;
 			o = null;
@@ -124,17 +125,18 @@ namespace UnityEngine
 				foreach (var f in x.GetFields(BF)) if (!f.IsStatic) yield return f;
 		}
 
-		/// Serialized defaults: empty arrays/lists and new [Serializable] instances for nulls.
-		internal static void Defaults(object o, int depth)
+		/// Serialized defaults: empty arrays/lists and new [Serializable] instances for nulls; in an asset, "" for strings.
+		internal static void Defaults(object o, int depth, bool asset = false)
 		{
 			if (depth > 6) return;
 			foreach (var f in Fields(o.GetType()))
 			{
 				if (!Serialized(f) || f.GetValue(o) != null) continue;
 				var t = f.FieldType;
-				if (t.IsArray && t.GetArrayRank() == 1) { if (Element(t.GetElementType())) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0)); }
+				if (t == typeof(string)) { if (asset) f.SetValue(o, ""); }
+				else if (t.IsArray && t.GetArrayRank() == 1) { if (Element(t.GetElementType())) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0)); }
 				else if (IsList(t)) { if (Element(t.GetGenericArguments()[0])) f.SetValue(o, Activator.CreateInstance(t)); }
-				else if (UserClass(t) && !t.IsGenericType) { var v = New(t); Defaults(v, depth + 1); f.SetValue(o, v); }
+				else if (UserClass(t) && !t.IsGenericType) { var v = New(t); Defaults(v, depth + 1, asset); f.SetValue(o, v); }
 			}
 		}
 
@@ -187,7 +189,7 @@ namespace UnityEngine
 			o.name = name;
 			// Cached before its fields are read, so assets that refer to each other load once.
 			created?.Invoke(o);
-			if (o is ScriptableObject) Defaults(o, 0);
+			if (o is ScriptableObject) Defaults(o, 0, true);
 			Fill(o, j, null, false);
 			if (o is ISerializationCallbackReceiver r) Msg.Safe(r.OnAfterDeserialize);
 			if (o is ScriptableObject so) so.Init();
@@ -220,7 +222,7 @@ namespace UnityEngine
 					var ct = TypeByName((string)cj["type"]);
 					if (ct == null) { Debug.LogError("Unknown component type " + cj["type"]); continue; }
 					Component c = t;
-					if (ct != typeof(Transform)) { c = (Component)New(ct); c.go = go; go.comps.Add(c); Defaults(c, 0); }
+					if (ct != typeof(Transform)) { c = (Component)New(ct); c.go = go; go.comps.Add(c); Defaults(c, 0, true); }
 					ctx.fill.Add((c, cj));
 				}
 			if (j["children"] is JArray ch) foreach (JObject cj in ch) Build(cj, t, ctx);
@@ -274,7 +276,7 @@ namespace UnityEngine
 			if (v is JObject obj && !t.IsInterface && !t.IsAbstract && (t.IsValueType || UserClass(t)))
 			{
 				var o = New(t);
-				if (!t.IsValueType) Defaults(o, 0);
+				if (!t.IsValueType) Defaults(o, 0, !so);
 				Fill(o, obj, ctx, so);
 				if (o is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
 				return o;
