@@ -82,7 +82,7 @@ namespace Tests
 		{
 			BootApp();
 			Runner.Frame();
-			var pack = App.Store.GetItems<PackageStoreItem>().Single();
+			var pack = App.Store.GetItems<PackageStoreItem>().Single(i => i.Item.name == "StarterPack");
 			App.User.Inventory.Add(Plane("SeaPlane"));
 			StandIns.AppStore.SetPaid("com.bribevel.flight.starterpack");
 			Assert.Equal(Store.BuyResult.Succeeded, Buy(pack, 1));
@@ -131,6 +131,29 @@ namespace Tests
 			Runner.Frame();
 			Assert.Empty(Runner.Errors);
 			Assert.Equal("$4.99", Get<UILabel>(card, "_realPrices").text);
+		}
+
+		[Fact]
+		public void ACoinPackCardAddsItsCoinsOnlyWhenPaid()
+		{
+			BootApp();
+			var sc = Screens();
+			var store = sc.GetScreen<StoreBoxScreen>();
+			var cards = new[] { Card(store, "_coinsPage", "Coins5000"), Card(store, "_coinsPage", "Coins20000") };
+			sc.GetScreen<CoinsPopUp>().GetCoinsPressed();
+			Runner.Frame();
+			Assert.Equal(new[] { "$0.99", "$2.99" }, cards.Select(c => Get<UILabel>(c, "_realPrices").text));
+			int coins = App.User.SoftCurrency;
+			cards[0].Buy();
+			Runner.RunSeconds(1);
+			Assert.Equal(coins, App.User.SoftCurrency);
+
+			StandIns.AppStore.SetPaid("com.bribevel.flight.coins5000");
+			cards[0].Buy();
+			Assert.True(Runner.RunUntil(() => App.User.SoftCurrency == coins + 5000, 1));
+			Restart();
+			BootApp();
+			Assert.Equal(coins + 5000, App.User.SoftCurrency);
 		}
 
 		[Fact]
