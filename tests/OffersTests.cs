@@ -109,7 +109,7 @@ namespace Tests
 		public void BuyingSpinsIsAnsweredUnpaidAndAddsNoTicket()
 		{
 			var lottery = OpenLottery();
-			Set(lottery, "_lotteryStoreItem", ScriptableObject.CreateInstance<LotteryTicketsStoreItem>());
+			Set(lottery, "_lotteryStoreItem", Resources.Load<LotteryTicketsStoreItem>("Data/StoreItems/LotteryTickets"));
 			lottery.PurchaseSpins();
 			Runner.Frames(5);
 			Assert.Equal(0, App.User.LotteryTickets);
