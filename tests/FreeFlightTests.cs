@@ -206,10 +206,10 @@ namespace Tests
 			Assert.InRange(App.User.SoftCurrency - coins - reward, 10 * (int)Time.time - 20, 10 * (int)Time.time + 10);
 
 			int paid = App.User.SoftCurrency;
+			Assert.Empty(Runner.Errors);
 			Restart();
 			BootApp();
 			Assert.Equal(paid, App.User.SoftCurrency);
-			Assert.Empty(Runner.Errors);
 		}
 
 		[Fact]

@@ -126,6 +126,12 @@ namespace Tests
 			foreach (var star in new[] { "_star1", "_star2", "_star3" })
 				Get<UIWidget>(_complete, star).gameObject.AddComponent<AudioSource>();
 			Get<GameObject>(_complete, "_xpBackgroundBar").AddComponent<UIWidget>();
+			foreach (var counter in new[] { "_reward", "_videoRewardLabel" })
+			{
+				var text = Get<AnimatedNumericalText>(_complete, counter);
+				text.gameObject.AddComponent<UILabel>();
+				Set(text, "_stringFormat", "{0}");
+			}
 
 			var level = Make<LevelController>(null);
 			Set(level, "_hud", _hud);
@@ -173,13 +179,15 @@ namespace Tests
 			Assert.True(_mission.IsCompleted && _mission.Star1IsCompleted && _mission.Star2IsCompleted && !_mission.Star3IsCompleted);
 			Assert.Equal(coins + 300, App.User.SoftCurrency);
 			Assert.Equal(xp + 60, App.User.XP);
+			Runner.RunSeconds(3.5f);
+			Assert.Equal("300", Get<AnimatedNumericalText>(_complete, "_reward").GetComponent<UILabel>().text);
+			Assert.Empty(Runner.Errors);
 
 			Restart();
 			BootApp();
 			Assert.True(App.User.Regions[0].Levels[0].Star2IsCompleted);
 			Assert.Equal(coins + 300, App.User.SoftCurrency);
 			Assert.Equal(xp + 60, App.User.XP);
-			Assert.Empty(Runner.Errors);
 		}
 
 		[Fact]
