@@ -193,6 +193,7 @@ public class LevelController : MonoBehaviour
     /// <summary>
     /// The first star is the mission itself, each star picked up on the way adds one. Stars not
     /// earned before pay their reward, the fixed reward and fixed XP always, the mission XP once.
+    /// A bonus video watched in the briefing adds its percentage of that reward, once.
     /// </summary>
     private void MissionCompleted()
     {
@@ -212,6 +213,9 @@ public class LevelController : MonoBehaviour
         int xp = _mission.FixedXpReward + (_mission.xpAwarded ? 0 : _mission.XpReward);
         int previousXP = App.User.XP;
         App.User.XP += xp;
+        int videoReward = App.User.VideoRewardAvailable ? (int)(reward * App.Ads.VideoBonusPercentage) : 0;
+        App.User.SoftCurrency += videoReward;
+        App.User.VideoRewardAvailable = false;
 
         _mission.Win(stars[0], stars[1], stars[2]);
         App.User.HasCompletedMission = true;
@@ -219,14 +223,14 @@ public class LevelController : MonoBehaviour
             App.LastPlayedLevel.State = App.LevelResult.Won;
         App.SaveGame();
 
-        StartCoroutine(ShowComplete(stars, reward, previousXP, xp));
+        StartCoroutine(ShowComplete(stars, reward, videoReward, previousXP, xp));
     }
 
-    private IEnumerator ShowComplete(bool[] stars, int reward, int previousXP, int xp)
+    private IEnumerator ShowComplete(bool[] stars, int reward, int videoReward, int previousXP, int xp)
     {
         yield return new WaitForSeconds(_cutsceneSeconds);
         _hud.Hide();
-        _completeScreen.Show(stars[0], stars[1], stars[2], reward, 0, previousXP, xp);
+        _completeScreen.Show(stars[0], stars[1], stars[2], reward, videoReward, previousXP, xp);
     }
 
     /// <summary>

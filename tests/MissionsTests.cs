@@ -167,6 +167,8 @@ namespace Tests
 			Level(0f, first, second);
 			Throttle(0.7f);
 			int coins = App.User.SoftCurrency, xp = App.User.XP;
+			// The bonus video was watched in the briefing.
+			App.User.VideoRewardAvailable = true;
 
 			Assert.True(Runner.RunUntil(() => first.Completed, 15f));
 			Assert.False(star.activeSelf);
@@ -175,19 +177,22 @@ namespace Tests
 			Assert.True(second.Completed);
 			Assert.False(_fail.gameObject.activeSelf);
 			// The mission's star and the one picked up: the fixed reward 50, the stars' 100 and 150;
-			// fixed XP 20 and the mission's 40.
+			// the video's bonus, half of those 300; fixed XP 20 and the mission's 40.
 			Assert.True(_mission.IsCompleted && _mission.Star1IsCompleted && _mission.Star2IsCompleted && !_mission.Star3IsCompleted);
-			Assert.Equal(coins + 300, App.User.SoftCurrency);
+			Assert.Equal(coins + 450, App.User.SoftCurrency);
 			Assert.Equal(xp + 60, App.User.XP);
+			Assert.False(App.User.VideoRewardAvailable);
 			Runner.RunSeconds(3.5f);
 			Assert.Equal("300", Get<AnimatedNumericalText>(_complete, "_reward").GetComponent<UILabel>().text);
+			Assert.Equal("150", Get<AnimatedNumericalText>(_complete, "_videoRewardLabel").GetComponent<UILabel>().text);
 			Assert.Empty(Runner.Errors);
 
 			Restart();
 			BootApp();
 			Assert.True(App.User.Regions[0].Levels[0].Star2IsCompleted);
-			Assert.Equal(coins + 300, App.User.SoftCurrency);
+			Assert.Equal(coins + 450, App.User.SoftCurrency);
 			Assert.Equal(xp + 60, App.User.XP);
+			Assert.False(App.User.VideoRewardAvailable);
 		}
 
 		[Fact]
