@@ -134,7 +134,14 @@ public class LevelController : MonoBehaviour
         // The level's thermals, when it has any, are spread over the map.
         var currents = FindObjectOfType<PushUpAirCurrents>();
         if (currents != null)
+        {
             currents.PlaceCurrentsRandom();
+            foreach (var current in currents.GetComponentsInChildren<PushUpAirTrigger>())
+            {
+                current.EventEnterAirCurrent += () => _hud.SetGliderWindState(true);
+                current.EventExitAirCurrent += () => _hud.SetGliderWindState(false);
+            }
+        }
 
         if (FreeFlight)
             StartFreeFlight(spot, saved, radar);

@@ -196,6 +196,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FlyingIntoAThermalShowsTheHudIndicatorAndLeavingHidesIt()
+		{
+			var currents = new GameObject("AirCurrents").AddComponent<PushUpAirCurrents>();
+			var thermal = new GameObject("Thermal");
+			thermal.transform.SetParent(currents.transform, false);
+			thermal.transform.position = new Vector3(0f, 60f, 300f);
+			thermal.AddComponent<BoxCollider>().isTrigger = true;
+			thermal.GetComponent<BoxCollider>().size = new Vector3(200f, 200f, 100f);
+			thermal.AddComponent<PushUpAirTrigger>();
+			Level(0f, Gate(5000f));
+			// Hidden at the start, as the HUD prefab holds it.
+			var wind = Get<GameObject>(_hud, "_gliderWind");
+			wind.SetActive(false);
+
+			Assert.True(Runner.RunUntil(() => wind.activeSelf, 10f));
+			Assert.InRange(_plane.Position.z, 240f, 360f);
+			Assert.True(Runner.RunUntil(() => !wind.activeSelf, 10f));
+			Assert.InRange(_plane.Position.z, 340f, 420f);
+			Assert.Empty(Runner.Errors);
+		}
+
+		[Fact]
 		public void ATimedObjectiveThatRunsOutFailsTheMission()
 		{
 			var gate = AngledGate(5000f, 2f);
