@@ -82,13 +82,16 @@ public class LevelController : MonoBehaviour
 
     private IEnumerator Start()
     {
+        // A race raises its opening position as soon as its scenes are in: the HUD listens from here.
+        _missionController = FindObjectOfType<MissionController>();
+        if (_missionController != null)
+            _missionController.EventChangedRacePosition += _hud.ChangePosition;
         // The mission or free-flight controller loads the light map and the base scene, then
         // readies its objectives on the next frame.
         while (_scenesLoaded < 2)
             yield return null;
         yield return null;
 
-        _missionController = FindObjectOfType<MissionController>();
         _freeFlightController = FindObjectOfType<FreeFlightController>();
         _mapBounds = FindObjectOfType<MapBounds>();
         _environment = FindObjectOfType<EnviromentEffectsController>();
@@ -163,7 +166,6 @@ public class LevelController : MonoBehaviour
         mc.EventObjectiveTimeOut += (o) => Fail("MissionFailTimeOut");
         mc.EventObjectiveFailRace += (p) => Fail("MissionFailRace");
         mc.EventObjectiveFailWing += () => Fail("MissionFailWing");
-        mc.EventChangedRacePosition += _hud.ChangePosition;
         mc.EventStarCollected += (s) => { _starsCollected++; _hud.ShowCollectStar(); };
 
         if (_environment != null && mc.LoudWindSound)

@@ -21,6 +21,7 @@ namespace Tests
 		MissionCompleteScreen _complete;
 		MissionData _mission;
 		Airplane _plane;
+		Transform[] _opponents = new Transform[0];
 
 		public MissionsTests()
 		{
@@ -111,6 +112,8 @@ namespace Tests
 			Set(_mc, "_baseSceneName", "Region1Mission1Pickups");
 			Set(_mc, "_timeSeconds", missionSeconds);
 			Set(_mc, "_objectives", new List<MissionObjective>(objectives));
+			Set(_mc, "_isRace", _opponents.Length > 0);
+			Set(_mc, "_opponents", _opponents);
 			_mc.gameObject.SetActive(true);
 
 			var ui = new GameObject("UI");
@@ -119,6 +122,9 @@ namespace Tests
 			_hud = Screen<HudScreen>(ui.transform);
 			Set(_hud, "_activatedButton", new Texture2D(1, 1) { name = "On" });
 			Set(_hud, "_deactivatedButton", new Texture2D(1, 1) { name = "Off" });
+			var countdown = Fill(Get<GameObject>(_hud, "_raceCountdown").AddComponent<RaceCountdown>());
+			Set(countdown, "_tick", countdown.gameObject.AddComponent<TweenAlpha>());
+			Get<UIProgressBar>(_hud, "_throttleBar").gameObject.AddComponent<UISprite>();
 			_pause = Screen<PauseScreen>(ui.transform);
 			_fail = Screen<MissionFailScreen>(ui.transform);
 			_complete = Screen<MissionCompleteScreen>(ui.transform);
@@ -214,6 +220,16 @@ namespace Tests
 			Assert.InRange(_plane.Position.z, 240f, 360f);
 			Assert.True(Runner.RunUntil(() => !wind.activeSelf, 10f));
 			Assert.InRange(_plane.Position.z, 340f, 420f);
+			Assert.Empty(Runner.Errors);
+		}
+
+		[Fact]
+		public void ARaceShowsItsOpeningPositionOnTheHud()
+		{
+			// The one opponent is nearer the finish and stays ahead: the player opens second.
+			_opponents = new[] { Point(4000f) };
+			Level(0f, Gate(5000f));
+			Assert.Equal(Localization.Get("HudRaceAbreviationSecond"), Get<UILabel>(_hud, "_racePositionLabel").text);
 			Assert.Empty(Runner.Errors);
 		}
 
