@@ -82,13 +82,16 @@ public class LevelController : MonoBehaviour
 
     private IEnumerator Start()
     {
+        // A race raises its opening position as soon as its scenes are in: the HUD listens from here.
+        _missionController = FindObjectOfType<MissionController>();
+        if (_missionController != null)
+            _missionController.EventChangedRacePosition += _hud.ChangePosition;
         // The mission or free-flight controller loads the light map and the base scene, then
         // readies its objectives on the next frame.
         while (_scenesLoaded < 2)
             yield return null;
         yield return null;
 
-        _missionController = FindObjectOfType<MissionController>();
         _freeFlightController = FindObjectOfType<FreeFlightController>();
         _mapBounds = FindObjectOfType<MapBounds>();
         _environment = FindObjectOfType<EnviromentEffectsController>();
@@ -134,7 +137,14 @@ public class LevelController : MonoBehaviour
         // The level's thermals, when it has any, are spread over the map.
         var currents = FindObjectOfType<PushUpAirCurrents>();
         if (currents != null)
+        {
             currents.PlaceCurrentsRandom();
+            foreach (var current in currents.GetComponentsInChildren<PushUpAirTrigger>())
+            {
+                current.EventEnterAirCurrent += () => _hud.SetGliderWindState(true);
+                current.EventExitAirCurrent += () => _hud.SetGliderWindState(false);
+            }
+        }
 
         if (FreeFlight)
             StartFreeFlight(spot, saved, radar);
@@ -156,7 +166,6 @@ public class LevelController : MonoBehaviour
         mc.EventObjectiveTimeOut += (o) => Fail("MissionFailTimeOut");
         mc.EventObjectiveFailRace += (p) => Fail("MissionFailRace");
         mc.EventObjectiveFailWing += () => Fail("MissionFailWing");
-        mc.EventChangedRacePosition += _hud.ChangePosition;
         mc.EventStarCollected += (s) => { _starsCollected++; _hud.ShowCollectStar(); };
 
         if (_environment != null && mc.LoudWindSound)
@@ -193,6 +202,7 @@ public class LevelController : MonoBehaviour
     /// <summary>
     /// The first star is the mission itself, each star picked up on the way adds one. Stars not
     /// earned before pay their reward, the fixed reward and fixed XP always, the mission XP once.
+    /// A bonus video watched in the briefing adds its percentage of that reward, once.
     /// </summary>
     private void MissionCompleted()
     {
@@ -212,6 +222,9 @@ public class LevelController : MonoBehaviour
         int xp = _mission.FixedXpReward + (_mission.xpAwarded ? 0 : _mission.XpReward);
         int previousXP = App.User.XP;
         App.User.XP += xp;
+        int videoReward = App.User.VideoRewardAvailable ? (int)(reward * App.Ads.VideoBonusPercentage) : 0;
+        App.User.SoftCurrency += videoReward;
+        App.User.VideoRewardAvailable = false;
 
         _mission.Win(stars[0], stars[1], stars[2]);
         App.User.HasCompletedMission = true;
@@ -219,14 +232,14 @@ public class LevelController : MonoBehaviour
             App.LastPlayedLevel.State = App.LevelResult.Won;
         App.SaveGame();
 
-        StartCoroutine(ShowComplete(stars, reward, previousXP, xp));
+        StartCoroutine(ShowComplete(stars, reward, videoReward, previousXP, xp));
     }
 
-    private IEnumerator ShowComplete(bool[] stars, int reward, int previousXP, int xp)
+    private IEnumerator ShowComplete(bool[] stars, int reward, int videoReward, int previousXP, int xp)
     {
         yield return new WaitForSeconds(_cutsceneSeconds);
         _hud.Hide();
-        _completeScreen.Show(stars[0], stars[1], stars[2], reward, 0, previousXP, xp);
+        _completeScreen.Show(stars[0], stars[1], stars[2], reward, videoReward, previousXP, xp);
     }
 
     /// <summary>

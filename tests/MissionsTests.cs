@@ -21,6 +21,7 @@ namespace Tests
 		MissionCompleteScreen _complete;
 		MissionData _mission;
 		Airplane _plane;
+		Transform[] _opponents = new Transform[0];
 
 		public MissionsTests()
 		{
@@ -111,6 +112,8 @@ namespace Tests
 			Set(_mc, "_baseSceneName", "Region1Mission1Pickups");
 			Set(_mc, "_timeSeconds", missionSeconds);
 			Set(_mc, "_objectives", new List<MissionObjective>(objectives));
+			Set(_mc, "_isRace", _opponents.Length > 0);
+			Set(_mc, "_opponents", _opponents);
 			_mc.gameObject.SetActive(true);
 
 			var ui = new GameObject("UI");
@@ -119,6 +122,9 @@ namespace Tests
 			_hud = Screen<HudScreen>(ui.transform);
 			Set(_hud, "_activatedButton", new Texture2D(1, 1) { name = "On" });
 			Set(_hud, "_deactivatedButton", new Texture2D(1, 1) { name = "Off" });
+			var countdown = Fill(Get<GameObject>(_hud, "_raceCountdown").AddComponent<RaceCountdown>());
+			Set(countdown, "_tick", countdown.gameObject.AddComponent<TweenAlpha>());
+			Get<UIProgressBar>(_hud, "_throttleBar").gameObject.AddComponent<UISprite>();
 			_pause = Screen<PauseScreen>(ui.transform);
 			_fail = Screen<MissionFailScreen>(ui.transform);
 			_complete = Screen<MissionCompleteScreen>(ui.transform);
@@ -126,6 +132,12 @@ namespace Tests
 			foreach (var star in new[] { "_star1", "_star2", "_star3" })
 				Get<UIWidget>(_complete, star).gameObject.AddComponent<AudioSource>();
 			Get<GameObject>(_complete, "_xpBackgroundBar").AddComponent<UIWidget>();
+			foreach (var counter in new[] { "_reward", "_videoRewardLabel" })
+			{
+				var text = Get<AnimatedNumericalText>(_complete, counter);
+				text.gameObject.AddComponent<UILabel>();
+				Set(text, "_stringFormat", "{0}");
+			}
 
 			var level = Make<LevelController>(null);
 			Set(level, "_hud", _hud);
@@ -161,6 +173,8 @@ namespace Tests
 			Level(0f, first, second);
 			Throttle(0.7f);
 			int coins = App.User.SoftCurrency, xp = App.User.XP;
+			// The bonus video was watched in the briefing.
+			App.User.VideoRewardAvailable = true;
 
 			Assert.True(Runner.RunUntil(() => first.Completed, 15f));
 			Assert.False(star.activeSelf);
@@ -169,16 +183,53 @@ namespace Tests
 			Assert.True(second.Completed);
 			Assert.False(_fail.gameObject.activeSelf);
 			// The mission's star and the one picked up: the fixed reward 50, the stars' 100 and 150;
-			// fixed XP 20 and the mission's 40.
+			// the video's bonus, half of those 300; fixed XP 20 and the mission's 40.
 			Assert.True(_mission.IsCompleted && _mission.Star1IsCompleted && _mission.Star2IsCompleted && !_mission.Star3IsCompleted);
-			Assert.Equal(coins + 300, App.User.SoftCurrency);
+			Assert.Equal(coins + 450, App.User.SoftCurrency);
 			Assert.Equal(xp + 60, App.User.XP);
+			Assert.False(App.User.VideoRewardAvailable);
+			Runner.RunSeconds(3.5f);
+			Assert.Equal("300", Get<AnimatedNumericalText>(_complete, "_reward").GetComponent<UILabel>().text);
+			Assert.Equal("150", Get<AnimatedNumericalText>(_complete, "_videoRewardLabel").GetComponent<UILabel>().text);
+			Assert.Empty(Runner.Errors);
 
 			Restart();
 			BootApp();
 			Assert.True(App.User.Regions[0].Levels[0].Star2IsCompleted);
-			Assert.Equal(coins + 300, App.User.SoftCurrency);
+			Assert.Equal(coins + 450, App.User.SoftCurrency);
 			Assert.Equal(xp + 60, App.User.XP);
+			Assert.False(App.User.VideoRewardAvailable);
+		}
+
+		[Fact]
+		public void FlyingIntoAThermalShowsTheHudIndicatorAndLeavingHidesIt()
+		{
+			var currents = new GameObject("AirCurrents").AddComponent<PushUpAirCurrents>();
+			var thermal = new GameObject("Thermal");
+			thermal.transform.SetParent(currents.transform, false);
+			thermal.transform.position = new Vector3(0f, 60f, 300f);
+			thermal.AddComponent<BoxCollider>().isTrigger = true;
+			thermal.GetComponent<BoxCollider>().size = new Vector3(200f, 200f, 100f);
+			thermal.AddComponent<PushUpAirTrigger>();
+			Level(0f, Gate(5000f));
+			// Hidden at the start, as the HUD prefab holds it.
+			var wind = Get<GameObject>(_hud, "_gliderWind");
+			wind.SetActive(false);
+
+			Assert.True(Runner.RunUntil(() => wind.activeSelf, 10f));
+			Assert.InRange(_plane.Position.z, 240f, 360f);
+			Assert.True(Runner.RunUntil(() => !wind.activeSelf, 10f));
+			Assert.InRange(_plane.Position.z, 340f, 420f);
+			Assert.Empty(Runner.Errors);
+		}
+
+		[Fact]
+		public void ARaceShowsItsOpeningPositionOnTheHud()
+		{
+			// The one opponent is nearer the finish and stays ahead: the player opens second.
+			_opponents = new[] { Point(4000f) };
+			Level(0f, Gate(5000f));
+			Assert.Equal(Localization.Get("HudRaceAbreviationSecond"), Get<UILabel>(_hud, "_racePositionLabel").text);
 			Assert.Empty(Runner.Errors);
 		}
 
