@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using BRIBEVEL;
 using BRIBEVEL.Core.Ntp;
 using StandIns;
@@ -38,7 +39,14 @@ public static class Program
 		Launch();
 		// The clock made at launch syncs in the first frame: on the NTP responder's port.
 		typeof(NtpClock).GetField("m_port", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(AppDateTime.NtpClock, ntp.Start());
-		Runner.RunSeconds(seconds);
+		// The frames at the player's pace: each waits for its time on the wall clock, on which the servers answer.
+		var wallClock = System.Diagnostics.Stopwatch.StartNew();
+		for (int frame = 1; frame <= Math.Ceiling(seconds / Runner.FrameTime); frame++)
+		{
+			Runner.Frame();
+			var wait = TimeSpan.FromSeconds(frame * Runner.FrameTime) - wallClock.Elapsed;
+			if (wait > TimeSpan.Zero) Thread.Sleep(wait);
+		}
 		Debug.Log(AppDateTime.Validated ? "Server time validated: " + AppDateTime.UtcNow.ToString("u") : "Server time not validated");
 		Runner.Quit();
 		return 0;

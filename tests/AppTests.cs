@@ -22,7 +22,7 @@ namespace Tests
 		string RunStart()
 		{
 			var start = Path.Combine(AppContext.BaseDirectory, "Start.dll");
-			var info = new ProcessStartInfo("dotnet", $"\"{start}\" \"{DataPath}\" 1")
+			var info = new ProcessStartInfo("dotnet", $"\"{start}\" \"{DataPath}\" 3")
 			{
 				RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
 			};
@@ -39,6 +39,9 @@ namespace Tests
 		{
 			var first = RunStart();
 			Assert.Contains("LoadGame: non-null docs: 0", first);
+			// The start's loopback servers answer: the remote config is downloaded and the server time validated.
+			Assert.Contains("statusCode: 200", first);
+			Assert.Contains("Server time validated", first);
 			Assert.True(File.Exists(Path.Combine(DataPath, "savegame.bin")));
 			var second = RunStart();
 			Assert.DoesNotContain("LoadGame: non-null docs: 0", second);
