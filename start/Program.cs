@@ -71,7 +71,7 @@ public static class Program
 	}
 
 	/// <summary>Runs the game assembly's [RuntimeInitializeOnLoadMethod] methods of one load type.</summary>
-	public static void RunInitializers(Assembly game, RuntimeInitializeLoadType when)
+	static void RunInitializers(Assembly game, RuntimeInitializeLoadType when)
 	{
 		var methods = game.GetTypes()
 			.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
