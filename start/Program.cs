@@ -17,6 +17,8 @@ public static class Program
 {
 	/// <summary>The scene the player opens at launch (the first scene of the build).</summary>
 	const string FirstScene = "Main";
+	/// <summary>The bundle identifier of the player settings, in the family of the app-store product ids.</summary>
+	const string BundleIdentifier = "com.bribevel.flight";
 
 	static int Main(string[] args)
 	{
@@ -53,12 +55,13 @@ public static class Program
 	}
 
 	/// <summary>
-	/// Unity's launch order: the BeforeSceneLoad initializers, the first scene loaded with its root object
+	/// Unity's launch order: the player settings' identifier set, the BeforeSceneLoad initializers, the first scene loaded with its root object
 	/// (App, from Resources "App" as AutoLoadSingleton&lt;App&gt;.Create does) awake, then the AfterSceneLoad
 	/// initializers. No frame runs yet: the first one calls Start.
 	/// </summary>
 	public static void Launch()
 	{
+		Application.identifier = BundleIdentifier;
 		Assembly game = typeof(BRIBEVEL.Singleton<>).Assembly;
 		RunInitializers(game, RuntimeInitializeLoadType.BeforeSceneLoad);
 		Runner.LoadFirstScene(FirstScene);

@@ -98,7 +98,7 @@ namespace Tests
 
 			popup.ButtonPressed();
 			Assert.True(AppRater.HasRated);
-			Assert.Contains("Application.OpenURL: market://details?id=" + Application.identifier, _log.ToString());
+			Assert.Contains("Application.OpenURL: market://details?id=com.bribevel.flight", _log.ToString());
 			Assert.Equal(1, AppRater.PopupDisplayCounter);
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for the HTTP clock server (not rebuilt here): on loopback, any GET answers the time as Unix epoch seconds.
 using System;
+using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
@@ -7,8 +8,11 @@ namespace StandIns
 {
 	public class ClockServer : LoopbackHttpServer
 	{
-		/// <summary>The time served (UTC).</summary>
-		public DateTime Time { get; set; }
+		DateTime _time;
+		readonly Stopwatch _sinceGiven = new Stopwatch();
+
+		/// <summary>The time served (UTC): the time given, run on since it was given.</summary>
+		public DateTime Time { get { return _time + _sinceGiven.Elapsed; } set { _time = value; _sinceGiven.Restart(); } }
 
 		/// <param name="certificate">With its private key for HTTPS (the clock URL is https), or null for plain HTTP.</param>
 		public ClockServer(X509Certificate2 certificate, DateTime time) : base(certificate, false)

@@ -1,6 +1,7 @@
 // Stand-in for an NTP server (not rebuilt here): UDP on 127.0.0.1, answers each client packet with a server
 // packet (mode 4) whose timestamps hold a given time.
 using System;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -12,8 +13,11 @@ namespace StandIns
 		readonly int _port;
 		UdpClient _udp;
 
-		/// <summary>The time served (UTC).</summary>
-		public DateTime Time { get; set; }
+		DateTime _time;
+		readonly Stopwatch _sinceGiven = new Stopwatch();
+
+		/// <summary>The time served (UTC): the time given, run on since it was given.</summary>
+		public DateTime Time { get { return _time + _sinceGiven.Elapsed; } set { _time = value; _sinceGiven.Restart(); } }
 		public int Port { get; private set; }
 
 		public NtpServer(DateTime time, int port = 0)
