@@ -55,9 +55,9 @@ public static class Program
 	}
 
 	/// <summary>
-	/// Unity's launch order: the player settings' identifier set, the BeforeSceneLoad initializers, the first scene loaded with its root object
-	/// (App, from Resources "App" as AutoLoadSingleton&lt;App&gt;.Create does) awake, then the AfterSceneLoad
-	/// initializers. No frame runs yet: the first one calls Start.
+	/// Unity's launch order: the player settings' identifier set, the BeforeSceneLoad initializers, the first
+	/// scene loaded with its root object (App, from Resources "App" as AutoLoadSingleton&lt;App&gt;.Create does)
+	/// awake, then the AfterSceneLoad initializers. No frame runs yet: the first one calls Start.
 	/// </summary>
 	public static void Launch()
 	{
