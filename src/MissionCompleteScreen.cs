@@ -244,9 +244,9 @@ public class MissionCompleteScreen : UIScreen
 		float value = 0f;
         // A label appears about every tenth of the gain: a 250 XP reward shows one each 25 XP.
         float valueToShow = Mathf.Ceil((finalXP - currentXp) / 10f);
-        // Stops within 0.1 of the target; since increment is reward/60, the float sum ends near it
-        // after 60 steps. A zero reward never enters the loop.
-        while (Mathf.Abs(finalXP - currentXp) > 0.1f)
+        // Stops within 0.1 below the target or past it; since increment is reward/60, the float
+        // sum ends near it after 60 steps. A zero reward never enters the loop.
+        while (finalXP - currentXp > 0.1f)
 		{
 			currentXp += increment;
 			value = SetupXPValues(currentXp);

@@ -360,5 +360,21 @@ namespace Tests
 			Assert.True(_plane.transform.position.z > at.z + 20f);
 			Assert.Empty(Runner.Errors);
 		}
+
+		[Fact]
+		public void TheXpBarEndsOnALargePreviousXp()
+		{
+			App.User.Regions.SelectedLevel = App.User.Regions[0].Levels[0];
+			var complete = Screen<MissionCompleteScreen>(new GameObject("UI").AddComponent<UIRoot>().transform);
+			complete.gameObject.AddComponent<AudioSource>();
+			Get<GameObject>(complete, "_xpBackgroundBar").AddComponent<UIWidget>();
+			Get<UIWidget>(complete, "_star1").gameObject.AddComponent<AudioSource>();
+			var reward = Get<AnimatedNumericalText>(complete, "_reward");
+			reward.gameObject.AddComponent<UILabel>();
+			Set(reward, "_stringFormat", "{0}");
+			complete.Show(true, false, false, 50, 0, 100000, 20);
+			Assert.True(Runner.RunUntil(() => Get<GameObject>(complete, "_continueButton").activeSelf, 5f));
+			Assert.Empty(Runner.Errors);
+		}
 	}
 }
