@@ -180,6 +180,7 @@ public class AirplaneSelectUIController : UIScreen
     void OnDestroy()
     {
         App.Store.ProductListReceived -= OnProductListReceived;
+        App.Bundles.EventFinishedRequest -= InstantiatePlane;
         _topbar.UnregisterBack(TopBarBackPressed);
         _topbar.EventMoreCoinsPressed -= MoreCoinsPressed;
         _screenController.GetScreen<StoreBoxScreen>().EventBoughtPlanePack -= RefreshItems;

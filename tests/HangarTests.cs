@@ -119,6 +119,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LeavingBeforeTheBundleArrivesSpawnsNothing()
+		{
+			var scene = new AirplaneSelectScene("region1mission1");
+			scene.Tap(Plane("JetPlane"));
+			CloseScene();
+			Assert.True(Runner.RunUntil(() => Plane("JetPlane").IsReady, 2f));
+			Runner.Frame();
+			Assert.Null(Model("JetPlane"));
+			Assert.Empty(Runner.Errors);
+		}
+
+		[Fact]
 		public void BuyingAPlaneTakesItsCoinsOrOpensTheCoinsPopup()
 		{
 			var scene = new AirplaneSelectScene("region2mission1");
