@@ -48,6 +48,11 @@ public class Offers : MonoBehaviour
 			_timeAtStart = System.DateTime.Parse(text, null, System.Globalization.DateTimeStyles.RoundtripKind);
 			_timeSpan = System.DateTime.UtcNow - _timeAtStart;
 		}
+		// Planes of the earlier set lose their flag, so a new set is priced and drawn at full cost.
+		foreach (AirplaneStoreItem offer in _offersList)
+		{
+			offer.IsOffer = false;
+		}
 		// The first run, with no saved start time, always builds a new set.
 		if (_timeSpan.TotalHours >= 6 || text == string.Empty)
 		{
@@ -55,8 +60,6 @@ public class Offers : MonoBehaviour
 		}
 		List<AirplaneStoreItem> list = new List<AirplaneStoreItem>(App.Store.GetItems<AirplaneStoreItem>());
 		AirplaneStoreItem item = list.Find((AirplaneStoreItem x) => x.Item.UniqueId == _Offer1);
-		// IsOffer is set on matches but never cleared here, so planes from an older set stay
-		// flagged.
 		_offersList.Clear();
 		if (item != null)
 		{

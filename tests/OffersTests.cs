@@ -59,6 +59,7 @@ namespace Tests
 			SixHoursPass();
 			Resume();
 			Assert.Empty(App.Offers.OffersList);
+			Assert.False(offer.IsOffer);
 		}
 
 		static LotteryScreen OpenLottery()
