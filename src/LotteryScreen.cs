@@ -347,9 +347,11 @@ public class LotteryScreen : UIScreen
             else
             {
                 MoveRoullete();
-                // Called every frame while stopping, so a cell is recycled each frame regardless
-                // of its position.
-                RearrangeCells();
+                // The lowest cell is recycled only once it passes the threshold, as while spinning.
+                if (_cellList[_cellList.Count - 1].transform.localPosition.y < _listEndingY)
+                {
+                    RearrangeCells();
+                }
             }
         }
     }
