@@ -49,7 +49,7 @@ public class AlphaAnimator : MonoBehaviour
 	private void Start()
 	{
 		GetRenderers();
-		if (!_onEnable.enable)
+		if (!_onEnable.enable && _onLoop.enable)
 		{
 			_currentState = 1;
 		}

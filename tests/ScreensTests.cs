@@ -227,5 +227,18 @@ namespace Tests
 			Runner.Frame();
 			Assert.False(home.NewsAlert.Get<UIWidget>("_alert").gameObject.activeSelf);
 		}
+
+		[Fact]
+		public void AnAlphaAnimatorWithNoFadeInOrLoopLeavesFullAlpha()
+		{
+			var go = new GameObject("Glow");
+			go.SetActive(false);
+			var renderer = go.AddComponent<MeshRenderer>();
+			go.AddComponent<AlphaAnimator>().Set("shaderColorParamName", "_Color");
+			go.SetActive(true);
+			Runner.Frames(3);
+			Assert.Equal(1f, renderer.material.color.a);
+			Assert.Empty(Runner.Errors);
+		}
 	}
 }
