@@ -25,6 +25,11 @@ public class AnimationToggle : MonoBehaviour
         if (_animation)
         {
             _animation[_clip.name].speed = _forward ? 1 : -1;
+            // A stopped clip is rewound to 0, so a backward play starts from its end.
+            if (!_animation.isPlaying)
+            {
+                _animation[_clip.name].normalizedTime = _forward ? 0 : 1;
+            }
             _animation.Play(_clip.name);
             // The direction flips after playing, so the first call plays forward and the next one
             // backward.

@@ -176,5 +176,21 @@ namespace Tests
 			Assert.False(smoke.activeSelf);
 			Assert.Empty(Runner.Errors);
 		}
+
+		[Fact]
+		public void TheGateToggledTwicePlaysForwardThenBack()
+		{
+			var go = new GameObject("Gate");
+			go.SetActive(false);
+			var clip = new AnimationClip { name = "Open" };
+			go.AddComponent<Animation>().clip = clip;
+			var toggle = go.AddComponent<AnimationToggle>().Set("_clip", clip);
+			go.SetActive(true);
+			toggle.ToggleAnim();
+			Runner.RunSeconds(1.5f);
+			toggle.ToggleAnim();
+			Runner.RunSeconds(0.5f);
+			Assert.True(go.GetComponent<Animation>().isPlaying);
+		}
 	}
 }
