@@ -73,9 +73,8 @@ public class MissionButtonsListItem : MonoBehaviour
         if (_freeFlightLockedGroup != null)
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds(App.User.TotalFlightTime);
-            // Hours is the hours component of the TimeSpan, not the total, so 90000 seconds shows
-            // 1 hour, not 25.
-            _freeFlightFlightTimeLabel.text = string.Format(Localization.Get("MissionSelectFreeFlightTotalTime"), timeSpan.Hours, timeSpan.Minutes);
+            // Whole hours in total, days included, so 90000 seconds shows 25 hours.
+            _freeFlightFlightTimeLabel.text = string.Format(Localization.Get("MissionSelectFreeFlightTotalTime"), (int)timeSpan.TotalHours, timeSpan.Minutes);
             Debug.Log("App.User.TotalStars() < _region.FreeFlight.StarsNeeded && region.IsUnlocked = " + (App.User.TotalStars() < _region.FreeFlight.StarsNeeded && region.IsUnlocked));
             // The free flight lock overlay appears only on an unlocked region; a locked region
             // already has its own overlay.
