@@ -258,8 +258,10 @@ public class RouletteScreen : UIScreen
 				SpinStop ();
 				rouletteSound ();
 
-				// Space abandons braking and spins again, hiding any lit slot.
+				// Space abandons braking and spins again, hiding any lit slot and stopping its
+				// blink.
 				if (Input.GetKeyDown (KeyCode.Space)) {
+					StopAllCoroutines();
 					foreach(UITexture tex in _roulettet)
 					{
 						tex.gameObject.SetActive(false);
@@ -271,6 +273,9 @@ public class RouletteScreen : UIScreen
 			// detenido
 			case 3:
 				if (Input.GetKeyDown (KeyCode.Space)) {
+					// Stops the blink (this screen's only coroutine), which would open the store and
+					// close the screen mid-spin.
+					StopAllCoroutines();
 					foreach (UITexture tex in _roulettet) {
 						tex.gameObject.SetActive (false);
 					}
