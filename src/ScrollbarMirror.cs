@@ -14,8 +14,8 @@ public class ScrollbarMirror : MonoBehaviour {
     private Transform[] _icons;
 
     /// <summary>
-    /// Builds one icon per scrollbar step, and needs at least one step. Item width is collider
-    /// width times scale.
+    /// Builds one icon per scrollbar step, and needs at least one step. Icons are placed at scale
+    /// one, so item width is the collider width.
     /// </summary>
     void Start () 
     {
@@ -24,9 +24,8 @@ public class ScrollbarMirror : MonoBehaviour {
         _pageIcon.SetActive(true);
 
         float columWitdh = _pageIcon.GetComponent<BoxCollider2D>().size.x;
-        Vector3 scale = _pageIcon.transform.localScale;
 
-        float itemWidth = columWitdh*scale.x;
+        float itemWidth = columWitdh;
 
         _pageIcon.SetActive(false);
 
