@@ -133,6 +133,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AppDateTime_ResumedAfterTheDeviceDateChanged_ValidatesAgain()
+		{
+			using var ntp = new NtpServer(new DateTime(2031, 5, 6, 7, 8, 9, DateTimeKind.Utc));
+			HostMap.Map("clock.example", "127.0.0.1:1");
+			PointNtpAt("localhost", ntp.Start());
+			Assert.True(Wait(() => AppDateTime.Validated));
+
+			// The device clock is set an hour on while the app is in the background.
+			var bootTime = long.Parse(PlayerPrefs.GetString("DateChangedDetector_BootTime"));
+			PlayerPrefs.SetString("DateChangedDetector_BootTime", (bootTime - TimeSpan.TicksPerHour).ToString());
+			Runner.Broadcast("OnApplicationPause", true);
+			Runner.Broadcast("OnApplicationPause", false);
+			Assert.True(Wait(() => AppDateTime.Validated));
+		}
+
+		[Fact]
 		public void AppDateTime_WithNoNtp_ValidatesAgainstTheHttpClock()
 		{
 			var served = new DateTime(2032, 1, 2, 3, 4, 5, DateTimeKind.Utc);

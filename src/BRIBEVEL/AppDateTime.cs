@@ -146,13 +146,14 @@ namespace BRIBEVEL
         {
             if (!pausing)
             {
+                // CheckTime runs first so a date changed in the background starts a new sync.
+                CheckTime();
+
                 if (!_validated)
                 {
                     // Volvimos a la app pero no estamos validados.
                     SyncClock();
                 }
-                
-                CheckTime();
             }
 
             // Runs on both pause and resume; on pause it keeps the last good time in case the app
