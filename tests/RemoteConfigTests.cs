@@ -173,6 +173,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EpochOfALocalTime_IsThatOfItsUtcTime()
+		{
+			var zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				Assert.Equal(1900000000, DateTimeExtensions.FromEpoch(1900000000).ToLocalTime().ToEpoch());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
+
+		[Fact]
 		public void ABTestInConfig_IsStoredAndSentBack()
 		{
 			using var server = StartServer(_serverCert);

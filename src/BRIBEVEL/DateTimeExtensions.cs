@@ -13,10 +13,9 @@ namespace BRIBEVEL
 
         public static long ToMillis(this DateTime p_date)
         {
-            // The epoch takes the input's kind, so a local time is measured from local midnight
-            // 1970 rather than UTC.
+            // A local time is turned to UTC first; any other kind is read as UTC, from midnight 1970.
             var epoch = new DateTime(1970, 01, 01, 00, 00, 00, p_date.Kind);
-            var timeSpan = p_date - epoch;
+            var timeSpan = (p_date.Kind == DateTimeKind.Local ? p_date.ToUniversalTime() : p_date) - epoch;
 
             return (long) timeSpan.TotalMilliseconds;
         }
