@@ -70,6 +70,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SaveWithNullValueReadsBack()
+		{
+			var document = new BRIBEVEL.Core.SaveDocument();
+			document.Root["empty"] = null;
+			document.Root["coins"] = 5;
+			var read = BRIBEVEL.Core.SaveDocument.FromRawBytes(document.ToRawBytes());
+			Assert.Equal(5, (int)read.Root["coins"]);
+		}
+
+		[Fact]
 		public void GameTimeIsZeroWhilePaused()
 		{
 			GameTime.Pause();

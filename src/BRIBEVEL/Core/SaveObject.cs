@@ -213,7 +213,7 @@ namespace BRIBEVEL.Core
 
         public void WriteBinary(BinaryWriter writer, KeyStore keyStore)
         {
-            writer.Write(_items.Count);
+            writer.Write(_items.Count(kvp => kvp.Value is IBinarizable));
 
             foreach (var kvp in _items)
             {
