@@ -41,6 +41,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LevelUpsWorkAfterAFailedLoad()
+		{
+			AppTests.Launch();
+			var user = App.User;
+			var save = new BRIBEVEL.Core.SaveObject { { "LotteryRewardDate", "not a date" } };
+			Assert.Throws<System.FormatException>(() => user.Load(save, null));
+			user.XP = 300;
+			Assert.Equal(3, user.Level);
+		}
+
+		[Fact]
 		public void InventoryCapsAmountsAndNotifiesNewItems()
 		{
 			AppTests.Launch();

@@ -513,124 +513,130 @@ namespace User
 			if (saveObj != null)
 			{
 				_isLoading = true;
-				if (saveObj.Has(SaveTag.Regions))
+				try
 				{
-					_regions.Load(saveObj[SaveTag.Regions], document);
-				}
+					if (saveObj.Has(SaveTag.Regions))
+					{
+						_regions.Load(saveObj[SaveTag.Regions], document);
+					}
 
-				if (saveObj.Has(SaveTag.Inventory))
+					if (saveObj.Has(SaveTag.Inventory))
+					{
+						_inventory.Load(saveObj[SaveTag.Inventory], document);
+					}
+
+					// This reads the tag without a Has check, unlike the other fields. An empty id
+					// keeps the airplane chosen in the constructor.
+					var selectedId = (string)saveObj[SaveTag.SelectedAirplane];
+                    if (!string.IsNullOrEmpty(selectedId))
+                    {
+                        _selectedAirplane = _data.Inventory.FindItem(selectedId) as AirplaneData;
+                    }
+
+					if (saveObj.Has(SaveTag.SoftCurrency))
+					{
+						SoftCurrency = saveObj[SaveTag.SoftCurrency];
+					}
+
+
+					// Load order matters. XP is set before Level so that the saved Level overrides
+					// whatever LevelFromXP would give. Setters fire their change events during
+					// loading.
+					if (saveObj.Has(SaveTag.XP))
+					{
+						XP = saveObj[SaveTag.XP];
+					}
+
+					if (saveObj.Has(SaveTag.Level))
+					{
+						Level = saveObj[SaveTag.Level];
+						Debug.Log("Level = " + Level);
+					}
+
+					if(saveObj.Has(SaveTag.LotteryTickets))
+					{
+						LotteryTickets = saveObj[SaveTag.LotteryTickets];
+					}
+
+					if(saveObj.Has(SaveTag.LotteryRewardDate))
+					{
+						LotteryRewardDate = DateTime.Parse(saveObj[SaveTag.LotteryRewardDate], null, System.Globalization.DateTimeStyles.RoundtripKind);
+					}
+
+					if(saveObj.Has(SaveTag.CurrentLotteryPrize))
+					{
+						CurrentLotteryPrize = saveObj[SaveTag.CurrentLotteryPrize];
+					}
+
+					if (saveObj.Has(SaveTag.TotalLoons))
+					{
+						TotalLoons = saveObj[SaveTag.TotalLoons];
+					}
+
+					if (saveObj.Has(SaveTag.TotalFlightTime))
+					{
+						TotalFlightTime = saveObj[SaveTag.TotalFlightTime];
+					}
+
+					if (saveObj.Has(SaveTag.ControlTypeArcade))
+					{
+						ControlTypeArcade = saveObj[SaveTag.ControlTypeArcade];
+					}
+
+					if (saveObj.Has(SaveTag.Buyer))
+					{
+						Buyer = saveObj[SaveTag.Buyer];
+					}
+
+					if (saveObj.Has(SaveTag.SmokePowerup))
+					{
+						_unlockedSmokePowerUp = saveObj[SaveTag.SmokePowerup];
+					}
+
+					if (saveObj.Has(SaveTag.WaterPowerup))
+					{
+						_unlockedWaterPowerUp = saveObj[SaveTag.WaterPowerup];
+					}
+
+					if (saveObj.Has(SaveTag.DropPowerup))
+					{
+						_unlockedDropPowerUp = saveObj[SaveTag.DropPowerup];
+					}
+
+					if (saveObj.Has(SaveTag.FlaresPowerup))
+					{
+						_unlockedFlaresPowerUp = saveObj[SaveTag.FlaresPowerup];
+					}
+
+					// A save without a version tag is treated as version 0, which lets
+					// ApplySaveCompatibility1 upgrade it below.
+					if (saveObj.Has(SaveTag.CompatibilityVersion))
+					{
+						_compatibilityVersion = saveObj[SaveTag.CompatibilityVersion];
+					}
+                    else
+                    {
+                        // Existing local save, reapply compatibility
+                        _compatibilityVersion = 0;
+                    }
+
+                    // The "MainUIPlayerNum" progress call is reported only on the first load on this
+                    // device, while "MainUINum" is reported on every load.
+                    if(PlayerPrefs.GetInt("MainUIPlayerNum") == 0)
+                    {
+                        PlayerPrefs.SetInt("MainUIPlayerNum", 1);
+                        UnityCallSDK.U3dCallSDKGameProgress("MainUIPlayerNum");
+                    }
+                    UnityCallSDK.U3dCallSDKGameProgress("MainUINum");
+
+                    // This runs while _isLoading is still true, so the upgrade's currency grant cannot
+                    // trigger level-up logic. It must come after regions and the version are loaded.
+                    this.ApplySaveCompatibility1();
+				}
+				finally
 				{
-					_inventory.Load(saveObj[SaveTag.Inventory], document);
+					_isLoading = false;
 				}
-
-				// This reads the tag without a Has check, unlike the other fields. An empty id
-				// keeps the airplane chosen in the constructor.
-				var selectedId = (string)saveObj[SaveTag.SelectedAirplane];
-                if (!string.IsNullOrEmpty(selectedId))
-                {
-                    _selectedAirplane = _data.Inventory.FindItem(selectedId) as AirplaneData;
-                }
-
-				if (saveObj.Has(SaveTag.SoftCurrency))
-				{
-					SoftCurrency = saveObj[SaveTag.SoftCurrency];
-				}
-
-
-				// Load order matters. XP is set before Level so that the saved Level overrides
-				// whatever LevelFromXP would give. Setters fire their change events during
-				// loading.
-				if (saveObj.Has(SaveTag.XP))
-				{
-					XP = saveObj[SaveTag.XP];
-				}
-
-				if (saveObj.Has(SaveTag.Level))
-				{
-					Level = saveObj[SaveTag.Level];
-					Debug.Log("Level = " + Level);
-				}
-
-				if(saveObj.Has(SaveTag.LotteryTickets))
-				{
-					LotteryTickets = saveObj[SaveTag.LotteryTickets];
-				}
-
-				if(saveObj.Has(SaveTag.LotteryRewardDate))
-				{
-					LotteryRewardDate = DateTime.Parse(saveObj[SaveTag.LotteryRewardDate], null, System.Globalization.DateTimeStyles.RoundtripKind);
-				}
-
-				if(saveObj.Has(SaveTag.CurrentLotteryPrize))
-				{
-					CurrentLotteryPrize = saveObj[SaveTag.CurrentLotteryPrize];
-				}
-
-				if (saveObj.Has(SaveTag.TotalLoons))
-				{
-					TotalLoons = saveObj[SaveTag.TotalLoons];
-				}
-
-				if (saveObj.Has(SaveTag.TotalFlightTime))
-				{
-					TotalFlightTime = saveObj[SaveTag.TotalFlightTime];
-				}
-
-				if (saveObj.Has(SaveTag.ControlTypeArcade))
-				{
-					ControlTypeArcade = saveObj[SaveTag.ControlTypeArcade];
-				}
-
-				if (saveObj.Has(SaveTag.Buyer))
-				{
-					Buyer = saveObj[SaveTag.Buyer];
-				}
-
-				if (saveObj.Has(SaveTag.SmokePowerup))
-				{
-					_unlockedSmokePowerUp = saveObj[SaveTag.SmokePowerup];
-				}
-
-				if (saveObj.Has(SaveTag.WaterPowerup))
-				{
-					_unlockedWaterPowerUp = saveObj[SaveTag.WaterPowerup];
-				}
-
-				if (saveObj.Has(SaveTag.DropPowerup))
-				{
-					_unlockedDropPowerUp = saveObj[SaveTag.DropPowerup];
-				}
-
-				if (saveObj.Has(SaveTag.FlaresPowerup))
-				{
-					_unlockedFlaresPowerUp = saveObj[SaveTag.FlaresPowerup];
-				}
-
-				// A save without a version tag is treated as version 0, which lets
-				// ApplySaveCompatibility1 upgrade it below.
-				if (saveObj.Has(SaveTag.CompatibilityVersion))
-				{
-					_compatibilityVersion = saveObj[SaveTag.CompatibilityVersion];
-				}
-                else
-                {
-                    // Existing local save, reapply compatibility
-                    _compatibilityVersion = 0;
-                }
-
-                // The "MainUIPlayerNum" progress call is reported only on the first load on this
-                // device, while "MainUINum" is reported on every load.
-                if(PlayerPrefs.GetInt("MainUIPlayerNum") == 0)
-                {
-                    PlayerPrefs.SetInt("MainUIPlayerNum", 1);
-                    UnityCallSDK.U3dCallSDKGameProgress("MainUIPlayerNum");
-                }
-                UnityCallSDK.U3dCallSDKGameProgress("MainUINum");
-
-                // This runs while _isLoading is still true, so the upgrade's currency grant cannot
-                // trigger level-up logic. It must come after regions and the version are loaded.
-                this.ApplySaveCompatibility1();
-                _isLoading = false;
 			}
 		}
 
