@@ -72,6 +72,7 @@ namespace Tests
 
 			// A pack expands into its items, each within its own cap.
 			var pack = Resources.Load<PackageData>("Data/Packs/StarterPack");
+			Assert.False(inventory.CanAdd(pack, 2));
 			inventory.Add(pack, 2);
 			Assert.Equal(1, inventory[sea].Amount);
 			Assert.Equal(1, inventory[Plane("JetPlane")].Amount);

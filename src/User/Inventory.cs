@@ -383,14 +383,13 @@ namespace User
                 var itemPackData = data as ItemPackData;
                 if (itemPackData != null)
                 {
-                    while (amount-- > 0)
+                    if (amount > 0)
                     {
                         foreach (var item in itemPackData.Items)
                         {
-                            // An entry with Amount 0 is checked as adding zero here, while Add
-                            // grants one for it. Each check uses the current stock only, so
-                            // repeated units of the same pack are not summed.
-                            if (!CanAdd(item.Item, item.Amount, out exceeded))
+                            // Each entry is checked for what Add grants for all units of the
+                            // pack: its Amount, or one for an entry with Amount 0, per unit.
+                            if (!CanAdd(item.Item, amount * (item.Amount == 0 ? 1 : item.Amount), out exceeded))
                             {
                                 return false;
                             }
