@@ -63,6 +63,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LaunchRaisesSessionStarted()
+		{
+			int started = 0;
+			Action onStarted = () => started++;
+			App.SessionStarted += onStarted;
+			Launch();
+			App.SessionStarted -= onStarted;
+			Assert.Equal(1, started);
+		}
+
+		[Fact]
 		public void SettingsSurviveRestart()
 		{
 			Launch();
