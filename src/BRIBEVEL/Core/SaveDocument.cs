@@ -175,7 +175,7 @@ namespace BRIBEVEL.Core
         
         public static DateTime GetCreationDateUtc(string savePath, DateTime defaultDate=default(DateTime) )
         {
-            return File.GetCreationTimeUtc(savePath + ".bin");
+            return File.Exists(savePath + ".bin") ? File.GetCreationTimeUtc(savePath + ".bin") : defaultDate;
         }
 
         /// <summary>
@@ -225,8 +225,8 @@ namespace BRIBEVEL.Core
             }
             catch (Exception)
             {
-                // Oh well, we tried
-                return null;
+                // A main file that cannot be read falls back to its backup, as an invalid one does
+                return isBackupDocument ? null : LoadFromBinary(savePath + BackupExtension, encryptionKey);
             }
         }
 
