@@ -36,7 +36,7 @@ namespace BRIBEVEL.Core
                 WriteBinary(writer, new KeyStore());
                 stream.Flush();
 
-                return System.Convert.ToBase64String(stream.GetBuffer());
+                return System.Convert.ToBase64String(stream.ToArray());
             }
         }
 
