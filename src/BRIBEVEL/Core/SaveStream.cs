@@ -73,6 +73,7 @@ namespace BRIBEVEL.Core
         {
             if (_rc4 != null)
             {
+                buffer = (byte[])buffer.Clone();
                 _rc4.ProcessInPlace(buffer, offset, count);
             }
 
