@@ -152,7 +152,7 @@ namespace BRIBEVEL
 		/// </summary>
 		private void Finish()
 		{
-			((IDisposable)_wrapped).Dispose();
+			(_wrapped as IDisposable)?.Dispose();
 			// Listeners run once: the event and owner are cleared afterwards so this object holds
 			// no references.
 			if (Finished != null)
