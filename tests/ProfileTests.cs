@@ -41,6 +41,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LevelUpsWorkAfterAFailedLoad()
+		{
+			AppTests.Launch();
+			var user = App.User;
+			var save = new BRIBEVEL.Core.SaveObject { { "LotteryRewardDate", "not a date" } };
+			Assert.Throws<System.FormatException>(() => user.Load(save, null));
+			user.XP = 300;
+			Assert.Equal(3, user.Level);
+		}
+
+		[Fact]
 		public void InventoryCapsAmountsAndNotifiesNewItems()
 		{
 			AppTests.Launch();
@@ -61,6 +72,7 @@ namespace Tests
 
 			// A pack expands into its items, each within its own cap.
 			var pack = Resources.Load<PackageData>("Data/Packs/StarterPack");
+			Assert.False(inventory.CanAdd(pack, 2));
 			inventory.Add(pack, 2);
 			Assert.Equal(1, inventory[sea].Amount);
 			Assert.Equal(1, inventory[Plane("JetPlane")].Amount);
