@@ -7,15 +7,15 @@ public class GameObjectUtil {
   /// And returns  a new bound box which contains all this mesh bounds 
   /// </summary>
   public static Bounds FindGameObjectBounds(GameObject go) {
-    // With no renderer on the root, the box starts at the world origin with zero size and stays
-    // there if no child renderers exist.
+    // The box starts from the first renderer found (the root's, else a child's); with no renderer
+    // at all it stays at the world origin with zero size.
     Bounds bounds = new Bounds(Vector3.zero, Vector3.zero);
-    Renderer renderer = go.GetComponent<Renderer>();
+    Renderer renderer = go.GetComponentInChildren<Renderer>();
     if (renderer != null) {
       bounds = renderer.bounds;
     }
 
-    // The root's own renderer is included again; encapsulating the same bounds leaves the box
+    // The first renderer is included again; encapsulating the same bounds leaves the box
     // unchanged.
     Renderer[] renderers = go.GetComponentsInChildren<Renderer>();
     if (renderers != null && renderers.Length > 0) {

@@ -134,5 +134,22 @@ namespace Tests
 			Assert.Equal(100f, other.position.y, 3);
 			Assert.Equal(1, entered);
 		}
+
+		[Fact]
+		public void BoundsOfAnObjectWhoseRenderersAreOnItsChildrenCoverOnlyThem()
+		{
+			var root = new GameObject("Prop");
+			foreach (var x in new[] { 100f, 110f })
+			{
+				var part = new GameObject("Part");
+				part.transform.parent = root.transform;
+				part.transform.position = new Vector3(x, 50f, 0f);
+				part.AddComponent<MeshRenderer>().localBounds = new Bounds(Vector3.zero, Vector3.one * 2f);
+			}
+
+			var bounds = GameObjectUtil.FindGameObjectBounds(root);
+			Assert.Equal(new Vector3(99f, 49f, -1f), bounds.min);
+			Assert.Equal(new Vector3(111f, 51f, 1f), bounds.max);
+		}
 	}
 }
