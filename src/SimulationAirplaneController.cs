@@ -21,7 +21,7 @@ public class SimulationAirplaneController : AirplaneController
         // against them.
         _neutralPositionZ = _neutralPositionY = UnityEngine.Input.acceleration.normalized;
         VectorUtil.RotateX(ref _neutralPositionY, Mathf.PI / 2f);
-        VectorUtil.RotateY(ref _neutralPositionZ, Mathf.PI / 2f);
+        VectorUtil.RotateY(ref _neutralPositionZ, -Mathf.PI / 2f);
     }
 
     protected override void CalulateAerofoils(out float aileron, out float elevator, out float rudder)

@@ -23,8 +23,8 @@ public class VectorUtil
 		float num2 = Mathf.Cos(angle);
 		float x = v.x;
 		float z = v.z;
-		v.x = num2 * x - num * z;
-		v.z = num2 * z + num * x;
+		v.x = num2 * x + num * z;
+		v.z = num2 * z - num * x;
 	}
 
 	public static void RotateX(ref Vector3 v, float angle)

@@ -151,5 +151,14 @@ namespace Tests
 			Assert.Equal(new Vector3(99f, 49f, -1f), bounds.min);
 			Assert.Equal(new Vector3(111f, 51f, 1f), bounds.max);
 		}
+
+		[Fact]
+		public void VectorUtilTurnsForwardAQuarterAboutYToRightAsTheEngineDoes()
+		{
+			// Quaternion.AngleAxis(90, Vector3.up) * Vector3.forward is Vector3.right, as RotateZ takes right to up.
+			var v = Vector3.forward;
+			VectorUtil.RotateY(ref v, Mathf.PI / 2f);
+			Assert.True(Vector3.Distance(Vector3.right, v) < 1e-5f);
+		}
 	}
 }
