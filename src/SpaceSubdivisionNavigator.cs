@@ -19,7 +19,10 @@ public class SpaceSubdivisionNavigator
 
     int _currentRegionIndex;
 
-    int _regionsDepth;
+    /// <summary>
+    /// -1 until the first call, so that call always builds the list, whatever depth it asks for.
+    /// </summary>
+    int _regionsDepth = -1;
 
     bool _outOfBounds;
 
@@ -131,7 +134,7 @@ public class SpaceSubdivisionNavigator
         surroundingRegions = _surroundingRegions;
 
         // first try current region and surrounding ones for position
-        if (_regionsDepth != regionsDepth || !_allRegions[_currentRegionIndex].Bounds.Contains(position))
+        if (_invalidRegion || _regionsDepth != regionsDepth || !_allRegions[_currentRegionIndex].Bounds.Contains(position))
         {
             _regionsDepth = regionsDepth;
 

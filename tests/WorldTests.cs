@@ -160,5 +160,24 @@ namespace Tests
 			VectorUtil.RotateY(ref v, Mathf.PI / 2f);
 			Assert.True(Vector3.Distance(Vector3.right, v) < 1e-5f);
 		}
+
+		[Fact]
+		public void ComingBackFromAGapIntoTheSameRegionRaisesRegionsChanged()
+		{
+			var data = ScriptableObject.CreateInstance<SpaceSubdivisionData>();
+			data.Bounds = new Bounds(Vector3.zero, new Vector3(220f, 100f, 100f));
+			(data.RegionsX, data.RegionsZ) = (2, 1);
+			data.Regions = new[] { -55f, 55f }.Select(x => new SpaceSubdivisionData.SubdivisionRegion(new Bounds(new Vector3(x, 0f, 0f), Vector3.one * 100f))).ToList();
+			var navigator = new SpaceSubdivisionNavigator(data);
+			int changes = 0;
+			navigator.EventRegionsChanged += () => changes++;
+
+			navigator.UpdateSurroundingRegions(new Vector3(-50f, 0f, 0f), 1, out var regions);
+			Assert.Equal((2, 1), (regions.Count, changes));
+			navigator.UpdateSurroundingRegions(Vector3.zero, 1, out regions);
+			Assert.Equal((null, 2), (regions, changes));
+			navigator.UpdateSurroundingRegions(new Vector3(-50f, 0f, 0f), 1, out regions);
+			Assert.Equal((2, 3), (regions?.Count, changes));
+		}
 	}
 }
