@@ -104,7 +104,7 @@ public class Spline : MonoBehaviour
 		tangents = new Vector4[points.Count * 2];
 		uvs = new Vector2[points.Count * 2];
 		triangles = new int[(points.Count * 2 - 2) * 3];
-		float uStep  = 1.0f / points.Count;
+		float uStep  = 1.0f / (points.Count - 1);
 		for (int i = 0; i < points.Count; i++)
 		{
 			// The last point has no next point, so it uses the direction from the previous one.
@@ -151,7 +151,7 @@ public class Spline : MonoBehaviour
 		// removed.
 		if (!Application.isPlaying && meshFilter && meshFilter.sharedMesh)
 		{
-			DestroyImmediate(meshFilter.sharedMesh, true);
+			DestroyImmediate(meshFilter.sharedMesh);
 			meshFilter.sharedMesh = null;
 		}
 	}
