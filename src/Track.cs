@@ -101,7 +101,7 @@ public class Track : MonoBehaviour
     {
         if (_helper != null)
         {
-            _helper.LookAt(forward, Vector3.up);
+            _helper.LookAt(_helper.position + forward, Vector3.up);
             _helper.Rotate(0, 0, zAngle);
             return _helper.right;
         }
@@ -146,7 +146,7 @@ public class Track : MonoBehaviour
 
             // The next node's direction uses the following segment when there is one; otherwise it
             // reuses the current one.
-            if (i < path.Length - 3)
+            if (i < path.Length - 2)
             {
                 forwardNextNode = path[i + 2] - path[i + 1];
             }
