@@ -167,7 +167,7 @@ public class OrbitCamera1 : AircraftCamera
 		_restoreCameraCurrentTime = 0;
 		ClickUI = false;
 
-		FirstClick = false;
+		FirstClick = true;
 		delta = Vector3.zero;
 
 		Vector3 aux = target.transform.rotation.eulerAngles;
