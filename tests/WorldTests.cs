@@ -6,7 +6,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The world's jobs on scene objects built here as a level holds them: AI planes on tracks, the map bounds and a thermal.
+	/// The world's jobs on scene objects built here as a level holds them: AI planes on tracks, the map bounds, a thermal,
+	/// an exploder's pieces, render bounds, the subdivision regions' navigator and VectorUtil's turns.
 	/// </summary>
 	public class WorldTests : GameTest
 	{
@@ -133,6 +134,32 @@ namespace Tests
 			Assert.InRange(plane.position.y, 118f, 122f);
 			Assert.Equal(100f, other.position.y, 3);
 			Assert.Equal(1, entered);
+		}
+
+		[Fact]
+		public void PoolResetPutsBackPiecesHiddenByTheShowChanceOrSentAfterThePlane()
+		{
+			foreach (var follow in new[] { false, true })
+			{
+				var exploderObject = new GameObject("Exploder");
+				exploderObject.SetActive(false);
+				exploderObject.transform.parent = new GameObject("Plane").AddComponent<Rigidbody>().transform;
+				var exploder = exploderObject.AddComponent<Exploder>();
+				Set(exploder, "_toFollowAirplaneDirection", follow);
+				var piece = new GameObject("Piece");
+				piece.transform.parent = exploderObject.transform;
+				piece.transform.localPosition = new Vector3(1f, 2f, 3f);
+				piece.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
+				piece.AddComponent<Rigidbody>();
+				// A show chance of 0 hides every piece that does not follow the plane.
+				exploderObject.SetActive(true);
+				Runner.RunSeconds(0.5f);
+
+				exploder.PoolReset(null);
+				Assert.Equal(new Vector3(1f, 2f, 3f), piece.transform.localPosition);
+				Assert.True(piece.transform.localRotation == Quaternion.Euler(0f, 90f, 0f));
+				Assert.True(piece.activeSelf);
+			}
 		}
 
 		[Fact]
