@@ -6,7 +6,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The world's jobs on scene objects built here as a level holds them: AI planes on tracks, the map bounds and a thermal.
+	/// The world's jobs on scene objects built here as a level holds them: AI planes on tracks, the map bounds, a thermal,
+	/// an exploder's pieces, render bounds, the subdivision regions' navigator and VectorUtil's turns.
 	/// </summary>
 	public class WorldTests : GameTest
 	{
@@ -133,6 +134,77 @@ namespace Tests
 			Assert.InRange(plane.position.y, 118f, 122f);
 			Assert.Equal(100f, other.position.y, 3);
 			Assert.Equal(1, entered);
+		}
+
+		[Fact]
+		public void PoolResetPutsBackPiecesHiddenByTheShowChanceOrSentAfterThePlane()
+		{
+			foreach (var follow in new[] { false, true })
+			{
+				var exploderObject = new GameObject("Exploder");
+				exploderObject.SetActive(false);
+				exploderObject.transform.parent = new GameObject("Plane").AddComponent<Rigidbody>().transform;
+				var exploder = exploderObject.AddComponent<Exploder>();
+				Set(exploder, "_toFollowAirplaneDirection", follow);
+				var piece = new GameObject("Piece");
+				piece.transform.parent = exploderObject.transform;
+				piece.transform.localPosition = new Vector3(1f, 2f, 3f);
+				piece.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
+				piece.AddComponent<Rigidbody>();
+				// A show chance of 0 hides every piece that does not follow the plane.
+				exploderObject.SetActive(true);
+				Runner.RunSeconds(0.5f);
+
+				exploder.PoolReset(null);
+				Assert.Equal(new Vector3(1f, 2f, 3f), piece.transform.localPosition);
+				Assert.True(piece.transform.localRotation == Quaternion.Euler(0f, 90f, 0f));
+				Assert.True(piece.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void BoundsOfAnObjectWhoseRenderersAreOnItsChildrenCoverOnlyThem()
+		{
+			var root = new GameObject("Prop");
+			foreach (var x in new[] { 100f, 110f })
+			{
+				var part = new GameObject("Part");
+				part.transform.parent = root.transform;
+				part.transform.position = new Vector3(x, 50f, 0f);
+				part.AddComponent<MeshRenderer>().localBounds = new Bounds(Vector3.zero, Vector3.one * 2f);
+			}
+
+			var bounds = GameObjectUtil.FindGameObjectBounds(root);
+			Assert.Equal(new Vector3(99f, 49f, -1f), bounds.min);
+			Assert.Equal(new Vector3(111f, 51f, 1f), bounds.max);
+		}
+
+		[Fact]
+		public void VectorUtilTurnsForwardAQuarterAboutYToRightAsTheEngineDoes()
+		{
+			// Quaternion.AngleAxis(90, Vector3.up) * Vector3.forward is Vector3.right, as RotateZ takes right to up.
+			var v = Vector3.forward;
+			VectorUtil.RotateY(ref v, Mathf.PI / 2f);
+			Assert.True(Vector3.Distance(Vector3.right, v) < 1e-5f);
+		}
+
+		[Fact]
+		public void ComingBackFromAGapIntoTheSameRegionRaisesRegionsChanged()
+		{
+			var data = ScriptableObject.CreateInstance<SpaceSubdivisionData>();
+			data.Bounds = new Bounds(Vector3.zero, new Vector3(220f, 100f, 100f));
+			(data.RegionsX, data.RegionsZ) = (2, 1);
+			data.Regions = new[] { -55f, 55f }.Select(x => new SpaceSubdivisionData.SubdivisionRegion(new Bounds(new Vector3(x, 0f, 0f), Vector3.one * 100f))).ToList();
+			var navigator = new SpaceSubdivisionNavigator(data);
+			int changes = 0;
+			navigator.EventRegionsChanged += () => changes++;
+
+			navigator.UpdateSurroundingRegions(new Vector3(-50f, 0f, 0f), 1, out var regions);
+			Assert.Equal((2, 1), (regions.Count, changes));
+			navigator.UpdateSurroundingRegions(Vector3.zero, 1, out regions);
+			Assert.Equal((null, 2), (regions, changes));
+			navigator.UpdateSurroundingRegions(new Vector3(-50f, 0f, 0f), 1, out regions);
+			Assert.Equal((2, 3), (regions?.Count, changes));
 		}
 	}
 }
