@@ -940,11 +940,11 @@ public class HudScreen : UIScreen {
 
     private void EndRaceCountDown()
     {
-        if (!SingleData<UnityCallSDK>.Instance.isPause) return;
-
+        // The countdown's end is no input: the throttle comes back and the handler goes even while
+        // the SDK holds input; only the tip is left out then.
         // The combined number is 10 × region number + level number, and the accelerate tip shows
         // only when it equals 2. For example, region 0 and level 2 give 2.
-        if (10 * App.User.Regions.Selected.Number + App.User.Regions.SelectedLevel.Number == 2)
+        if (SingleData<UnityCallSDK>.Instance.isPause && 10 * App.User.Regions.Selected.Number + App.User.Regions.SelectedLevel.Number == 2)
         {
             TipSystemManager.ShowTip("Accelerate", 0);
             // ThrottleChange subscribes itself to the throttle event and removes itself once the

@@ -360,5 +360,20 @@ namespace Tests
 			Assert.True(_plane.transform.position.z > at.z + 20f);
 			Assert.Empty(Runner.Errors);
 		}
+
+		[Fact]
+		public void ARaceCountdownEndingWhileTheSdkHoldsInputStillGivesBackTheThrottle()
+		{
+			_opponents = new[] { Point(4000f) };
+			Level(0f, Gate(5000f));
+			var countdown = Get<GameObject>(_hud, "_raceCountdown").GetComponent<RaceCountdown>();
+			SingleData<UnityCallSDK>.Instance.isPause = false;
+			Runner.RunSeconds(4f);
+			SingleData<UnityCallSDK>.Instance.isPause = true;
+			Assert.False(countdown.gameObject.activeSelf);
+			Assert.Null(countdown.CountdownEnded);
+			Assert.Equal(1f, Get<UIProgressBar>(_hud, "_throttleBar").GetComponent<UISprite>().alpha);
+			Assert.Empty(Runner.Errors);
+		}
 	}
 }
