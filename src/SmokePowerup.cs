@@ -9,8 +9,8 @@ public class SmokePowerup : Powerup
     }
 
     /// <summary>
-    /// Starts only from INACTIVE while flying. From ACTIVE it switches to STOPPING at once, so
-    /// toggling during the stop does nothing.
+    /// Starts only from INACTIVE while flying. From ACTIVE it switches to STOPPING at once (to
+    /// INACTIVE while its object is inactive), so toggling during the stop does nothing.
     /// </summary>
     public override void Toggle(Airplane.State currentAirplaneState)
     {
@@ -22,7 +22,10 @@ public class SmokePowerup : Powerup
         {
             if(!gameObject.activeInHierarchy)
             {
+               // An inactive object runs no coroutine, so it ends at once as Stop would.
                Debug.Log("attempt to stop while inactive"); 
+               Reset();
+               return;
             }
             _state = State.STOPPING;
 

@@ -176,5 +176,25 @@ namespace Tests
 			Assert.False(smoke.activeSelf);
 			Assert.Empty(Runner.Errors);
 		}
+
+		[Fact]
+		public void SmokeSwitchedOffWhilePausedComesOnAgainAfterTheResume()
+		{
+			Spawn("LandPlane", watchStates: false);
+			StartInFlight();
+			var smoke = Child("Smoke");
+			_control.TogglePowerUp();
+			_plane.Pause();
+			Runner.RunSeconds(1f);
+			Assert.False(smoke.activeSelf);
+
+			_control.TogglePowerUp();
+			_plane.Resume();
+			Runner.RunSeconds(1f);
+			Assert.False(smoke.activeSelf);
+			_control.TogglePowerUp();
+			Assert.True(smoke.activeSelf);
+			Assert.Empty(Runner.Errors);
+		}
 	}
 }
