@@ -303,12 +303,11 @@ public class MissionController : MonoBehaviour, ISerializationCallbackReceiver
 
             return;
         }
-        // The index has already moved past the running objective, so this unsubscribes the
-        // objective about to start, not the previous one, and the subscription right after it
-        // re-adds the handler.
+        // The index has already moved past the running objective, so index - 1 is the previous
+        // one, whose cutscene handler goes before the next objective's is added.
         if(_currentMissionIndex>0)
         {
-            _objectives[_currentMissionIndex].EventPositionCutscene -= RepositionCutscene;
+            _objectives[_currentMissionIndex-1].EventPositionCutscene -= RepositionCutscene;
         }
         _objectives[_currentMissionIndex].EventPositionCutscene += RepositionCutscene;
         _objectives[_currentMissionIndex].EventCompleted += ObjectiveCompleted;
