@@ -65,11 +65,11 @@ public class TriggerAngleMissionObjective : MissionObjective
     
     private void OnTriggerEnter(Collider collider)
     {
-        // Folds z into 0 to 180, e.g. 350 becomes 10, so only the size of the roll from level is
-        // compared.
-        var airplaneRotation = collider.transform.eulerAngles.z > 180 ? 360 - collider.transform.eulerAngles.z : collider.transform.eulerAngles.z;
-        var triggerRotation = transform.eulerAngles.z > 180 ? 360 - transform.eulerAngles.z : transform.eulerAngles.z;
-        var angle = airplaneRotation - triggerRotation;
+        // The roll is negated as the shadow turns, so the gate is judged as its arc shows, e.g.
+        // a plane at 30 meets a gate at 330 with a difference of 0.
+        var airplaneRotation = -collider.transform.eulerAngles.z;
+        var triggerRotation = transform.eulerAngles.z;
+        var angle = Mathf.DeltaAngle(airplaneRotation, triggerRotation);
         CheckCompleted(TriggerState.Enter, collider, angle);
     }
 
