@@ -192,5 +192,25 @@ namespace Tests
 			Runner.RunSeconds(0.5f);
 			Assert.True(go.GetComponent<Animation>().isPlaying);
 		}
+
+		[Fact]
+		public void SmokeSwitchedOffWhilePausedComesOnAgainAfterTheResume()
+		{
+			Spawn("LandPlane", watchStates: false);
+			StartInFlight();
+			var smoke = Child("Smoke");
+			_control.TogglePowerUp();
+			_plane.Pause();
+			Runner.RunSeconds(1f);
+			Assert.False(smoke.activeSelf);
+
+			_control.TogglePowerUp();
+			_plane.Resume();
+			Runner.RunSeconds(1f);
+			Assert.False(smoke.activeSelf);
+			_control.TogglePowerUp();
+			Assert.True(smoke.activeSelf);
+			Assert.Empty(Runner.Errors);
+		}
 	}
 }

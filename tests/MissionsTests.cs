@@ -376,5 +376,20 @@ namespace Tests
 			Assert.True(Runner.RunUntil(() => Get<GameObject>(complete, "_continueButton").activeSelf, 5f));
 			Assert.Empty(Runner.Errors);
 		}
+
+		[Fact]
+		public void ARaceCountdownEndingWhileTheSdkHoldsInputStillGivesBackTheThrottle()
+		{
+			_opponents = new[] { Point(4000f) };
+			Level(0f, Gate(5000f));
+			var countdown = Get<GameObject>(_hud, "_raceCountdown").GetComponent<RaceCountdown>();
+			SingleData<UnityCallSDK>.Instance.isPause = false;
+			Runner.RunSeconds(4f);
+			SingleData<UnityCallSDK>.Instance.isPause = true;
+			Assert.False(countdown.gameObject.activeSelf);
+			Assert.Null(countdown.CountdownEnded);
+			Assert.Equal(1f, Get<UIProgressBar>(_hud, "_throttleBar").GetComponent<UISprite>().alpha);
+			Assert.Empty(Runner.Errors);
+		}
 	}
 }
