@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -172,6 +173,24 @@ namespace Tests
 			StartRemoteConfig();
 			Assert.Equal(2, server.RequestCount);
 			Assert.Contains("abt%5Bplanes_first%5D=2", server.LastRequest);
+		}
+
+		class CustomABConfig : ABTest.IConfig
+		{
+			public NameValueCollection Sent;
+			public ABTest.Config Get() => new ABTest.Config();
+			public void AddCustomParameters(NameValueCollection customParameters, bool update) => Sent = customParameters;
+		}
+
+		[Fact]
+		public void ABTest_TakesACustomConfigAfterTheDefaultOne()
+		{
+			ABTest.Initialize();
+			ABTest.DisableSpecificTest("planes_first");
+			var custom = new CustomABConfig();
+			ABTest.Initialize(custom);
+			Assert.Equal("-1", custom.Sent["abt[planes_first]"]);
+			ABTest.Initialize();
 		}
 	}
 }

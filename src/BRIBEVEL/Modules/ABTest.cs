@@ -255,7 +255,8 @@ namespace BRIBEVEL.Modules
 			// The disable flag lives in PlayerPrefs, so DisableNewTests lasts across restarts.
 			updateAllowed = !PlayerPrefs.HasKey(keyAbTestsDisableForUser);
 			
-			((DefaultConfig)config).Update += ConfigUpdated;
+			// A custom config is refreshed through the handler the on-load default subscribed.
+			if (config is DefaultConfig defaultConfig) defaultConfig.Update += ConfigUpdated;
 			UpdateRemoteConfig(localTestSerializer.Load());
 		}
 
