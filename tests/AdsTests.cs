@@ -129,6 +129,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AShowErrorAfterOnlyACacheOfTheCompanyNetworkIsHandled()
+		{
+			PlayerPrefs.SetString("RemoteConfig.CacheData", @"{""BRIBEVELAds"": {""networks"": {""interstitials"": [{""adspot"": ""INTER1""}]}}}");
+			AdNetworks.NoFill.Add("BRIBEVELAdNet");
+			Launch();
+			Runner.Frames(3);
+			var adspot = (IInterstitial)Mediation.RegisteredProviders.Single(p => p.Id == "adspot");
+			adspot.CacheInterstitial(new AttributedProvider(adspot, "INTER1", Mediation.Ad.Interstitial));
+			// The native side answers a show of the placement with nothing loaded.
+			BRIBEVELAdNetMessageReceiver.Show("INTER1");
+			Runner.Frame();
+			Assert.Empty(Runner.Errors);
+		}
+
+		[Fact]
 		public void InterstitialIsRefusedInsideItsInterval()
 		{
 			LaunchWithRemoteConfig();

@@ -79,12 +79,12 @@ public class BRIBEVELAdNetProvider : IVideo, IInterstitial, IVideoCrosspromo, II
 			bool isVideo = videoPlacements.Contains (_lastAttrProvider.Placement)
 				|| crosspromoVideoPlacements.Contains (_lastAttrProvider.Placement);
 
-			// Throws KeyNotFoundException when the placement was cached but never shown, because
-			// the location maps are filled only by Show.
+			// A placement cached but never shown has no location yet (the maps are filled only by
+			// Show), so it is reported with an empty one.
 			if (isInterstitial)
-				Ads.DidViewError (_lastAttrProvider.AdType, _lastAttrProvider, interstitialAnalyticsLocations[_lastAttrProvider.Placement]);
+				Ads.DidViewError (_lastAttrProvider.AdType, _lastAttrProvider, GetInterstitialAnalyticsLocation (_lastAttrProvider.Placement));
 			else if (isVideo)
-				Ads.DidViewError (_lastAttrProvider.AdType, _lastAttrProvider, videoAnalyticsLocations[_lastAttrProvider.Placement]);
+				Ads.DidViewError (_lastAttrProvider.AdType, _lastAttrProvider, GetVideoAnalyticsLocation (_lastAttrProvider.Placement));
 		}
 	}
 
