@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using BRIBEVEL.Modules;
 using Mediation = BRIBEVEL.Modules.Ads;
+using Receiver = BRIBEVEL.Modules.AdsModule.AppLovinCallbackReceiver;
 using StandIns;
 using UnityEngine;
 using Xunit;
@@ -102,6 +103,17 @@ namespace Tests
 			finally { System.Console.SetOut(console); }
 			Assert.Contains("[BRIBEVELAdNet] finish XPROMO1", log.ToString());
 			Assert.DoesNotContain("[Vungle]", log.ToString());
+		}
+
+		[Fact]
+		public void AppLovinsRewardApprovedInfoIsForwardedAsApproved()
+		{
+			var receiver = new GameObject().AddComponent<Receiver>();
+			var received = new List<Receiver.AppLovinEventId>();
+			Receiver.EventReceived = received.Add;
+			receiver.SendMessage("onAppLovinEventReceived", "REWARDAPPROVEDINFO");
+			Receiver.EventReceived = null;
+			Assert.Equal(new[] { Receiver.AppLovinEventId.REWARDAPPROVED }, received);
 		}
 
 		[Fact]

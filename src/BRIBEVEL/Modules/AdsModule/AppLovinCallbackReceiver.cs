@@ -48,12 +48,13 @@ namespace BRIBEVEL.Modules.AdsModule {
                 case "HIDDENREWARDED": evId = AppLovinEventId.HIDDENREWARDED; break;
                 case "VIDEOBEGAN": evId = AppLovinEventId.VIDEOBEGAN; break;
                 case "VIDEOSTOPPED": evId = AppLovinEventId.VIDEOSTOPPED; break;
+                // The info variant reports the same approved reward.
+                case "REWARDAPPROVEDINFO":
                 case "REWARDAPPROVED": evId = AppLovinEventId.REWARDAPPROVED; break;
-                // Timeout, early close and the info variant all count as a rejected reward, so
-                // listeners see just one failure outcome.
+                // Timeout and early close count as a rejected reward, so listeners see just one
+                // failure outcome.
                 case "REWARDTIMEOUT":
                 case "USERCLOSEDEARLY":
-                case "REWARDAPPROVEDINFO":
                 case "REWARDREJECTED": evId = AppLovinEventId.REWARDREJECTED; break;
             }
             // The null check keeps a callback with no subscribers from throwing.
