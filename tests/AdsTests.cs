@@ -155,6 +155,33 @@ namespace Tests
 			Assert.Empty(Runner.Errors);
 		}
 
+		class Banner : IBanner
+		{
+			public string Id { get; set; }
+			public bool Initialized => true;
+			public AttributedProvider Shown;
+			public bool Closed;
+			public void Initialize(Dictionary<string, List<string>> allPlacements) { }
+			public void Show(AttributedProvider attrProvider, string analyticsLocation, Mediation.BannerAdPosition position, int width, int height) => Shown = attrProvider;
+			public void Close(AttributedProvider attrProvider) => Closed = true;
+		}
+
+		[Fact]
+		public void ABannerDisplayedAfterItsTimeoutStaysUpWhenTheNextOneTimesOut()
+		{
+			Launch();
+			Banner first = new Banner { Id = "admob" }, second = new Banner { Id = "facebook" };
+			Mediation.RegisterProvider(first);
+			Mediation.RegisterProvider(second);
+			RemoteConfig.UpdateLocalConfig(@"{""BRIBEVELAds"": {""bannersAllowFirstSession"": true, ""networks"": {""banners"": [{""admob"": ""B1""}, {""facebook"": ""B2""}]}}}");
+			Mediation.LoadBanner("Test");
+			Runner.RunSeconds(Mediation.Config.bannersCacheTimeout + 1);
+			Assert.NotNull(second.Shown);
+			typeof(Mediation).GetMethod("DidViewStart", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Mediation.Ad.Banner, first.Shown, "Test" });
+			Runner.RunSeconds(Mediation.Config.bannersCacheTimeout + 1);
+			Assert.False(first.Closed);
+		}
+
 		[Fact]
 		public void InterstitialIsRefusedInsideItsInterval()
 		{

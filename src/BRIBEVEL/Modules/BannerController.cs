@@ -323,6 +323,10 @@ namespace BRIBEVEL.Modules {
                 // we really want to stop, this banner was displayed
                 // despite being stopped, onload may still be triggered 
                 executor.Stop();
+                // a later entry's pending timeout must not close this banner and load the next one
+                foreach (var pending in this.executors.Values) {
+                    pending?.Stop();
+                }
 
                 // we never showed a banner: show this
                 if (this.currentBannerAttrProvider == null) {
