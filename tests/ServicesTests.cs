@@ -103,6 +103,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void YesOnIOSOpensTheAppStorePage()
+		{
+			SystemInfo.operatingSystem = "iOS 14.4";
+			try
+			{
+				Launch();
+				var popup = Popup();
+				NewSession();
+				Assert.True(AppRater.AskForReview(new AppRatingPopup(popup)));
+				popup.ButtonPressed();
+				Assert.Contains("Application.OpenURL: itms-apps://itunes.apple.com/app/idYOUR_APP_STORE_ID", _log.ToString());
+			}
+			finally { SystemInfo.operatingSystem = "Android OS"; }
+		}
+
+		[Fact]
 		public void NoIsCountedAndAnAskPastMaxPopupDisplayShowsNothing()
 		{
 			Launch();

@@ -32,8 +32,8 @@ namespace BRIBEVEL.Modules
 			public bool ShowCustomPopup = true;
 
 			/// <summary>
-			/// This runs when each Config is built and reads the static bundle id. That is why Init
-			/// rebuilds the default after setting the id.
+			/// This runs when each Config is built and reads the static app ids. That is why Init
+			/// rebuilds the default after setting the ids.
 			/// </summary>
 			public Dictionary<string, string> Url = buildUrlDictionary();
 
@@ -50,6 +50,7 @@ namespace BRIBEVEL.Modules
 			{
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				// The "*" key is the fallback used when no other key matches the OS string.
+				dictionary.Add("iOS", "itms-apps://itunes.apple.com/app/id" + iosAppId);
 				dictionary.Add("*", "market://details?id=" + androidBundle);
 				return dictionary;
 			}
