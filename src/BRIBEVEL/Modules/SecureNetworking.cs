@@ -10,6 +10,7 @@ namespace BRIBEVEL.Modules
 	using System.Net.Security;
 	using System.Security.Cryptography.X509Certificates;
 	using System.Text;
+	using System.Text.RegularExpressions;
 	using UnityEngine;
 
 	/// <summary>
@@ -105,13 +106,13 @@ namespace BRIBEVEL.Modules
 		}
 
 		/// <summary>
-		/// Escapes only backslash and double quote, and backslash first so the added escapes are
-		/// not doubled; a null key or value is concatenated as an empty string.
+		/// Escapes backslash first, so the added escapes are not doubled, then double quote, then
+		/// control characters as \uXXXX; a null key or value is concatenated as an empty string.
 		/// </summary>
 		private static string EscapeJson(string text) {
 			if (text == null)
 				return text;
-			return text.Replace ("\\", "\\\\").Replace ("\"", "\\\"");
+			return Regex.Replace (text.Replace ("\\", "\\\\").Replace ("\"", "\\\""), "[\\u0000-\\u001f]", m => "\\u" + ((int)m.Value[0]).ToString ("x4"));
 		}
 
 		private static void GetResponse(HTTPRequest request, Action<Response> callback) {
