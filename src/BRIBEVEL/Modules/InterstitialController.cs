@@ -93,7 +93,7 @@ namespace BRIBEVEL.Modules {
                 attrProviders.AddRange(this.waterfallRegular);
             }
             if (this.enableCrosspromo) {
-                AdsLogger.Log(Ads.Ad.Video, "Using crosspromo providers");
+                AdsLogger.Log(Ads.Ad.Interstitial, "Using crosspromo providers");
                 attrProviders.AddRange(this.waterfallCrosspromo);
             }
 
