@@ -739,6 +739,9 @@ namespace BRIBEVEL.Modules
                 AdsAnalytics.LogTimeout(attrProvider, timeout);
                 TryToCacheNextAd(adType);
             }, timeout);
+            // An earlier request for this entry still waiting on its timeout is stopped, so only
+            // this one can move the waterfall on.
+            if (AutoCreateSingleton<Ads>.Instance.providerExecutors.TryGetValue(attrProvider, out OneTimeExecutor previous)) previous.Stop();
             AutoCreateSingleton<Ads>.Instance.providerExecutors[attrProvider] = executor;
 
             CacheState cacheState = CacheState.InvalidProvider;
