@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using BRIBEVEL.Modules;
 using Mediation = BRIBEVEL.Modules.Ads;
+using Receiver = BRIBEVEL.Modules.AdsModule.AppLovinCallbackReceiver;
 using StandIns;
 using UnityEngine;
 using Xunit;
@@ -105,6 +106,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AppLovinsRewardApprovedInfoIsForwardedAsApproved()
+		{
+			var receiver = new GameObject().AddComponent<Receiver>();
+			var received = new List<Receiver.AppLovinEventId>();
+			Receiver.EventReceived = received.Add;
+			receiver.SendMessage("onAppLovinEventReceived", "REWARDAPPROVEDINFO");
+			Receiver.EventReceived = null;
+			Assert.Equal(new[] { Receiver.AppLovinEventId.REWARDAPPROVED }, received);
+		}
+
+		[Fact]
 		public void RelaunchWithTheSameConfigKeepsEveryNetworkInTheWaterfalls()
 		{
 			LaunchWithRemoteConfig();
@@ -126,6 +138,48 @@ namespace Tests
 			Runner.RunSeconds(3);
 			Assert.True(Show(Mediation.Ad.Interstitial));
 			Assert.False(Mediation.DisplayingAd);
+		}
+
+		[Fact]
+		public void AShowErrorAfterOnlyACacheOfTheCompanyNetworkIsHandled()
+		{
+			PlayerPrefs.SetString("RemoteConfig.CacheData", @"{""BRIBEVELAds"": {""networks"": {""interstitials"": [{""adspot"": ""INTER1""}]}}}");
+			AdNetworks.NoFill.Add("BRIBEVELAdNet");
+			Launch();
+			Runner.Frames(3);
+			var adspot = (IInterstitial)Mediation.RegisteredProviders.Single(p => p.Id == "adspot");
+			adspot.CacheInterstitial(new AttributedProvider(adspot, "INTER1", Mediation.Ad.Interstitial));
+			// The native side answers a show of the placement with nothing loaded.
+			BRIBEVELAdNetMessageReceiver.Show("INTER1");
+			Runner.Frame();
+			Assert.Empty(Runner.Errors);
+		}
+
+		class Banner : IBanner
+		{
+			public string Id { get; set; }
+			public bool Initialized => true;
+			public AttributedProvider Shown;
+			public bool Closed;
+			public void Initialize(Dictionary<string, List<string>> allPlacements) { }
+			public void Show(AttributedProvider attrProvider, string analyticsLocation, Mediation.BannerAdPosition position, int width, int height) => Shown = attrProvider;
+			public void Close(AttributedProvider attrProvider) => Closed = true;
+		}
+
+		[Fact]
+		public void ABannerDisplayedAfterItsTimeoutStaysUpWhenTheNextOneTimesOut()
+		{
+			Launch();
+			Banner first = new Banner { Id = "admob" }, second = new Banner { Id = "facebook" };
+			Mediation.RegisterProvider(first);
+			Mediation.RegisterProvider(second);
+			RemoteConfig.UpdateLocalConfig(@"{""BRIBEVELAds"": {""bannersAllowFirstSession"": true, ""networks"": {""banners"": [{""admob"": ""B1""}, {""facebook"": ""B2""}]}}}");
+			Mediation.LoadBanner("Test");
+			Runner.RunSeconds(Mediation.Config.bannersCacheTimeout + 1);
+			Assert.NotNull(second.Shown);
+			typeof(Mediation).GetMethod("DidViewStart", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Mediation.Ad.Banner, first.Shown, "Test" });
+			Runner.RunSeconds(Mediation.Config.bannersCacheTimeout + 1);
+			Assert.False(first.Closed);
 		}
 
 		[Fact]
