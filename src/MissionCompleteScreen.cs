@@ -76,14 +76,14 @@ public class MissionCompleteScreen : UIScreen
 
     public GameObject btn;
 
-    private int num;
+    private int videoRewardAmount;
     private int xp;
     private int oldXP;
     private int reward_Double;
 
     private void Start()
     {
-        _rootTransform = NGUITools.FindInParents<UIRoot>(base.transform).transform;
+        _rootTransform = NGUITools.FindInParents<UIRoot>(transform).transform;
         Vector2 localSize = _xpBackgroundBar.GetComponent<UIWidget>().localSize;
         _xpBarWidth = localSize.x;
     }
@@ -101,7 +101,7 @@ public class MissionCompleteScreen : UIScreen
         _audio = GetComponent<AudioSource>();
         _audio.Play();
 
-        switch (((System.Convert.ToInt32(star1) + System.Convert.ToInt32(star2)) + System.Convert.ToInt32(star3)))
+        switch (System.Convert.ToInt32(star1) + System.Convert.ToInt32(star2) + System.Convert.ToInt32(star3))
         {
             case 1:
                 _star1.gameObject.SetActive(true);
@@ -130,10 +130,10 @@ public class MissionCompleteScreen : UIScreen
 
         oldXP = previousXP;
         xp = xpReward;
-        num = videoReward;
+        videoRewardAmount = videoReward;
         // The base reward is kept for DoubleReward, which pays it a second time.
         reward_Double = reward;
-        Debug.Log("oldXP = "+oldXP+"        num = "+num+"\t\t\treward = "+reward_Double);
+        Debug.Log("oldXP = "+oldXP+"        num = "+videoRewardAmount+"\t\t\treward = "+reward_Double);
 
             _reward.SetNonAnimatedValue(0);
             _reward.gameObject.SetActive(false);
@@ -183,8 +183,8 @@ public class MissionCompleteScreen : UIScreen
 	{
 		// A level change refreshes the rank and badge; _currentLevel is 0 only on the first call,
 		// so the highlight appears only when the level changes during the animation.
-		int num = App.User.LevelFromXP((int)xp);
-		if (num != _currentLevel)
+		int level = App.User.LevelFromXP((int)xp);
+		if (level != _currentLevel)
 		{
             _rankLabel.text = Localization.Get(App.User.RankForXP((int)xp)) + " [FFCC00]" + Localization.Get("LevelUpPopUpLevelLabel") + " " + App.User.LevelFromXP((int)xp)+"[-]";
             _smallBadge.mainTexture = App.User.SmallBadgeForXP((int)xp);
@@ -192,7 +192,7 @@ public class MissionCompleteScreen : UIScreen
 			{
 				_badgeHighlight.SetActive(true);
 			}
-			_currentLevel = num;
+			_currentLevel = level;
 		}
 		float value = App.User.ProgressForXP(xp);
 		_xpBar.value = value;
@@ -206,9 +206,9 @@ public class MissionCompleteScreen : UIScreen
         _xpLabelIndex = 0;
 		// One sixtieth of a second: each step adds 1/60 of the reward, so the bar fills in about
 		// one second (60 steps), plus frame delays.
-		float num = 0.016666668f;
-		float increment = (float)xpReward * num;
-		StartCoroutine(UpdateXpProgress(increment, num, previousXP, previousXP + xpReward));
+		float timeInterval = 0.016666668f;
+		float increment = xpReward * timeInterval;
+		StartCoroutine(UpdateXpProgress(increment, timeInterval, previousXP, previousXP + xpReward));
     }
 
 	private XpGainedLabel GetLabel()
@@ -227,14 +227,14 @@ public class MissionCompleteScreen : UIScreen
 		XpGainedLabel label = GetLabel();
 		if (label != null)
 		{
-			float x = _xpBackgroundBar.transform.position.x;
-			float x2 = _rootTransform.localScale.x;
+			float barX = _xpBackgroundBar.transform.position.x;
+			float rootScale = _rootTransform.localScale.x;
 			// The bar's world x is divided by the UIRoot scale to get its position in UI units,
 			// then shifted to the fill point plus a 10 unit gap.
-			float num = x / x2;
-			float num2 = _xpBarWidth * percentage;
-			float x3 = num + num2 + 10f;
-			label.Show(Mathf.RoundToInt(xpGiven), x3);
+			float barStart = barX / rootScale;
+			float fillWidth = _xpBarWidth * percentage;
+			float labelX = barStart + fillWidth + 10f;
+			label.Show(Mathf.RoundToInt(xpGiven), labelX);
 		}
 	}
 
@@ -322,10 +322,10 @@ public class MissionCompleteScreen : UIScreen
     private void Awake()
     {
         // Escape acts as a click on this object, which goes through OnClick.
-        UIKeyBinding uIKeyBinding = base.gameObject.AddComponent<UIKeyBinding>();
-        if (uIKeyBinding != null)
+        UIKeyBinding keyBinding = gameObject.AddComponent<UIKeyBinding>();
+        if (keyBinding != null)
         {
-            uIKeyBinding.keyCode = KeyCode.Escape;
+            keyBinding.keyCode = KeyCode.Escape;
         }
     }
 
