@@ -69,10 +69,10 @@ public class MissionFailScreen : UIScreen
 	private void Awake()
 	{
 		// Escape acts as a click on this object, which routes to Continue.
-		UIKeyBinding component = base.gameObject.AddComponent<UIKeyBinding>();
-		if (component != null)
+		UIKeyBinding keyBinding = gameObject.AddComponent<UIKeyBinding>();
+		if (keyBinding != null)
 		{
-			component.keyCode = KeyCode.Escape;
+			keyBinding.keyCode = KeyCode.Escape;
 		}
 	}
 
