@@ -4,17 +4,17 @@ public class WarningOutOfBounds : UIScreen
 {
 	[SerializeField]
 	private UILabel _countDown;
-	private string text;
+	private string _countDownFormat;
 
 	private void Awake()
 	{
 		// The format is fetched once, and {0} takes the seconds left. It uses the same key as
 		// WarningMaxAltitude.
-		text = Localization.Get("HudOutOfBoundsTime");
+		_countDownFormat = Localization.Get("HudOutOfBoundsTime");
 	}
 
 	public void SetCountDownValue(int value)
 	{
-		_countDown.text = string.Format(text, value);
+		_countDown.text = string.Format(_countDownFormat, value);
 	}
 }
