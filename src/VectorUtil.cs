@@ -8,33 +8,33 @@ public class VectorUtil
 	/// </summary>
 	public static void RotateZ(ref Vector3 v, float angle)
 	{
-		float num = Mathf.Sin(angle);
-		float num2 = Mathf.Cos(angle);
+		float sin = Mathf.Sin(angle);
+		float cos = Mathf.Cos(angle);
 		float x = v.x;
 		float y = v.y;
 		// Example: (1,0,0) turned by PI/2 gives (0,1,0).
-		v.x = num2 * x - num * y;
-		v.y = num2 * y + num * x;
+		v.x = cos * x - sin * y;
+		v.y = cos * y + sin * x;
 	}
 
 	public static void RotateY(ref Vector3 v, float angle)
 	{
-		float num = Mathf.Sin(angle);
-		float num2 = Mathf.Cos(angle);
+		float sin = Mathf.Sin(angle);
+		float cos = Mathf.Cos(angle);
 		float x = v.x;
 		float z = v.z;
-		v.x = num2 * x + num * z;
-		v.z = num2 * z - num * x;
+		v.x = cos * x + sin * z;
+		v.z = cos * z - sin * x;
 	}
 
 	public static void RotateX(ref Vector3 v, float angle)
 	{
-		float num = Mathf.Sin(angle);
-		float num2 = Mathf.Cos(angle);
+		float sin = Mathf.Sin(angle);
+		float cos = Mathf.Cos(angle);
 		float y = v.y;
 		float z = v.z;
-		v.y = num2 * y - num * z;
-		v.z = num2 * z + num * y;
+		v.y = cos * y - sin * z;
+		v.z = cos * z + sin * y;
 	}
 
 	public static float Dot2d(float xa, float ya, float xb, float yb)
