@@ -33,13 +33,13 @@ public class VisibleOnRadar : MonoBehaviour
 	{
 		// The Id comes from the distance to the world origin at Awake. A magnitude of 250.7 gives
 		// 1250, so objects at the same truncated distance share an Id.
-		Id = 1000 + (int)base.transform.position.magnitude;
+		Id = 1000 + (int)transform.position.magnitude;
 		// State starts from the serialized value. Later changes do not write back to _state.
 		State = _state;
 	}
 
 	public Vector3 MapPosition()
 	{
-		return base.transform.position;
+		return transform.position;
 	}
 }
