@@ -92,12 +92,12 @@ public abstract class Orbitable : MonoBehaviour
 
 	public void EnableOrbit()
 	{
-		base.enabled = true;
+		enabled = true;
 	}
 
 	public void DisableOrbit()
 	{
-		base.enabled = false;
+		enabled = false;
 	}
 
 	private void Init()
@@ -115,7 +115,7 @@ public abstract class Orbitable : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		if (!(_target == null))
+		if (_target != null)
 		{
 			// Frame-rate dependent smoothing; with speed 4 at 60 fps each frame closes about 6.7%
 			// of the gap.
@@ -136,13 +136,13 @@ public abstract class Orbitable : MonoBehaviour
 	public void SetRotation(float x, float y, float distance)
 	{
 		Quaternion rotation = Quaternion.Euler(x, y, 0f);
-		Vector3 position = new Vector3(0f, 0f, 0f - distance);
+		Vector3 localOffset = new Vector3(0f, 0f, 0f - distance);
 		// Sets the position from the target, so _target must be set before this call.
-		Vector3 position2 = rotation * position + _target.position;
-		base.transform.rotation = rotation;
-		base.transform.position = position2;
+		Vector3 position = rotation * localOffset + _target.position;
+		transform.rotation = rotation;
+		transform.position = position;
 		// The offset rotates the view after placement, so the orbit position doesn't change.
-		base.transform.Rotate(_rotationOffset);
+		transform.Rotate(_rotationOffset);
 	}
 
 	private float ClampAngle(float angle, float min, float max)
