@@ -46,13 +46,13 @@ public class Track : MonoBehaviour
 
     Transform[] ToTransFormList(TrackControlPoint[] controlPoints)
     {
-        Transform[] array = new Transform[controlPoints.Length];
+        Transform[] transforms = new Transform[controlPoints.Length];
         for (int i = 0; i < controlPoints.Length; i++)
         {
-            array[i] = controlPoints[i].transform;
+            transforms[i] = controlPoints[i].transform;
         }
 
-        return array;
+        return transforms;
     }
 
     public bool UpdateControlPoints(ref TrackControlPoint[] controlPoints, ref Transform[] controlPointsTransform)
@@ -83,11 +83,11 @@ public class Track : MonoBehaviour
         int betweenNodes = _betweenNodeCount + 1;
         int index = Mathf.FloorToInt(pathIndex / betweenNodes);
 
-        float index2 = (pathIndex % betweenNodes) / betweenNodes;
+        float fraction = (pathIndex % betweenNodes) / betweenNodes;
 
         if (index < controlPoints.Length - 1)
         {
-            angle = Mathf.LerpAngle(controlPoints[index].Angle, controlPoints[index + 1].Angle, index2);
+            angle = Mathf.LerpAngle(controlPoints[index].Angle, controlPoints[index + 1].Angle, fraction);
         }
 
         return angle;
