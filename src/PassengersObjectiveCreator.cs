@@ -35,10 +35,10 @@ public class PassengersObjectiveCreator : MonoBehaviour
 		int first = Random.Range(0, missionSpotsCount);
 		int last = first + missionSpotsCount;
 		
-		MissionSpot from = _missionSpots[0];
-		MissionSpot to = _missionSpots[1];
+		MissionSpot destination = _missionSpots[0];
+		MissionSpot departure = _missionSpots[1];
 
-		to = (!currentIsFrom) ? _missionSpots[Random.Range(0, missionSpotsCount)] : current;
+		departure = currentIsFrom ? current : _missionSpots[Random.Range(0, missionSpotsCount)];
 
 		float wingSpan = App.User.SelectedAirplane.Airplane.GetComponent<Airplane>().GetWingSpan();
 				
@@ -47,19 +47,19 @@ public class PassengersObjectiveCreator : MonoBehaviour
 		for (int i = first; i < last; i++)
 		{
 			int index = i % missionSpotsCount;
-			if (_missionSpots[index] != to && _missionSpots[index].MaxWingSpan >= wingSpan)
+			if (_missionSpots[index] != departure && _missionSpots[index].MaxWingSpan >= wingSpan)
 			{
-				from = _missionSpots[index];
+				destination = _missionSpots[index];
 				break;
 			}
 		}
 			
 		// Random.Range with ints excludes maxPassengers.
-		return new PassengersObjective(current, to, from, Random.Range(minPassengers, maxPassengers), _icon);
+		return new PassengersObjective(current, departure, destination, Random.Range(minPassengers, maxPassengers), _icon);
 	}
 
-	public PassengersObjective Create(MissionSpot from1, MissionSpot to1, int passengers)
+	public PassengersObjective Create(MissionSpot from, MissionSpot to, int passengers)
 	{
-		return new PassengersObjective(from1, from1, to1, passengers, _icon);
+		return new PassengersObjective(from, from, to, passengers, _icon);
 	}
 }
