@@ -447,11 +447,11 @@ public class MissionController : MonoBehaviour, ISerializationCallbackReceiver
         }
     }
 
-    private bool CheckUpNormal(Transform _player, float _maxAngle)
+    private bool CheckUpNormal(Transform player, float maxAngle)
     {
         // DeltaAngle maps the roll into -180..180. Example: an euler z of 350 gives a roll of 10.
-        float roll = Mathf.DeltaAngle(_player.eulerAngles.z, 0);
-        if (roll > _maxAngle || roll < -_maxAngle)
+        float roll = Mathf.DeltaAngle(player.eulerAngles.z, 0);
+        if (roll > maxAngle || roll < -maxAngle)
         {
             return false;
         }
