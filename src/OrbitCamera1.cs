@@ -59,8 +59,7 @@ public class OrbitCamera1 : AircraftCamera
 		// so full weight arrives after 20 seconds of restoring.
 		_restoreCurve = AnimationCurve.EaseInOut(0, 0, 2, 1);
 
-		Vector3 aux = transform.localEulerAngles;
-		_currentBank = aux.z;
+		_currentBank = transform.localEulerAngles.z;
 
 		_camera = gameObject.GetComponent<Camera>();
 	}
@@ -128,7 +127,7 @@ public class OrbitCamera1 : AircraftCamera
 		
 		y = ClampAngle (y, yMinLimit, yMaxLimit);
 
-		Vector3 aux = target.transform.rotation.eulerAngles;
+		Vector3 targetAngles = target.transform.rotation.eulerAngles;
 		// Restores only while no drag is active. The delay resets whenever the player drags, so
 		// the camera waits _restoreCameraTime seconds after the last drag.
 		if ((FirstClick == true) || (ClickUI == true)) 
@@ -138,17 +137,17 @@ public class OrbitCamera1 : AircraftCamera
 				if (_restoreCameraDelayTime > _restoreCameraTime) {
 					// Because the lerp runs every frame with a rising weight, the camera converges
 					// well before the 20 second curve end.
-					float w = _restoreCurve.Evaluate (_restoreCameraCurrentTime+= GameTime.DeltaTime*0.1f);
+					float weight = _restoreCurve.Evaluate (_restoreCameraCurrentTime+= GameTime.DeltaTime*0.1f);
 
-					x = Mathf.LerpAngle (x, aux.y, w);
-					y = Mathf.LerpAngle (y, originalPos.y, w);
+					x = Mathf.LerpAngle (x, targetAngles.y, weight);
+					y = Mathf.LerpAngle (y, originalPos.y, weight);
 				}
 			}
 		}
 
 		// Bank follows the target's roll smoothly at a rate of 3 per second rather than snapping
 		// to it.
-		_currentBank = Mathf.LerpAngle (_currentBank, aux.z, GameTime.DeltaTime * 3f);
+		_currentBank = Mathf.LerpAngle (_currentBank, targetAngles.z, GameTime.DeltaTime * 3f);
 		Quaternion rotation = Quaternion.Euler(y, x, _currentBank);
 		distance = Mathf.Clamp(distance, distanceMin, distanceMax);
 
@@ -170,11 +169,11 @@ public class OrbitCamera1 : AircraftCamera
 		FirstClick = true;
 		delta = Vector3.zero;
 
-		Vector3 aux = target.transform.rotation.eulerAngles;
+		Vector3 targetAngles = target.transform.rotation.eulerAngles;
 		
-		x = aux.y;
+		x = targetAngles.y;
 		y = originalPos.y;
-		_currentBank = aux.z;
+		_currentBank = targetAngles.z;
 		Quaternion rotation = Quaternion.Euler(y, x, _currentBank);
 		distance = Mathf.Clamp(distance, distanceMin, distanceMax);
 		
