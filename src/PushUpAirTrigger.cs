@@ -48,7 +48,7 @@ public class PushUpAirTrigger : MonoBehaviour {
             if(_parent == null)
             {
                 // Looked up on first contact and cached; later stays reuse it.
-                _parent = FindParetnWithRigidBody(collider.gameObject);
+                _parent = FindParentWithRigidBody(collider.gameObject);
             }
             // Moves the transform directly by _force units per second upward, without a physics
             // force.
@@ -117,16 +117,16 @@ public class PushUpAirTrigger : MonoBehaviour {
     /// Returns the nearest ancestor with a Rigidbody, searching from the collider's parent upward,
     /// or null.
     /// </summary>
-    GameObject FindParetnWithRigidBody(GameObject gameObject)
+    GameObject FindParentWithRigidBody(GameObject gameObject)
     {
-        Transform test = gameObject.transform.parent;
+        Transform parent = gameObject.transform.parent;
 
-        while(test != null)
+        while(parent != null)
         {
-            if (test.GetComponent<Rigidbody>())
-                return test.gameObject;
+            if (parent.GetComponent<Rigidbody>())
+                return parent.gameObject;
 
-            test = test.parent;
+            parent = parent.parent;
         }
 
         return null;
