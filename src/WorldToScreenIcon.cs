@@ -61,11 +61,11 @@ public class WorldToScreenIcon : MonoBehaviour {
         float delta = Mathf.Clamp(viewportPoint.z, _minDistance, _maxDistance) - _minDistance;
         delta/= _maxDistance;
 
-        Vector3 s = Vector3.Lerp(_scaleMin, _scaleMax, 1 - delta);
+        Vector3 scale = Vector3.Lerp(_scaleMin, _scaleMax, 1 - delta);
 
         viewportPoint.z = 1;
 
         transform.localPosition = viewportPoint;
-        transform.localScale = s;
+        transform.localScale = scale;
     }
 }
