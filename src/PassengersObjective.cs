@@ -85,23 +85,23 @@ public class PassengersObjective : FreeFlightObjective
 
 	public override System.Collections.Generic.List<RadioMsg> RadioMessages()
 	{
-		System.Collections.Generic.List<RadioMsg> rm = new System.Collections.Generic.List<RadioMsg>();
+		System.Collections.Generic.List<RadioMsg> messages = new System.Collections.Generic.List<RadioMsg>();
 
 		RadioMsg msgInit0 =  ScriptableObject.CreateInstance<RadioMsg>();
 		msgInit0.Init("FreeFlightPassengersRadioMessage1_1", 5.0f, false, false, false, false);
-		rm.Add(msgInit0);
+		messages.Add(msgInit0);
 
 		RadioMsg msgInit =  ScriptableObject.CreateInstance<RadioMsg>();
 		msgInit.Init("FreeFlightPassengersRadioMessage1_2", 5.0f, false, true, false, false);
-		rm.Add(msgInit);
+		messages.Add(msgInit);
 
 		RadioMsg msgInit2 =  ScriptableObject.CreateInstance<RadioMsg>();
 		// This message gets localized, formatted text and a 60 s duration; the first two pass key
 		// strings as they stand.
 		msgInit2.Init(string.Format(Localization.Get("FreeFlightPassengersRadioMessage1_3"), ProgressTotal, _to.SpotName), 60.0f, false, true, true, true);
-		rm.Add(msgInit2);
+		messages.Add(msgInit2);
 				
-		return rm;
+		return messages;
 	}
 
 	public override float GetTravelDistance()
