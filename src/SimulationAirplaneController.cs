@@ -32,7 +32,7 @@ public class SimulationAirplaneController : AirplaneController
         float pitch = VectorUtil.Dot2d(accel.y, accel.z, _neutralPositionY.y, _neutralPositionY.z) * Airplane.Config.PitchMultiplier;
 
         // Rudder follows bank. For example, 30° gives sin = 0.5, times RudderFactor.
-        float bank = Mathf.Sin((Airplane.Aircraft.GetBankDegrees()) * Mathf.Deg2Rad);
+        float bank = Mathf.Sin(Airplane.Aircraft.GetBankDegrees() * Mathf.Deg2Rad);
         _rudderTilt = bank * Airplane.Config.RudderFactor;
 
         // A fixed factor per call eases toward the target: 1 follows input directly, 0 holds the
