@@ -30,8 +30,8 @@ public class Parachute : MonoBehaviour
 			_delayTimer += Time.deltaTime;
 
 			// Scale grows linearly from 0 to _scaleFactor over _scaleDelay seconds.
-			float exponent =  Mathf.Lerp(0,_scaleFactor, _delayTimer/_scaleDelay);
-			_parachute.transform.localScale = new Vector3(exponent, exponent, exponent);
+			float scale =  Mathf.Lerp(0,_scaleFactor, _delayTimer/_scaleDelay);
+			_parachute.transform.localScale = new Vector3(scale, scale, scale);
 
 			// On full deploy: snap to the exact size, add drag, set the character upright, then
 			// apply a random horizontal push of up to 100 per axis and a random yaw spin.
