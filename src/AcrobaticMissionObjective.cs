@@ -73,10 +73,10 @@ public class AcrobaticMissionObjective : MissionObjective
 
     private float CheckAngle()
     {
-        float a = transform.eulerAngles.z;
-        float b = _airplane.transform.eulerAngles.z;
+        float roll = transform.eulerAngles.z;
+        float airplaneRoll = _airplane.transform.eulerAngles.z;
 
-        return Mathf.DeltaAngle(a, b);
+        return Mathf.DeltaAngle(roll, airplaneRoll);
     }
 
     private bool AirplaneStateValid(Airplane airplane)
