@@ -378,10 +378,10 @@ public class Airplane : MonoBehaviour
 		// The wheel ground-hit forces are summed and divided by weight, then rounded up. For
 		// example, 60000 N on a 2000 kg plane under 9.81 gravity gives 3.06, stored as 4 G. Any
 		// nonzero contact force counts as at least 1 G.
-		int gFroce = Mathf.CeilToInt( force / _rigidbody.mass / Physics.gravity.magnitude );
+		int gForce = Mathf.CeilToInt( force / _rigidbody.mass / Physics.gravity.magnitude );
 		// This keeps the peak since the last ResetMaxGForce, not the current value.
 		// CheckStateChange crashes the plane as soon as the peak exceeds _maxGForceCrash.
-		_maxGforce = Mathf.Max( _maxGforce, gFroce );
+		_maxGforce = Mathf.Max( _maxGforce, gForce );
 
 		if( _speedEffect != null)
 		{
@@ -833,7 +833,7 @@ public class Airplane : MonoBehaviour
 			return;
 		}
 
-		var drop = UnityEngine.Object.Instantiate( _dropObject.gameObject, _dropAnchor.position, _dropObject.transform.rotation );
+		var drop = Instantiate( _dropObject.gameObject, _dropAnchor.position, _dropObject.transform.rotation );
 		if( _dropObject.KeepAttached )
 		{
 			drop.transform.parent = _dropAnchor;
@@ -913,9 +913,9 @@ public class Airplane : MonoBehaviour
 		{
 			engine.EngineStartController.SetManualInputButtonPressed( true );
 			var sounds = engine.GetComponents<AudioSource>();
-			foreach( var aS in sounds )
+			foreach( var sound in sounds )
 			{
-				aS.Play();
+				sound.Play();
 			}
 		}
 	}
@@ -928,9 +928,9 @@ public class Airplane : MonoBehaviour
 			engine.EngineStartController.SetManualInputButtonPressed( false );
 			engine.Stop( true );
 			var sounds = engine.GetComponents<AudioSource>();
-			foreach (var aS in sounds)
+			foreach (var sound in sounds)
 			{
-				aS.Stop();
+				sound.Stop();
 			}
 		}
 	}
@@ -1044,14 +1044,14 @@ public class Airplane : MonoBehaviour
 			// the same name.
 			Vector3 savedVelocity = _rootRigidbody.velocity;
 			Vector3 savedAngularVelocity = _rootRigidbody.angularVelocity;
-			foreach( var o in _objectsIsLand )
+			foreach( var landObject in _objectsIsLand )
 			{
-				o.SetActive( _isWater == false );
+				landObject.SetActive( _isWater == false );
 			}
 
-			foreach( var o in _objectsIsWater )
+			foreach( var waterObject in _objectsIsWater )
 			{
-				o.SetActive( _isWater );
+				waterObject.SetActive( _isWater );
 			}
 
 			_rootRigidbody.velocity        = savedVelocity;
@@ -1161,11 +1161,11 @@ public class Airplane : MonoBehaviour
 		foreach(Engine e in _engines){
 			e.enabled = true;
 		}
-		float force  = snapshot.Velocity.magnitude;
-		Vector3 unit = new Vector3( snapshot.Velocity.x, 0, snapshot.Velocity.z ).normalized;
+		float speed  = snapshot.Velocity.magnitude;
+		Vector3 direction = new Vector3( snapshot.Velocity.x, 0, snapshot.Velocity.z ).normalized;
 		// Only the horizontal direction is kept, but the full speed is applied, so any vertical
 		// speed is folded into forward speed.
-		_rigidbody.AddForce( unit * force, ForceMode.VelocityChange );
+		_rigidbody.AddForce( direction * speed, ForceMode.VelocityChange );
 
 		_rigidbody.angularVelocity = Vector3.zero;
 		ResetMaxGForce();
@@ -1231,7 +1231,7 @@ public class Airplane : MonoBehaviour
 	{
 		float maxX = float.NegativeInfinity;
 		float minX = float.PositiveInfinity;
-		var list = new List<Collider>();
+		var colliders = new List<Collider>();
 
 		var queue = new Queue<Transform>();
 		queue.Enqueue( transform );
@@ -1239,10 +1239,10 @@ public class Airplane : MonoBehaviour
 		while( queue.Count != 0 )
 		{
 			var tr = queue.Dequeue();
-			var c  = tr.GetComponent<Collider>();
-			if( c )
+			var collider = tr.GetComponent<Collider>();
+			if( collider )
 			{
-				list.Add( c );
+				colliders.Add( collider );
 			}
 
 			foreach( Transform child in tr.transform )
@@ -1251,10 +1251,10 @@ public class Airplane : MonoBehaviour
 			}
 		}
 
-		for( int i = 0; i < list.Count; i++ )
+		for( int i = 0; i < colliders.Count; i++ )
 		{
-			maxX = Mathf.Max( list[i].bounds.max.x, maxX );
-			minX = Mathf.Min( list[i].bounds.min.x, minX );
+			maxX = Mathf.Max( colliders[i].bounds.max.x, maxX );
+			minX = Mathf.Min( colliders[i].bounds.min.x, minX );
 		}
 
 		return maxX - minX;
@@ -1286,7 +1286,7 @@ public class Airplane : MonoBehaviour
 	{
 		float maxZ = float.NegativeInfinity;
 		float minZ = float.PositiveInfinity;
-		var list = new List<Collider>();
+		var colliders = new List<Collider>();
 
 		var queue = new Queue<Transform>();
 		queue.Enqueue( transform );
@@ -1294,10 +1294,10 @@ public class Airplane : MonoBehaviour
 		while( queue.Count != 0 )
 		{
 			var tr = queue.Dequeue();
-			var c = tr.GetComponent<Collider>();
-			if ( c )
+			var collider = tr.GetComponent<Collider>();
+			if ( collider )
 			{
-				list.Add( c );
+				colliders.Add( collider );
 			}
 
 			foreach ( Transform child in tr.transform )
@@ -1306,10 +1306,10 @@ public class Airplane : MonoBehaviour
 			}
 		}
 
-		for ( int i = 0; i < list.Count; i++ )
+		for ( int i = 0; i < colliders.Count; i++ )
 		{
-			maxZ = Mathf.Max( list[i].bounds.max.z, maxZ );
-			minZ = Mathf.Min( list[i].bounds.min.z, minZ );
+			maxZ = Mathf.Max( colliders[i].bounds.max.z, maxZ );
+			minZ = Mathf.Min( colliders[i].bounds.min.z, minZ );
 		}
 
 		return maxZ - minZ;
