@@ -74,7 +74,7 @@ public class AirplanePrefabSpawner : MonoBehaviour
             _airplaneData.Request();
             return;
         }
-		var instance = Instantiate(_airplaneData.AirplaneAI, this.transform.position, this.transform.rotation) as GameObject;
+		var instance = Instantiate(_airplaneData.AirplaneAI, this.transform.position, this.transform.rotation);
 		instance.name = _airplaneData.AirplaneAI.name;
 		instance.transform.parent = gameObject.transform;
 		instance.transform.localScale = _airplaneData.AirplaneAI.transform.localScale;
@@ -104,7 +104,7 @@ public class AirplanePrefabSpawner : MonoBehaviour
 		
         if(_smokePowerUp != null)
         {
-			var instanceSmoke = Instantiate(_smokePowerUp) as GameObject;
+			var instanceSmoke = Instantiate(_smokePowerUp);
 			var particles = instanceSmoke.GetComponent<ParticleSystem>();
             particles.startColor = new Color(_smokeColor.r,_smokeColor.g,_smokeColor.b,_smokeColor.a);
 			instanceSmoke.transform.SetParent(_instance.transform);
