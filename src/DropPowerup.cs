@@ -53,7 +53,7 @@ public class DropPowerup : Powerup
     if (drop == null)
       return;
 
-    GameObject dropGO = Instantiate(drop.gameObject, _dropAnchor.position, drop.transform.rotation) as GameObject;
+    GameObject dropGO = Instantiate(drop.gameObject, _dropAnchor.position, drop.transform.rotation);
 
     if (drop.KeepAttached)
       dropGO.transform.parent = _dropAnchor;
