@@ -4,7 +4,7 @@ public class AirplaneSpawner : MonoBehaviour
 {
 	public Airplane SpawnAirplane(AirplaneData airplaneData, Transform spawnPoint)
 	{
-		return UnityEngine.Object.Instantiate(airplaneData.Airplane, spawnPoint.position, spawnPoint.rotation).GetComponent<Airplane>();
+		return Instantiate(airplaneData.Airplane, spawnPoint.position, spawnPoint.rotation).GetComponent<Airplane>();
 	}
 
 	/// <summary>
@@ -13,18 +13,18 @@ public class AirplaneSpawner : MonoBehaviour
 	/// </summary>
 	public T SetControlType<T>(Airplane airplane) where T : AirplaneController
 	{
-		T component = GetComponent<T>();
+		T controller = GetComponent<T>();
 		DisableAllControlTypes();
-		component.Airplane = airplane;
-		component.enabled = true;
-		component.Calibrate();
-		return component;
+		controller.Airplane = airplane;
+		controller.enabled = true;
+		controller.Calibrate();
+		return controller;
 	}
 
 	private void DisableAllControlTypes()
 	{
-		AirplaneController[] components = GetComponents<AirplaneController>();
-		foreach (AirplaneController airplaneController in components)
+		AirplaneController[] controllers = GetComponents<AirplaneController>();
+		foreach (AirplaneController airplaneController in controllers)
 		{
 			airplaneController.enabled = false;
 		}
