@@ -45,8 +45,7 @@ public class AirplaneStateMissionObjective : MissionObjective
 	/// </summary>
 	private bool AirplaneStateValid(Airplane airplane)
 	{
-		Airplane.State[] airplaneStates = _airplaneStates;
-		foreach (Airplane.State state in airplaneStates)
+		foreach (Airplane.State state in _airplaneStates)
 		{
 			if (state == airplane.GetCurrentState())
 			{
