@@ -17,7 +17,7 @@ public class AltitudeMissionObjective : MissionObjective
 	{
 		base.Update();
 		// Altitude is world Y position, reached once it meets or exceeds the target.
-		if (Active && !Completed && _airplane != null && (_airplane.transform.position.y >= _targetAltitude))
+		if (Active && !Completed && _airplane != null && _airplane.transform.position.y >= _targetAltitude)
 		{
             NotifyCompleted(0f);
 		}
