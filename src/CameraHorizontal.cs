@@ -33,8 +33,8 @@ public class CameraHorizontal : MonoBehaviour
 		{
 			var verticalInRadians = camera.fieldOfView/2*Mathf.Deg2Rad;
 			// Vertical to horizontal: 60° at 16:9 gives 2*atan(tan 30° * 1.778) ≈ 91.5°.
-			var newVerticalInRadians = 2*Mathf.Atan(Mathf.Tan(verticalInRadians)*camera.aspect);
-			_fieldOfView = newVerticalInRadians*Mathf.Rad2Deg;
+			var newHorizontalInRadians = 2*Mathf.Atan(Mathf.Tan(verticalInRadians)*camera.aspect);
+			_fieldOfView = newHorizontalInRadians*Mathf.Rad2Deg;
 		}
 	}
 
@@ -56,8 +56,8 @@ public class CameraHorizontal : MonoBehaviour
 				return;
 			var horizontalInRadians = _fieldOfView/2*Mathf.Deg2Rad;
 			// This is the inverse of the conversion in Start.
-			var newHorizontalInRadians = 2*Mathf.Atan(Mathf.Tan(horizontalInRadians)/camera.aspect);
-			camera.fieldOfView = newHorizontalInRadians*Mathf.Rad2Deg;
+			var newVerticalInRadians = 2*Mathf.Atan(Mathf.Tan(horizontalInRadians)/camera.aspect);
+			camera.fieldOfView = newVerticalInRadians*Mathf.Rad2Deg;
 			_computedFieldOfView = _fieldOfView;
 		}
 		_computedAspect = camera.aspect;
