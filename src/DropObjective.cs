@@ -69,10 +69,10 @@ public class DropObjective : FreeFlightObjective
     float dropZoneRadius = col.radius * _tolerance;
     // The Vector2 holds world x and z: the collider centre offset plus the transform position.
     // Height is not part of the zone.
-    float centerOffsetX = col.center.x + col.transform.position.x;
-    float centerOffsetY = col.center.z + col.transform.position.z;
+    float centerX = col.center.x + col.transform.position.x;
+    float centerZ = col.center.z + col.transform.position.z;
 
-    _dropZone = new DropMissionObjective.DropZone(dropZoneRadius, areaRadius, new Vector2(centerOffsetX, centerOffsetY));
+    _dropZone = new DropMissionObjective.DropZone(dropZoneRadius, areaRadius, new Vector2(centerX, centerZ));
   }
 
   /// <summary>
