@@ -18,7 +18,7 @@ public class FakeBuoyance : MonoBehaviour
     private float frequencyMax = 2f;
 
     private float magnitude = 0.0025f;
-    private float randomInterval;
+    private float randomFrequency;
 
     private Quaternion _startStateRot;
     private Vector3 _startStatePos;
@@ -32,7 +32,7 @@ public class FakeBuoyance : MonoBehaviour
     {
         _startStateRot = transform.localRotation;
         _startStatePos = transform.localPosition;
-        randomInterval = Random.Range(frequencyMin, frequencyMax);
+        randomFrequency = Random.Range(frequencyMin, frequencyMax);
         // Normalized so _rotationMagnitude alone sets the rocking amplitude.
         _flowDirection.Normalize();
         _play = _startPlaying;
@@ -46,8 +46,8 @@ public class FakeBuoyance : MonoBehaviour
 
         if(_play == true)
         {
-            transform.position += new Vector3(0.0f, Mathf.Cos(Time.time * randomInterval) * magnitude, 0.0f);
-            transform.eulerAngles += Mathf.Cos(Time.time * randomInterval) * _rotationMagnitude * _flowDirection; 
+            transform.position += new Vector3(0.0f, Mathf.Cos(Time.time * randomFrequency) * magnitude, 0.0f);
+            transform.eulerAngles += Mathf.Cos(Time.time * randomFrequency) * _rotationMagnitude * _flowDirection; 
         }
         else
         {
