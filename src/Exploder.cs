@@ -39,7 +39,7 @@ public class Exploder : MonoBehaviour, GameObjectPool.IPoolable
     {
         // A parent is always required here; its Rigidbody is read only when pieces follow the
         // airplane.
-        Rigidbody sailRigidbody = transform.parent.GetComponent<Rigidbody>();
+        Rigidbody parentRigidbody = transform.parent.GetComponent<Rigidbody>();
         _bodies = GetComponentsInChildren<Rigidbody>();
         // One extra slot at the end holds the effect transform's pose.
         _bodiesInitialPosition = new Vector3[_bodies.Length + 1];
@@ -57,7 +57,7 @@ public class Exploder : MonoBehaviour, GameObjectPool.IPoolable
             if (_toFollowAirplaneDirection)
             {
                 //setting the initial velocity
-                _bodies[i].velocity = sailRigidbody.velocity;
+                _bodies[i].velocity = parentRigidbody.velocity;
                 _bodies[i].transform.parent = null;
             }
             else if (Random.value > _showChance)
