@@ -52,12 +52,12 @@ public class HudInstrumentNeedle : MonoBehaviour
         instrumentValue = Mathf.Clamp(instrumentValue, _minValue, _maxValue);
         // Maps the value to a 0 to 1 fraction. It needs _maxValue different from _minValue. E.g.
         // min 0, max 1 and 0 to 360 degrees: 0.25 gives 90 degrees.
-        var valueAngleDegree = (instrumentValue - _minValue) / (_maxValue - _minValue);
-        valueAngleDegree = Mathf.Clamp(valueAngleDegree, 0, 1);
-        var rotation = _minAngleDegrees + (_maxAngleDegrees - _minAngleDegrees) * valueAngleDegree;
+        var valueFraction = (instrumentValue - _minValue) / (_maxValue - _minValue);
+        valueFraction = Mathf.Clamp(valueFraction, 0, 1);
+        var angleDegrees = _minAngleDegrees + (_maxAngleDegrees - _minAngleDegrees) * valueFraction;
 
         // Resetting to the rest rotation first keeps the rotations from adding up across calls.
         this.gameObject.transform.localRotation = _initialRotation;
-        this.gameObject.transform.Rotate(_rotationAxis, rotation);
+        this.gameObject.transform.Rotate(_rotationAxis, angleDegrees);
     }
 }
