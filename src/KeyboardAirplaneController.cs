@@ -28,19 +28,19 @@ public class KeyboardAirplaneController : AirplaneController
 
 	protected override void CalulateAerofoils(out float aileron, out float elevator, out float rudder)
 	{
-		float axis = Input.GetAxis("Horizontal");
-		float axis2 = Input.GetAxis("Vertical");
+		float horizontal = Input.GetAxis("Horizontal");
+		float vertical = Input.GetAxis("Vertical");
 		// Subtracting the sine pulls the elevator back toward level: at 30 degrees and no stick,
 		// the target is -0.5.
-		float f = Mathf.Sin(base.Airplane.Aircraft.GetAttitudeDegrees() * Mathf.Deg2Rad);
-		float value = axis2 - f;
+		float attitudeSine = Mathf.Sin(Airplane.Aircraft.GetAttitudeDegrees() * Mathf.Deg2Rad);
+		float elevatorTarget = vertical - attitudeSine;
 		// Each call moves part way toward the target; a factor of 1 snaps, 0 freezes.
-		_aileron = Mathf.Lerp(_aileron, axis, base.Airplane.Config.AileronSmooth);
-		_elevator = Mathf.Lerp(_elevator, value, base.Airplane.Config.ElevatorSmooth);
-		_rudder = Mathf.Lerp(_rudder, _rudderTilt, base.Airplane.Config.RudderSmooth);
+		_aileron = Mathf.Lerp(_aileron, horizontal, Airplane.Config.AileronSmooth);
+		_elevator = Mathf.Lerp(_elevator, elevatorTarget, Airplane.Config.ElevatorSmooth);
+		_rudder = Mathf.Lerp(_rudder, _rudderTilt, Airplane.Config.RudderSmooth);
 		aileron = _aileron;
 		elevator = _elevator;
 		rudder = _rudder;
-		base.Airplane.Steer(aileron);
+		Airplane.Steer(aileron);
 	}
 }
