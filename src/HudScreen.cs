@@ -202,7 +202,7 @@ public class HudScreen : UIScreen {
         _mRoot = NGUITools.FindInParents<UIRoot>(gameObject);
         // _ratio converts screen pixels to NGUI virtual units. If activeHeight is 720 on a
         // 1440-pixel-high screen, the ratio is 0.5 and a 2560-pixel width becomes 1280 units.
-        _ratio = (float)_mRoot.activeHeight / (float)Screen.height;
+        _ratio = (float)_mRoot.activeHeight / Screen.height;
         _width = Mathf.Ceil(Screen.width * _ratio);
         _height = Mathf.Ceil(Screen.height * _ratio);
         _targetFocusTransform = _targetFocus.transform;
@@ -210,12 +210,12 @@ public class HudScreen : UIScreen {
     }
 
     //----------------------------------------------------------------------------
-    public void Setup(List<MissionObjective> objectives, List<VisibleOnRadar> visibleOnRadar, int initialRadaScale)
+    public void Setup(List<MissionObjective> objectives, List<VisibleOnRadar> visibleOnRadar, int initialRadarScale)
     {
         _missionRadar = new MissionRadar(objectives, visibleOnRadar);
         // The initial scale is stored as given and is not clamped, so a value outside 1..3 stays
         // in use until ChangeRadarSize wraps it.
-        _currentRadarViewScale = initialRadaScale;
+        _currentRadarViewScale = initialRadarScale;
         _radarUIController.UpdateScaleLabel(_currentRadarViewScale);
         if (_airSpeedKnotsNeedle != null)
         {
@@ -264,7 +264,7 @@ public class HudScreen : UIScreen {
         if (_altitudeFeedsNeedle != null)
         {
             // The second needle takes altitude in thousands: 2500 becomes 2.5.
-            _altitudeFeedsNeedle.SetNeedleValue((altitude/1000f), altitude);
+            _altitudeFeedsNeedle.SetNeedleValue(altitude/1000f, altitude);
         }
         _relativeAltitude = altitude;
         // Speed is floored and zero-padded to four digits, so 57.9 shows as "0057". Values of five
@@ -468,8 +468,8 @@ public class HudScreen : UIScreen {
     //----------------------------------------------------------------------------
     public void EnableThrottle(bool state)
     {
-        BoxCollider2D[] throttleCollider = _throttleBar.gameObject.GetComponentsInChildren<BoxCollider2D>();
-        foreach (BoxCollider2D collider in throttleCollider) {
+        BoxCollider2D[] throttleColliders = _throttleBar.gameObject.GetComponentsInChildren<BoxCollider2D>();
+        foreach (BoxCollider2D collider in throttleColliders) {
             collider.enabled = state;
         }
         // Disabling hit areas and halving alpha makes the throttle visibly inactive without hiding
@@ -488,7 +488,7 @@ public class HudScreen : UIScreen {
     {
         // Controls, and most setters below, act only while
         // SingleData<UnityCallSDK>.Instance.isPause is true. Otherwise the call does nothing.
-        if ((EventToggleEngines != null) && (SingleData<UnityCallSDK>.Instance.isPause))
+        if (EventToggleEngines != null && SingleData<UnityCallSDK>.Instance.isPause)
         {
             EventToggleEngines(UIToggle.current.value);
         }
@@ -497,7 +497,7 @@ public class HudScreen : UIScreen {
     //----------------------------------------------------------------------------
     public void ToggleBrakes()
     {
-        if ((EventToggleBrakes != null) && (SingleData<UnityCallSDK>.Instance.isPause))
+        if (EventToggleBrakes != null && SingleData<UnityCallSDK>.Instance.isPause)
         {
             // The event receives the state being switched to, computed before _breaking is
             // flipped. The sprite then mirrors the new state.
@@ -518,7 +518,7 @@ public class HudScreen : UIScreen {
     //----------------------------------------------------------------------------
     public void ToggleLandingGear()
     {
-        if ((EventToggleLandingGear != null) && (SingleData<UnityCallSDK>.Instance.isPause))
+        if (EventToggleLandingGear != null && SingleData<UnityCallSDK>.Instance.isPause)
         {
             // _landing starts true, so the first press reports false, gear up, and shows the
             // deactivated sprite.
@@ -591,7 +591,7 @@ public class HudScreen : UIScreen {
     //----------------------------------------------------------------------------
     public void TogglePause()
     {
-        if ((EventTogglePause != null) && (SingleData<UnityCallSDK>.Instance.isPause))
+        if (EventTogglePause != null && SingleData<UnityCallSDK>.Instance.isPause)
         {
             EventTogglePause();
         }
@@ -600,7 +600,7 @@ public class HudScreen : UIScreen {
     //----------------------------------------------------------------------------
     public void ToggleTimeScale()
     {
-        if ((EventToggleTimeScale != null) && (SingleData<UnityCallSDK>.Instance.isPause))
+        if (EventToggleTimeScale != null && SingleData<UnityCallSDK>.Instance.isPause)
         {
             EventToggleTimeScale();
             // This reads Time.timeScale after the handler has had the chance to change it, and the
@@ -612,7 +612,7 @@ public class HudScreen : UIScreen {
     //----------------------------------------------------------------------------
     public void Drop()
     {
-        if ((EventDropPressed != null) && (SingleData<UnityCallSDK>.Instance.isPause))
+        if (EventDropPressed != null && SingleData<UnityCallSDK>.Instance.isPause)
         {
             EventDropPressed();
         }
@@ -851,12 +851,12 @@ public class HudScreen : UIScreen {
 
         // A new icon copy is parented to the HUD with reset position and scale each call. Nothing
         // here removes it.
-        GameObject obj = Instantiate(_missionSpot);
-        obj.SetActive(true);
-        obj.transform.parent = transform;
-        obj.transform.localPosition = Vector3.zero;
-        obj.transform.localScale = Vector3.one;
-        obj.GetComponent<WorldToScreenIcon>().SetTarget(target);
+        GameObject icon = Instantiate(_missionSpot);
+        icon.SetActive(true);
+        icon.transform.parent = transform;
+        icon.transform.localPosition = Vector3.zero;
+        icon.transform.localScale = Vector3.one;
+        icon.GetComponent<WorldToScreenIcon>().SetTarget(target);
     }
 
     //----------------------------------------------------------------------------
