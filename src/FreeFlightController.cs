@@ -64,13 +64,13 @@ public class FreeFlightController : MonoBehaviour {
 		}
 	}
     public AirplaneStartState AirplaneStart { get { return _startStates[UnityEngine.Random.Range(0, _startStates.Length)]; } }
-    public MissionSpot GetMissionSpot(string s)
+    public MissionSpot GetMissionSpot(string spotName)
     {
-        return _missionSpots.Find(x => x.SpotName == s);
+        return _missionSpots.Find(spot => spot.SpotName == spotName);
     }
-    public MissionSpot GetMissionSpot(int i)
+    public MissionSpot GetMissionSpot(int index)
     {
-        return _missionSpots[i];
+        return _missionSpots[index];
     }
 	IEnumerator Start() {
 		// Loads a random light variant of the map before the base scene; the checkpoint controller
@@ -186,9 +186,9 @@ public class FreeFlightController : MonoBehaviour {
     /// 600.
     /// </summary>
     public int GetRewardFlightTime() {
-    	int returnValue = (int) (_missionFlightTimer * 10f * App.User.Regions.Selected.FreeFlight.MissionsRewardMultiplier);
+    	int reward = (int) (_missionFlightTimer * 10f * App.User.Regions.Selected.FreeFlight.MissionsRewardMultiplier);
     	_missionFlightTimer = 0f;
-    	return returnValue;
+    	return reward;
     }
 
     public virtual void OnAfterDeserialize() {
