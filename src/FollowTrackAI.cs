@@ -111,7 +111,7 @@ public class FollowTrackAI : MonoBehaviour
             // Path point 9 with 5 points per node gives node 1 and blend (factor + 4) / 5 between
             // nodes 1 and 2.
             int currentTrackNode = Mathf.FloorToInt((float)_currentPathPoint / _betweenNodeCount);
-            float pathPointControlFactor = (_currentPathPointFactor + (_currentPathPoint % _betweenNodeCount)) / (_betweenNodeCount);
+            float pathPointControlFactor = (_currentPathPointFactor + (_currentPathPoint % _betweenNodeCount)) / _betweenNodeCount;
             // Past the last control point, bank and speed stay at their last values.
             if(currentTrackNode < _controlPoints.Length-1)
             {
