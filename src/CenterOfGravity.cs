@@ -3,15 +3,15 @@ using UnityEngine;
 [AddComponentMenu("UnityFS/Dynamics/Center Of Gravity")]
 public class CenterOfGravity : AircraftAttachment{
 	
-	GameObject Parent;
+	GameObject Root;
 
 	public void Start(){
 		// The root object is expected to hold the Rigidbody.
-		Parent = this.gameObject.transform.root.gameObject;
+		Root = this.gameObject.transform.root.gameObject;
 	}
 
 	public void Update(){
-		var rb = Parent.GetComponent<Rigidbody>();
+		var rb = Root.GetComponent<Rigidbody>();
 		if (null != rb) {
 			// localPosition is relative to the direct parent. It matches Rigidbody space only for
 			// a direct child of the root.
