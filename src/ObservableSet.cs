@@ -30,12 +30,12 @@ public class ObservableSet<T> : ICollection<T>, IEnumerable<T>, IEnumerable
 	public bool Add(T item)
 	{
 		// A duplicate add returns false and raises no Added event.
-		bool flag = _set.Add(item);
-		if (flag && this.Added != null)
+		bool added = _set.Add(item);
+		if (added && Added != null)
 		{
-			this.Added(item);
+			Added(item);
 		}
-		return flag;
+		return added;
 	}
 
 	void ICollection<T>.Add(T item)
@@ -46,11 +46,11 @@ public class ObservableSet<T> : ICollection<T>, IEnumerable<T>, IEnumerable
 	public void Clear()
 	{
 		// Clearing an already empty set raises no Cleared event.
-		bool flag = _set.Count == 0;
+		bool wasEmpty = _set.Count == 0;
 		_set.Clear();
-		if (!flag && this.Cleared != null)
+		if (!wasEmpty && Cleared != null)
 		{
-			this.Cleared();
+			Cleared();
 		}
 	}
 
@@ -67,12 +67,12 @@ public class ObservableSet<T> : ICollection<T>, IEnumerable<T>, IEnumerable
 	public bool Remove(T item)
 	{
 		// Removed is raised only if the item was present.
-		bool flag = _set.Remove(item);
-		if (flag && this.Removed != null)
+		bool removed = _set.Remove(item);
+		if (removed && Removed != null)
 		{
-			this.Removed(item);
+			Removed(item);
 		}
-		return flag;
+		return removed;
 	}
 
 	public IEnumerator<T> GetEnumerator()
