@@ -30,12 +30,12 @@ public class ItemPackData : ItemData
 	{
 		get
 		{
-			int num = 0;
+			int total = 0;
 			foreach (PackItem item in _items)
 			{
-				num += item.Amount;
+				total += item.Amount;
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -45,15 +45,15 @@ public class ItemPackData : ItemData
 	/// </summary>
 	public int AmountOfType<T>() where T : InventoryItemData
 	{
-		int num = 0;
+		int total = 0;
 		foreach (PackItem item in _items)
 		{
 			if (item.Item is T)
 			{
-				num += item.Amount;
+				total += item.Amount;
 			}
 		}
-		return num;
+		return total;
 	}
 
 	/// <summary>
