@@ -9,11 +9,11 @@ public class ShaderQuality : MonoBehaviour
 	void Update ()
 	{
 		// Quality level 0 gives LOD 100 and level 5 gives 600. The LOD is written only on change.
-		int val = (QualitySettings.GetQualityLevel() + 1) * 100;
+		int lod = (QualitySettings.GetQualityLevel() + 1) * 100;
 
-		if (mCurrent != val)
+		if (mCurrent != lod)
 		{
-			mCurrent = val;
+			mCurrent = lod;
 			Shader.globalMaximumLOD = mCurrent;
 		}
 	}
