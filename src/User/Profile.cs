@@ -13,23 +13,23 @@ namespace User
 		{
 			[SerializeField]
 			private List<RegionData> _regionsData;
-			public  List<RegionData> Regions => this._regionsData;
+			public  List<RegionData> Regions => _regionsData;
 
 			[SerializeField]
 			private Inventory.InventoryData _inventoryData;
-			public  Inventory.InventoryData Inventory => this._inventoryData;
+			public  Inventory.InventoryData Inventory => _inventoryData;
 
 			[SerializeField]
 			private List<UserLevelData> _userLevelsData;
-			public  List<UserLevelData> UserLevelsData => this._userLevelsData;
+			public  List<UserLevelData> UserLevelsData => _userLevelsData;
 
 			[SerializeField]
 			private List<LotteryRewardData> _lotteryRewardsData;
-			public  List<LotteryRewardData> LotteryRewardsData => this._lotteryRewardsData;
+			public  List<LotteryRewardData> LotteryRewardsData => _lotteryRewardsData;
 
 			[SerializeField]
 			private List<LotteryRewardData> _lotteryRewardsOrder;
-			public  List<LotteryRewardData> LotteryRewardsOrder => this._lotteryRewardsOrder;
+			public  List<LotteryRewardData> LotteryRewardsOrder => _lotteryRewardsOrder;
 		}
 
 		private static int MaxCompatility = 1;
@@ -39,7 +39,7 @@ namespace User
 		private RegionList _regions;
 		public  List<LotteryRewardData> LotteryRewardsData => _data.LotteryRewardsData;
 		public  List<LotteryRewardData> LotteryRewardsOrder => _data.LotteryRewardsOrder;
-		public  RegionList Regions => this._regions;
+		public  RegionList Regions => _regions;
 
 		private DateTime _lotteryRewardDate = DateTime.MinValue;
 
@@ -91,8 +91,8 @@ namespace User
             {
                 // The clamp keeps the index inside UserLevelsData when Level is 0 or beyond the
                 // table. An empty table still fails on the indexer.
-                int num = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
-                return _data.UserLevelsData[num].BigBadge;
+                int index = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
+                return _data.UserLevelsData[index].BigBadge;
             }
         }
 
@@ -101,8 +101,8 @@ namespace User
             get
             {
 				// Level 1 clamps to index 0, so the previous badge equals the current one there.
-				int num = Mathf.Clamp(Level - 2, 0, _data.UserLevelsData.Count() - 1);
-				return _data.UserLevelsData[num].BigBadge;
+				int index = Mathf.Clamp(Level - 2, 0, _data.UserLevelsData.Count() - 1);
+				return _data.UserLevelsData[index].BigBadge;
             }
         }
 
@@ -110,8 +110,8 @@ namespace User
         {
             get
             {
-				int num = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
-				return _data.UserLevelsData[num].SmallBadge;
+				int index = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
+				return _data.UserLevelsData[index].SmallBadge;
             }
         }
 
@@ -119,8 +119,8 @@ namespace User
         {
 			get
 			{ 
-				int num = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
-				return Localization.Get(_data.UserLevelsData[num].Rank);
+				int index = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
+				return Localization.Get(_data.UserLevelsData[index].Rank);
 			}
         }
 
@@ -128,8 +128,8 @@ namespace User
         {
             get
             {
-                int num = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
-                return _data.UserLevelsData[num].GoldReward;
+                int index = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
+                return _data.UserLevelsData[index].GoldReward;
             }
         }
 
@@ -137,8 +137,8 @@ namespace User
 		{
 			get
 			{
-				int num = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
-				return _data.UserLevelsData[num].LotteryTicketsReward;
+				int index = Mathf.Clamp(Level - 1, 0, _data.UserLevelsData.Count() - 1);
+				return _data.UserLevelsData[index].LotteryTicketsReward;
 			}
 		}
 
@@ -401,14 +401,14 @@ namespace User
 
 		public Texture2D SmallBadgeForXP(int xp)
 		{
-			int num = Mathf.Clamp(LevelFromXP(xp) - 1, 0, _data.UserLevelsData.Count() - 1);
-			return _data.UserLevelsData[num].SmallBadge;
+			int index = Mathf.Clamp(LevelFromXP(xp) - 1, 0, _data.UserLevelsData.Count() - 1);
+			return _data.UserLevelsData[index].SmallBadge;
 		}
 
 		public string RankForXP(int xp)
 		{
-			int num = Mathf.Clamp(LevelFromXP(xp) - 1, 0, _data.UserLevelsData.Count() - 1);
-			return _data.UserLevelsData[num].Rank;
+			int index = Mathf.Clamp(LevelFromXP(xp) - 1, 0, _data.UserLevelsData.Count() - 1);
+			return _data.UserLevelsData[index].Rank;
 		}
 
 		/// <summary>
