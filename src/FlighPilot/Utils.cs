@@ -84,19 +84,19 @@ namespace FlighPilot
 
 		
 		public static List<T> Union<T>(List<T> list1, List<T> list2) {
-			List<T> list = new List<T>(list1);
-			foreach (T type in list2) {
-				bool flag = false;
-				foreach (T type2 in list1) {
+			List<T> union = new List<T>(list1);
+			foreach (T item in list2) {
+				bool found = false;
+				foreach (T existing in list1) {
 					// Elements count as duplicates when their hash codes match, not by Equals, and
 					// list2's own repeats are all added because only list1 is searched.
-					if (type2.GetHashCode() == type.GetHashCode())
-						flag = true;
+					if (existing.GetHashCode() == item.GetHashCode())
+						found = true;
 				}
-				if (!flag)
-					list.Add(type);
+				if (!found)
+					union.Add(item);
 			}
-			return list;
+			return union;
 		}
 
 		public static IEnumerator WaitForSecondsNoTimeScale (float seconds)
@@ -133,7 +133,7 @@ namespace FlighPilot
 		
 		public static T GetComponentUpwards<T> (this GameObject go) where T : Component
 		{
-			return GetComponentUpwards<T> ((Component)go.transform);
+			return GetComponentUpwards<T> (go.transform);
 		}
 		
 		public static T GetComponentUpwards<T> (this Component component) where T : Component
@@ -141,9 +141,9 @@ namespace FlighPilot
 			// Walks from this transform up through every parent, returning the nearest match, or
 			// null at the root.
 			for (Transform current = component.transform; current != null; current = current.parent) {
-				T component2 = current.GetComponent<T>();
-				if (component2) {
-					return component2;
+				T found = current.GetComponent<T>();
+				if (found) {
+					return found;
 				}
 			}
 			return null;
