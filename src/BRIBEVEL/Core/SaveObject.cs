@@ -52,16 +52,16 @@ namespace BRIBEVEL.Core
                 return default(SaveObject);
             }
 
-            var ls = new SaveObject();
+            var saveObject = new SaveObject();
 
             var bytes = System.Convert.FromBase64String(base64String);
             var stream = new MemoryStream(bytes);
 
             using (var reader = new BinaryReader(stream))
             {
-                ls.ReadBinary(reader, new KeyStore());
+                saveObject.ReadBinary(reader, new KeyStore());
 
-                return ls;
+                return saveObject;
             }
         }
 
@@ -96,11 +96,11 @@ namespace BRIBEVEL.Core
         {
             get
             {
-                SaveValue val;
+                SaveValue item;
 
-                if (_items.TryGetValue(key, out val))
+                if (_items.TryGetValue(key, out item))
                 {
-                    return val;
+                    return item;
                 }
 
                 return null;
@@ -152,11 +152,11 @@ namespace BRIBEVEL.Core
         /// <param name="defaultValue">Default value.</param>
         public SaveValue Get(string key, SaveValue defaultValue)
 		{
-			SaveValue val;
+			SaveValue item;
 
-            if (_items.TryGetValue(key, out val))
+            if (_items.TryGetValue(key, out item))
             {
-				return val;
+				return item;
 			}
 
             return defaultValue;
