@@ -57,16 +57,16 @@ namespace BRIBEVEL.Core
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            var val = _decoratedStream.Read(buffer, offset, count);
+            var bytesRead = _decoratedStream.Read(buffer, offset, count);
 
-            _crc32.Add(buffer, offset, val);
+            _crc32.Add(buffer, offset, bytesRead);
 
             if (_rc4 != null)
             {
-                _rc4.ProcessInPlace(buffer, offset, val);
+                _rc4.ProcessInPlace(buffer, offset, bytesRead);
             }
 
-            return val;
+            return bytesRead;
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -152,24 +152,24 @@ namespace BRIBEVEL.Core
                 _table = new uint[256];
 
                 // Calculations for each byte
-                uint temp = 0;
+                uint crc = 0;
                 for (uint i = 0; i < _table.Length; ++i)
                 {
-                    temp = i;
+                    crc = i;
 
                     for (int j = 8; j > 0; --j)
                     {
-                        if ((temp & 1) == 1)
+                        if ((crc & 1) == 1)
                         {
-                            temp = (temp >> 1) ^ poly;
+                            crc = (crc >> 1) ^ poly;
                         }
                         else
                         {
-                            temp >>= 1;
+                            crc >>= 1;
                         }
                     }
 
-                    _table[i] = temp;
+                    _table[i] = crc;
                 }
             }
 
@@ -228,13 +228,13 @@ namespace BRIBEVEL.Core
                 }
 
                 int j = 0;
-                int tmp = 0;
+                int swap = 0;
                 for (int i = 0; i < 256; i++)
                 {
                     j = (j + key[i % keyLen] + _S[i]) & 0xFF;
-                    tmp = _S[i];
+                    swap = _S[i];
                     _S[i] = _S[j];
-                    _S[j] = (byte)tmp;
+                    _S[j] = (byte)swap;
                 }
 
                 Reset();
@@ -258,9 +258,9 @@ namespace BRIBEVEL.Core
                 _x = (_x + 1) & 0xFF;
                 _y = (_y + _S[_x]) & 0xFF;
 
-                var tmp = _S[_x];
+                var swap = _S[_x];
                 _S[_x] = _S[_y];
-                _S[_y] = tmp;
+                _S[_y] = swap;
 
                 return _S[(_S[_x] + _S[_y]) & 0xFF];
             }
