@@ -34,7 +34,7 @@ namespace BRIBEVEL
         /// <summary>
         /// Hora y fecha UTC validada.
         /// </summary>
-        public static DateTime UtcNow => AutoCreateSingleton<AppDateTime>.Instance == null ? DateTime.UtcNow : AutoCreateSingleton<AppDateTime>.Instance.GetUtcNow();
+        public static DateTime UtcNow => Instance == null ? DateTime.UtcNow : Instance.GetUtcNow();
         
        /// <summary>
        /// <see cref="Validated"/> exclusiva
@@ -44,12 +44,12 @@ namespace BRIBEVEL
         /// <summary>
         /// Si la fecha y hora es COMPLETAMENTE válida.
         /// </summary>
-        public static bool Validated => AutoCreateSingleton<AppDateTime>.Instance._validated || !IsEnabled;
+        public static bool Validated => Instance._validated || !IsEnabled;
 
         /// <summary>
         /// Si el sistema esta activado actualmente.
         /// </summary>
-        public static bool IsEnabled { get => true; set => AutoCreateSingleton<AppDateTime>.Instance.IsEnabledInternal = value; }
+        public static bool IsEnabled { get => true; set => Instance.IsEnabledInternal = value; }
 
         /// <summary>
         /// Si la fecha y hora es válida. Si se activa lanza el evento <see cref="OnValidationChanged"/>
@@ -101,9 +101,9 @@ namespace BRIBEVEL
             }
         }
 
-        public static HTTPClock HttpClock => AutoCreateSingleton<AppDateTime>.Instance.httpClock;
+        public static HTTPClock HttpClock => Instance.httpClock;
 
-        public static NtpClock NtpClock => AutoCreateSingleton<AppDateTime>.Instance.ntpClock;
+        public static NtpClock NtpClock => Instance.ntpClock;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         private static void Initialize()
