@@ -163,9 +163,9 @@ public class App : AppBase<App>
     {
         foreach (var region in _userProfileData.Regions)
         {
-            foreach (var levels in region.Levels)
+            foreach (var level in region.Levels)
             {
-                Console.WriteLine(levels.name);
+                Console.WriteLine(level.name);
             }
         }
     }
@@ -482,9 +482,9 @@ public class App : AppBase<App>
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
         // Read information that is stored using PlayerPrefs.
-        _audioEnabled = (PlayerPrefs.GetInt("AudioEnabled", 1) == 1);
+        _audioEnabled = PlayerPrefs.GetInt("AudioEnabled", 1) == 1;
         UpdateAudioEnabled();
-        _musicEnabled = (PlayerPrefs.GetInt("MusicEnabled", 1) == 1);
+        _musicEnabled = PlayerPrefs.GetInt("MusicEnabled", 1) == 1;
         UpdateMusicEnabled();
 
 
@@ -508,7 +508,7 @@ public class App : AppBase<App>
 
 		// Must be set before LoadGame, because NewGame calls CloudSave.ResetLocalMetadata through
 		// this property.
-		CloudSaveImpl = AutoLoadSingleton<App>.Instance.GetComponent<CloudSave>();
+		CloudSaveImpl = Instance.GetComponent<CloudSave>();
 		LoadGame();
 
 		// Must come after LoadGame, which sets _isFirstSession to true only when no save is found.
@@ -584,7 +584,7 @@ public class App : AppBase<App>
 	/// </summary>
 	public static SaveDocument CreateGameSaveDocument(SaveObject saveObject = null)
 	{
-		var document = (saveObject != null) ? new SaveDocument(saveObject) : new SaveDocument();
+		var document = saveObject != null ? new SaveDocument(saveObject) : new SaveDocument();
 		document.Version = 0;
 		Instance.Save(document.Root, document);
 		return document;
@@ -947,10 +947,10 @@ public class App : AppBase<App>
             LevelLoaded(level.name, level.Number);
         }
     }
-    bool isTrue;
+    bool _mapFadeOut;
     private Coroutine GotoMapInternal(bool fadeOut = true)
     {
-        isTrue = fadeOut;
+        _mapFadeOut = fadeOut;
         return StartCoroutine(LoadMap(fadeOut));
     }
 
