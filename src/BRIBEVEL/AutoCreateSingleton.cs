@@ -15,7 +15,7 @@ namespace BRIBEVEL
 				}
 				// Create does nothing while quitting, so this can still return null during
 				// shutdown.
-				AutoCreateSingleton<T>.Create();
+				Create();
 				return Singleton<T>.Instance;
 			}
 		}
@@ -26,8 +26,8 @@ namespace BRIBEVEL
 			// during application quit.
 			if (!_quitting && Singleton<T>.Instance == null)
 			{
-				GameObject obj = new GameObject(typeof(T).FullName);
-				Singleton<T>.Instance = obj.AddComponent<T>();
+				GameObject go = new GameObject(typeof(T).FullName);
+				Singleton<T>.Instance = go.AddComponent<T>();
 			}
 		}
 
