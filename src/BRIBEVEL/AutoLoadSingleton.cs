@@ -14,7 +14,7 @@ namespace BRIBEVEL
 				{
 					return instance;
 				}
-				AutoLoadSingleton<T>.Create();
+				Create();
 				return Singleton<T>.Instance;
 			}
 		}
@@ -41,7 +41,7 @@ namespace BRIBEVEL
 			{
 				return;
 			}
-			GameObject original = (Resources.Load(typeof(T).FullName) as GameObject);
+			GameObject original = Resources.Load(typeof(T).FullName) as GameObject;
 			// A missing prefab is not an error: Instance then stays null.
 			if (original == null)
 			{
@@ -50,7 +50,7 @@ namespace BRIBEVEL
 			T component = original.GetComponent<T>();
 			if (component != null)
 			{
-				T singleton = Object.Instantiate<T>(component);
+				T singleton = Object.Instantiate(component);
 				if (singleton)
 				{
 					// Renamed so the clone does not carry the "(Clone)" suffix.
