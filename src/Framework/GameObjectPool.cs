@@ -46,7 +46,7 @@ namespace Framework
                     return instance;
                 }
             }
-            var created = (GameObject)Object.Instantiate(go, position, rotation);
+            var created = Object.Instantiate(go, position, rotation);
             _originals[created] = go;
             return created;
         }
