@@ -170,7 +170,7 @@ namespace User
                 }
                 // After loading, the selection is set directly to the last unlocked visible
                 // region, with no events. This can be null if none is unlocked.
-                this._selected = Top;
+                _selected = Top;
             }
         }
 
