@@ -106,23 +106,23 @@ public class LevelData : ScriptableObject , ISaveable, ISerializationCallbackRec
 
     public void Load(SaveValue saveValue, SaveDocument document)
     {
-        var value = saveValue as SaveObject;
-        if (value != null)
+        var save = saveValue as SaveObject;
+        if (save != null)
         {
             // The Completed and star keys are read unchecked and must be present. The xpAwarded
             // key is optional and keeps its current value when absent.
-            IsCompleted = (bool)value[SaveTag.Completed];
+            IsCompleted = (bool)save[SaveTag.Completed];
 
-            Star1IsCompleted = (bool)value[SaveTag.Star1];
-            Star2IsCompleted = (bool)value[SaveTag.Star2];
-            Star3IsCompleted = (bool)value[SaveTag.Star3];
-            if(value.Has(SaveTag.xpAwarded))
+            Star1IsCompleted = (bool)save[SaveTag.Star1];
+            Star2IsCompleted = (bool)save[SaveTag.Star2];
+            Star3IsCompleted = (bool)save[SaveTag.Star3];
+            if(save.Has(SaveTag.xpAwarded))
             {
-                xpAwarded =   (bool) value[SaveTag.xpAwarded];
+                xpAwarded =   (bool) save[SaveTag.xpAwarded];
             }
             // A missing NumberOfStars counts as 0 and leaves the loaded flags alone. This block
             // only ever sets flags to true.
-            switch ((int)value.Get(SaveTag.NumberOfStars, 0))
+            switch ((int)save.Get(SaveTag.NumberOfStars, 0))
             {
             case 1:
             {
