@@ -76,20 +76,20 @@ namespace User
             _items = new Dictionary<InventoryItemData, ItemType>();
             _notify = new HashSet<InventoryItemData>();
 
-            foreach(var id in _data.Items)
+            foreach(var itemData in _data.Items)
             {
-                var item = new ItemType(id);
+                var item = new ItemType(itemData);
 
                 // A starting amount is looked up by item; when none is listed the item starts at
                 // zero. The setter clamps it to MaxQuantity, and no event fires yet because
                 // handlers are attached only below.
-                var i = _data.InitialItems.Find(i2 => i2.Item == item.Data);
-                if(i != null)
+                var initialItem = _data.InitialItems.Find(initial => initial.Item == item.Data);
+                if(initialItem != null)
                 {
-                    item.Amount = i.Amount;
+                    item.Amount = initialItem.Amount;
                 }
 
-                _items.Add(id, item);
+                _items.Add(itemData, item);
 
                 item.AmountChanged += (oldAmount) =>
                 {
@@ -114,7 +114,7 @@ namespace User
 
         public IEnumerable<ItemType> GetItems<T>() where T : InventoryItemData
         {
-            return _data.GetItems<T>().Select(id => _items[id]);
+            return _data.GetItems<T>().Select(data => _items[data]);
         }
 
         public IEnumerable<T> GetItemsData<T>() where T : InventoryItemData
@@ -124,13 +124,13 @@ namespace User
 
         public int GetItemsAmount<T>() where T : InventoryItemData
         {
-            int ret = 0;
+            int total = 0;
             foreach(var item in GetItems<T>())
             {
-                ret += item.Amount;
+                total += item.Amount;
             }
 
-            return ret;
+            return total;
         }
 
         #region Interface
@@ -205,19 +205,17 @@ namespace User
 
             public SaveValue Save(SaveDocument document)
             {
-                var obj = new SaveObject() { { SaveTag.Amount, Amount } };
-
-                return obj;
+                return new SaveObject() { { SaveTag.Amount, Amount } };
             }
 
             public void Load(SaveValue saveValue, SaveDocument document)
             {
-                var obj = saveValue as SaveObject;
-                if (obj != null)
+                var save = saveValue as SaveObject;
+                if (save != null)
                 {
                     // Writes the field directly, so loading neither clamps to MaxQuantity nor
                     // raises AmountChanged.
-                    _amount = obj[SaveTag.Amount];
+                    _amount = save[SaveTag.Amount];
                 }
             }
 
@@ -226,7 +224,7 @@ namespace User
 
         public IEnumerator<ItemType> GetEnumerator()
         {
-            return _data.Items.Select(id => _items[id]).GetEnumerator();
+            return _data.Items.Select(data => _items[data]).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -452,7 +450,7 @@ namespace User
 
         public SaveValue Save(SaveDocument document)
         {
-            var obj = new SaveObject();
+            var save = new SaveObject();
             {
                 var items = new SaveObject();
                 foreach (var item in _items)
@@ -461,27 +459,27 @@ namespace User
                     // position.
                     items[item.Key.UniqueId] = item.Value.Save(document);
                 }
-                obj[SaveTag.Items] = items;
+                save[SaveTag.Items] = items;
             }
             {
-                var array = new SaveArray();
+                var notify = new SaveArray();
                 foreach (var item in _notify)
                 {
-                    array.Add(item.UniqueId);
+                    notify.Add(item.UniqueId);
                 }
-                obj[SaveTag.Notify] = array;
+                save[SaveTag.Notify] = notify;
             }
 
-            return obj;
+            return save;
         }
 
         public void Load(SaveValue saveValue, SaveDocument document)
         {
-            var obj = saveValue as SaveObject;
-            if (obj != null)
+            var save = saveValue as SaveObject;
+            if (save != null)
             {
                 {
-                    var items = obj[SaveTag.Items] as SaveObject;
+                    var items = save[SaveTag.Items] as SaveObject;
                     if (items != null)
                     {
                         foreach (var item in items)
@@ -499,7 +497,7 @@ namespace User
                 }
 
                 {
-                    var notify = obj[SaveTag.Notify] as SaveArray;
+                    var notify = save[SaveTag.Notify] as SaveArray;
                     if (notify != null)
                     {
                         foreach (var item in notify)
