@@ -104,21 +104,19 @@ namespace User
 
             public SaveValue Save(SaveDocument document)
             {
-                var obj = new SaveObject() {
+                return new SaveObject() {
                         { SaveTag.Completed, IsCompleted },
                         { SaveTag.Stars, Stars }
                     };
-
-                return obj;
             }
 
             public void Load(SaveValue saveValue, SaveDocument document)
             {
-                var obj = saveValue as SaveObject;
-                if (obj != null)
+                var save = saveValue as SaveObject;
+                if (save != null)
                 {
-                    Stars = obj[SaveTag.Stars];
-                    IsCompleted = obj[SaveTag.Completed];
+                    Stars = save[SaveTag.Stars];
+                    IsCompleted = save[SaveTag.Completed];
                 }
             }
 
@@ -263,29 +261,29 @@ namespace User
 
         public SaveValue Save(SaveDocument document)
         {
-            var obj = new SaveObject();
+            var save = new SaveObject();
             foreach (var kv in _levels)
             {
-                obj[kv.Key.UniqueId] = kv.Value.Save(document);
+                save[kv.Key.UniqueId] = kv.Value.Save(document);
             }
 
-            return obj;
+            return save;
         }
 
         public void Load(SaveValue saveValue, SaveDocument document)
         {
-            var obj = saveValue as SaveObject;
-            if (obj != null)
+            var save = saveValue as SaveObject;
+            if (save != null)
             {
-                foreach (var item in obj)
+                foreach (var item in save)
                 {
                     var data = _data.FindLevel(item.Key);
-                    Level itemType;
+                    Level level;
                     // Unknown saved ids are ignored; levels absent from the save keep their
                     // current state.
-                    if (data != null && _levels.TryGetValue(data, out itemType))
+                    if (data != null && _levels.TryGetValue(data, out level))
                     {
-                        itemType.Load(item.Value, document);
+                        level.Load(item.Value, document);
                     }
                 }     
             }
