@@ -45,7 +45,7 @@ namespace BRIBEVEL.Core
         /// </summary>
         public void Delete()
         {
-            File.Delete(this.FullPath);
+            File.Delete(FullPath);
         }
 
         /// <summary>
