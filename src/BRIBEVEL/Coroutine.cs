@@ -80,9 +80,9 @@ namespace BRIBEVEL
 		/// <summary>
 		/// Allows you to cast this Coroutine object to a regular UnityEngine.Coroutine object.
 		/// </summary>
-		public static explicit operator UnityEngine.Coroutine(Coroutine<T> val)
+		public static explicit operator UnityEngine.Coroutine(Coroutine<T> coroutine)
 		{
-			return val.InternalCoroutine;
+			return coroutine.InternalCoroutine;
 		}
 		/// <summary>
 		/// Allows you to cast this Coroutine object directly to the value returned by the inner coroutine.
