@@ -86,7 +86,7 @@ namespace BRIBEVEL.Modules
         #region Properties
         public static List<IProvider> RegisteredProviders
         {
-            get { return AutoCreateSingleton<Ads>.Instance.m_registeredProviders.Values.ToList(); }
+            get { return Instance.m_registeredProviders.Values.ToList(); }
         }
 
         public static bool DisplayingAd
@@ -108,9 +108,9 @@ namespace BRIBEVEL.Modules
         {
             get
             {
-                if (AutoCreateSingleton<Ads>.Instance.config != null)
+                if (Instance.config != null)
                 {
-                    return AutoCreateSingleton<Ads>.Instance.config();
+                    return Instance.config();
                 }
 
                 return RemoteConfig.Get<AdsConfig>("BRIBEVELAds", AdsData.Config);
@@ -269,12 +269,12 @@ namespace BRIBEVEL.Modules
         {
             if (config != null || firstSessionDelegate != null)
             {
-                AutoCreateSingleton<Ads>.Instance.Reset();
+                Instance.Reset();
             }
 
-            AutoCreateSingleton<Ads>.Instance.config = config;
-            AutoCreateSingleton<Ads>.Instance.firstSessionDelegate = firstSessionDelegate;
-            AutoCreateSingleton<Ads>.Create();
+            Instance.config = config;
+            Instance.firstSessionDelegate = firstSessionDelegate;
+            Create();
         }
 
         /// <summary>
@@ -295,27 +295,27 @@ namespace BRIBEVEL.Modules
 
             if (!Config.enable)
             {
-                AutoCreateSingleton<Ads>.Instance.TriggerCompletedAction(action, false);
+                Instance.TriggerCompletedAction(action, false);
                 return;
             }
 
             // Banners are not shown through Show (see LoadBanner); the caller is told false.
-            switch (AutoCreateSingleton<Ads>.Instance.FixAdTypeForPayingUser(adType))
+            switch (Instance.FixAdTypeForPayingUser(adType))
             {
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowVideo(Ad.Video, AutoCreateSingleton<Ads>.Instance.VideoController, analyticsLocation, action);
+                    Instance.TryToShowVideo(Ad.Video, Instance.VideoController, analyticsLocation, action);
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowVideo(Ad.VideoCrosspromo, AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController, analyticsLocation, action);
+                    Instance.TryToShowVideo(Ad.VideoCrosspromo, Instance.VideoCrosspromoController, analyticsLocation, action);
                     break;
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowInterstitial(Ad.Interstitial, AutoCreateSingleton<Ads>.Instance.InterstitialController, analyticsLocation, action);
+                    Instance.TryToShowInterstitial(Ad.Interstitial, Instance.InterstitialController, analyticsLocation, action);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.TryToShowInterstitial(Ad.InterstitialCrosspromo, AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController, analyticsLocation, action);
+                    Instance.TryToShowInterstitial(Ad.InterstitialCrosspromo, Instance.InterstitialCrosspromoController, analyticsLocation, action);
                     break;
                 default:
-                    AutoCreateSingleton<Ads>.Instance.TriggerCompletedAction(action, false);
+                    Instance.TriggerCompletedAction(action, false);
                     break;
             }
         }
@@ -359,22 +359,22 @@ namespace BRIBEVEL.Modules
                 return;
             }
 
-            if (!AutoCreateSingleton<Ads>.Instance.m_registeredProviders.ContainsKey(provider.Id))
+            if (!Instance.m_registeredProviders.ContainsKey(provider.Id))
             {
                 AdsLogger.Log("Registering " + provider.Id);
-                AutoCreateSingleton<Ads>.Instance.m_registeredProviders[provider.Id] = provider;
+                Instance.m_registeredProviders[provider.Id] = provider;
             }
         }
 
         public static void SetAutoCache(bool enable)
         {
-            AutoCreateSingleton<Ads>.Instance.autoCacheEnabled = enable;
-            AdsLogger.Log("Auto cache is " + (!AutoCreateSingleton<Ads>.Instance.autoCacheEnabled ? "disabled" : "enabled"));
+            Instance.autoCacheEnabled = enable;
+            AdsLogger.Log("Auto cache is " + (Instance.autoCacheEnabled ? "enabled" : "disabled"));
         }
 
         public static void SetActiveOneTimeAd(bool enable)
         {
-            AutoCreateSingleton<Ads>.Instance.oneTimeEnable = enable;
+            Instance.oneTimeEnable = enable;
         }
 
         #endregion
@@ -382,8 +382,8 @@ namespace BRIBEVEL.Modules
         #region Methods
         internal static void InitializeProviders()
         {
-            AutoCreateSingleton<Ads>.Instance.SetupProvidersConfigs();
-            AutoCreateSingleton<Ads>.Instance.TriggerOneTimeAd();
+            Instance.SetupProvidersConfigs();
+            Instance.TriggerOneTimeAd();
         }
         #endregion
 
@@ -395,7 +395,7 @@ namespace BRIBEVEL.Modules
         /// </summary>
         internal static void DidCacheSuccess(Ad adType, AttributedProvider attrProvider)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             long elapsedTime = ads.GetCacheRequestElapsedTime(attrProvider);
             OneTimeExecutor executor;
             ads.providerExecutors.TryGetValue(attrProvider, out executor);
@@ -405,7 +405,7 @@ namespace BRIBEVEL.Modules
 
         internal static void DidCacheFail(Ad adType, AttributedProvider attrProvider)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             long elapsedTime = ads.GetCacheRequestElapsedTime(attrProvider);
             OneTimeExecutor executor;
             ads.providerExecutors.TryGetValue(attrProvider, out executor);
@@ -415,7 +415,7 @@ namespace BRIBEVEL.Modules
 
         internal static void DidViewError(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             if (adType == Ad.Banner)
             {
                 ads.BannerController.DidViewError(attrProvider, analyticsLocation);
@@ -429,7 +429,7 @@ namespace BRIBEVEL.Modules
 
         internal static void DidViewStart(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             ads.viewStartTimers[attrProvider] = Stopwatch.StartNew();
             if (adType == Ad.Banner)
             {
@@ -443,7 +443,7 @@ namespace BRIBEVEL.Modules
 
         internal static void DidViewClick(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             if (adType == Ad.Banner)
             {
                 ads.BannerController.DidViewClick(attrProvider, analyticsLocation);
@@ -458,7 +458,7 @@ namespace BRIBEVEL.Modules
         /// </summary>
         internal static void DidViewClose(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             long viewDuration = ads.GetViewStartElapsedTime(attrProvider);
             ads.InterstitialControllerFor(adType)?.DidViewClose(attrProvider, analyticsLocation, viewDuration);
             ads.VideoControllerFor(adType)?.DidViewClose(attrProvider, analyticsLocation, viewDuration);
@@ -474,14 +474,14 @@ namespace BRIBEVEL.Modules
 
         internal static void DidViewReward(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             ads.VideoControllerFor(adType)?.DidViewReward(attrProvider, analyticsLocation);
             ads.CompleteAction(adType, attrProvider, true);
         }
 
         internal static void DidViewNoReward(Ad adType, AttributedProvider attrProvider, string analyticsLocation)
         {
-            Ads ads = AutoCreateSingleton<Ads>.Instance;
+            Ads ads = Instance;
             ads.VideoControllerFor(adType)?.DidViewNoReward(attrProvider, analyticsLocation);
             ads.CompleteAction(adType, attrProvider, false);
         }
@@ -524,19 +524,19 @@ namespace BRIBEVEL.Modules
         #region Banner
         public static void LoadBanner(string analyticsLocation, int width = 320, int height = 50)
         {
-            AutoCreateSingleton<Ads>.Instance.BannerController.LoadBanner(analyticsLocation, width, height);
+            Instance.BannerController.LoadBanner(analyticsLocation, width, height);
         }
 
         public static void StopLoadingBanner()
         {
-            AutoCreateSingleton<Ads>.Instance.BannerController.StopLoadingBanners();
+            Instance.BannerController.StopLoadingBanners();
         }
         #endregion
 
         #region One Time Ads
         public static bool ShowOneTimeAd()
         {
-            return AutoCreateSingleton<Ads>.Instance.TriggerOneTimeAd();
+            return Instance.TriggerOneTimeAd();
         }
 
         public static void LogAdOpportunityEvent(Ad adType, string analyticsLocation)
@@ -552,30 +552,30 @@ namespace BRIBEVEL.Modules
         /// </summary>
         internal static void CacheAd(Ad adType)
         {
-            if (!AutoCreateSingleton<Ads>.Instance.autoCacheEnabled)
+            if (!Instance.autoCacheEnabled)
             {
                 AdsLogger.Log("Auto cache is disabled. Use Ads.SetAutoCache(true) to enable auto cache.");
                 return;
             }
 
-            Ad realAsdType = AutoCreateSingleton<Ads>.Instance.FixAdTypeForPayingUser(adType);
-            switch (realAsdType)
+            Ad realAdType = Instance.FixAdTypeForPayingUser(adType);
+            switch (realAdType)
             {
                 case Ad.Interstitial:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialController.ResetWaterfall();
+                    Instance.InterstitialController.ResetWaterfall();
                     break;
                 case Ad.Video:
-                    AutoCreateSingleton<Ads>.Instance.VideoController.ResetWaterfall();
+                    Instance.VideoController.ResetWaterfall();
                     break;
                 case Ad.InterstitialCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.ResetWaterfall();
+                    Instance.InterstitialCrosspromoController.ResetWaterfall();
                     break;
                 case Ad.VideoCrosspromo:
-                    AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.ResetWaterfall();
+                    Instance.VideoCrosspromoController.ResetWaterfall();
                     break;
             }
 
-            TryToCacheNextAd(realAsdType);
+            TryToCacheNextAd(realAdType);
         }
         #endregion
 
@@ -638,16 +638,16 @@ namespace BRIBEVEL.Modules
 
         internal Dictionary<string, List<string>> GetAllPlacementsForProvider(string providerId)
         {
-            Dictionary<string, List<string>> allVariables = new Dictionary<string, List<string>>();
+            Dictionary<string, List<string>> allPlacements = new Dictionary<string, List<string>>();
 
-            allVariables["regular_banners"] = GetPlacementsForProvider(providerId, Config.networks.banners);
-            allVariables["regular_interstitials"] = GetPlacementsForProvider(providerId, Config.networks.interstitials);
-            allVariables["regular_videos"] = GetPlacementsForProvider(providerId, Config.networks.videos);
+            allPlacements["regular_banners"] = GetPlacementsForProvider(providerId, Config.networks.banners);
+            allPlacements["regular_interstitials"] = GetPlacementsForProvider(providerId, Config.networks.interstitials);
+            allPlacements["regular_videos"] = GetPlacementsForProvider(providerId, Config.networks.videos);
 
-            allVariables["crosspromo_interstitials"] = GetPlacementsForProvider(providerId, Config.crossPromoNetworks.interstitials);
-            allVariables["crosspromo_videos"] = GetPlacementsForProvider(providerId, Config.crossPromoNetworks.videos);
+            allPlacements["crosspromo_interstitials"] = GetPlacementsForProvider(providerId, Config.crossPromoNetworks.interstitials);
+            allPlacements["crosspromo_videos"] = GetPlacementsForProvider(providerId, Config.crossPromoNetworks.videos);
 
-            return allVariables;
+            return allPlacements;
         }
 
         /// <summary>
@@ -687,7 +687,7 @@ namespace BRIBEVEL.Modules
         /// </summary>
         internal static void TryToCacheNextAd(Ad adType)
         {
-            AutoCreateSingleton<Ads>.Instance.StartCoroutine(AutoCreateSingleton<Ads>.Instance.TryToCacheNextAdCoroutine(adType));
+            Instance.StartCoroutine(Instance.TryToCacheNextAdCoroutine(adType));
         }
 
         private IEnumerator TryToCacheNextAdCoroutine(Ad adType)
@@ -699,19 +699,19 @@ namespace BRIBEVEL.Modules
             switch (adType)
             {
                 case Ad.Interstitial:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.InterstitialController.GetNextInterstitial();
+                    attrProvider = Instance.InterstitialController.GetNextInterstitial();
                     timeout = Config.interstitialsCacheTimeout;
                     break;
                 case Ad.Video:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.VideoController.GetNextVideo();
+                    attrProvider = Instance.VideoController.GetNextVideo();
                     timeout = Config.videosCacheTimeout;
                     break;
                 case Ad.InterstitialCrosspromo:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.GetNextInterstitial();
+                    attrProvider = Instance.InterstitialCrosspromoController.GetNextInterstitial();
                     timeout = Config.interstitialsCacheTimeout;
                     break;
                 case Ad.VideoCrosspromo:
-                    attrProvider = AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.GetNextVideo();
+                    attrProvider = Instance.VideoCrosspromoController.GetNextVideo();
                     timeout = Config.videosCacheTimeout;
                     break;
             }
@@ -726,39 +726,39 @@ namespace BRIBEVEL.Modules
 
             // The provider gets its placements the first time it is reached in a waterfall, not
             // when it registers.
-            AutoCreateSingleton<Ads>.Instance.InitializeProvider(attrProvider);
+            Instance.InitializeProvider(attrProvider);
 
             Stopwatch watch = new Stopwatch();
             watch.Start();
-            AutoCreateSingleton<Ads>.Instance.cacheRequestTimers[attrProvider] = watch;
+            Instance.cacheRequestTimers[attrProvider] = watch;
 
             // If the provider does not answer within the type's cache timeout, the timeout is
             // logged and the next waterfall entry is tried.
-            OneTimeExecutor executor = new OneTimeExecutor(AutoCreateSingleton<Ads>.Instance).ExecuteWithDelay(() => {
+            OneTimeExecutor executor = new OneTimeExecutor(Instance).ExecuteWithDelay(() => {
                 AdsLogger.LogFormat(adType, "Ads: {0} timeout for {1}", adType, attrProvider);
                 AdsAnalytics.LogTimeout(attrProvider, timeout);
                 TryToCacheNextAd(adType);
             }, timeout);
             // An earlier request for this entry still waiting on its timeout is stopped, so only
             // this one can move the waterfall on.
-            if (AutoCreateSingleton<Ads>.Instance.providerExecutors.TryGetValue(attrProvider, out OneTimeExecutor previous)) previous.Stop();
-            AutoCreateSingleton<Ads>.Instance.providerExecutors[attrProvider] = executor;
+            if (Instance.providerExecutors.TryGetValue(attrProvider, out OneTimeExecutor previous)) previous.Stop();
+            Instance.providerExecutors[attrProvider] = executor;
 
             CacheState cacheState = CacheState.InvalidProvider;
 
             switch (adType)
             {
                 case Ad.Interstitial:
-                    cacheState = AutoCreateSingleton<Ads>.Instance.InterstitialController.Cache(attrProvider);
+                    cacheState = Instance.InterstitialController.Cache(attrProvider);
                     break;
                 case Ad.Video:
-                    cacheState = AutoCreateSingleton<Ads>.Instance.VideoController.Cache(attrProvider);
+                    cacheState = Instance.VideoController.Cache(attrProvider);
                     break;
                 case Ad.InterstitialCrosspromo:
-                    cacheState = AutoCreateSingleton<Ads>.Instance.InterstitialCrosspromoController.Cache(attrProvider);
+                    cacheState = Instance.InterstitialCrosspromoController.Cache(attrProvider);
                     break;
                 case Ad.VideoCrosspromo:
-                    cacheState = AutoCreateSingleton<Ads>.Instance.VideoCrosspromoController.Cache(attrProvider);
+                    cacheState = Instance.VideoCrosspromoController.Cache(attrProvider);
                     break;
             }
 
@@ -875,12 +875,12 @@ namespace BRIBEVEL.Modules
         {
             long elapsedTime = -1;
 
-            if (AutoCreateSingleton<Ads>.Instance.cacheRequestTimers.ContainsKey(attrProvider))
+            if (Instance.cacheRequestTimers.ContainsKey(attrProvider))
             {
-                Stopwatch watch = AutoCreateSingleton<Ads>.Instance.cacheRequestTimers[attrProvider];
+                Stopwatch watch = Instance.cacheRequestTimers[attrProvider];
                 elapsedTime = watch.ElapsedMilliseconds;
                 watch.Stop();
-                AutoCreateSingleton<Ads>.Instance.cacheRequestTimers.Remove(attrProvider);
+                Instance.cacheRequestTimers.Remove(attrProvider);
             }
             else
             {
@@ -893,12 +893,12 @@ namespace BRIBEVEL.Modules
         {
             long elapsedTime = -1;
 
-            if (AutoCreateSingleton<Ads>.Instance.viewRequestTimers.ContainsKey(attrProvider))
+            if (Instance.viewRequestTimers.ContainsKey(attrProvider))
             {
-                Stopwatch watch = AutoCreateSingleton<Ads>.Instance.viewRequestTimers[attrProvider];
+                Stopwatch watch = Instance.viewRequestTimers[attrProvider];
                 elapsedTime = watch.ElapsedMilliseconds;
                 watch.Stop();
-                AutoCreateSingleton<Ads>.Instance.viewRequestTimers.Remove(attrProvider);
+                Instance.viewRequestTimers.Remove(attrProvider);
             }
             else
             {
@@ -911,12 +911,12 @@ namespace BRIBEVEL.Modules
         {
             long elapsedTime = -1;
 
-            if (AutoCreateSingleton<Ads>.Instance.viewStartTimers.ContainsKey(attrProvider))
+            if (Instance.viewStartTimers.ContainsKey(attrProvider))
             {
-                Stopwatch watch = AutoCreateSingleton<Ads>.Instance.viewStartTimers[attrProvider];
+                Stopwatch watch = Instance.viewStartTimers[attrProvider];
                 elapsedTime = watch.ElapsedMilliseconds;
                 watch.Stop();
-                AutoCreateSingleton<Ads>.Instance.viewStartTimers.Remove(attrProvider);
+                Instance.viewStartTimers.Remove(attrProvider);
             }
             else
             {
@@ -932,12 +932,12 @@ namespace BRIBEVEL.Modules
 
         internal static void AddVideoAction(AttributedProvider attrProvider, Action<bool> completed)
         {
-            AutoCreateSingleton<Ads>.Instance.videoActions[attrProvider] = completed;
+            Instance.videoActions[attrProvider] = completed;
         }
 
         internal static void AddInterstitialAction(AttributedProvider attrProvider, Action<bool> completed)
         {
-            AutoCreateSingleton<Ads>.Instance.interstitialActions[attrProvider] = completed;
+            Instance.interstitialActions[attrProvider] = completed;
         }
 
         private Action<bool> GetVideoAction(AttributedProvider attrProvider)
