@@ -10,7 +10,7 @@ public class AnrManager : AutoCreateManager<AnrManager>
 	static public void Initialize()
 	{
 		Debug.Log("Initializing ANR Manager");
-		var anrManager = AutoCreateManager<AnrManager>.Instance;
+		var anrManager = Instance;
 		// The supervisor is attached to the auto-created manager object before its static setup
 		// and session start run.
 		anrManager._anrSupervisor = anrManager.gameObject.AddComponent<AnrSupervisor>();

@@ -29,14 +29,14 @@ namespace BRIBEVEL.Modules {
 
 
         public static bool IsGameplay {
-            set { AutoCreateSingleton<GameMonitor>.Instance.isGameplay = value; }
+            set { Instance.isGameplay = value; }
         }
 
         /// <summary>
         /// Called when the game is ready after assets are loaded, player id is received and any int time system has run.
         /// </summary>
         public static void GameInitialized() {
-            AutoCreateSingleton<GameMonitor>.Instance.MarkGameAsInitialized();
+            Instance.MarkGameAsInitialized();
         }
 
         protected override void Awake() {
