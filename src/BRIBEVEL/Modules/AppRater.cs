@@ -48,11 +48,12 @@ namespace BRIBEVEL.Modules
 
 			private static Dictionary<string, string> buildUrlDictionary()
 			{
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				// The "*" key is the fallback used when no other key matches the OS string.
-				dictionary.Add("iOS", "itms-apps://itunes.apple.com/app/id" + iosAppId);
-				dictionary.Add("*", "market://details?id=" + androidBundle);
-				return dictionary;
+				return new Dictionary<string, string>
+				{
+					{ "iOS", "itms-apps://itunes.apple.com/app/id" + iosAppId },
+					{ "*", "market://details?id=" + androidBundle }
+				};
 			}
 
 			public string GetOSUrl()
@@ -112,7 +113,6 @@ namespace BRIBEVEL.Modules
 		public static Config GetConfig()
 		{
 			Debug.Log("Config.Default = " + Config.Default);
-			_ = remoteConfig;
 			return remoteConfig.GetAppRaterConfig(Config.Default);
 		}
 
@@ -148,7 +148,7 @@ namespace BRIBEVEL.Modules
 			{
 				return false;
 			}
-			AutoCreateSingleton<AppRater>.Instance.ShowRatingPopup(customPopup, config);
+			Instance.ShowRatingPopup(customPopup, config);
 			// The session flag and the persisted counter are updated only after the popup is
 			// shown, and the counter is saved immediately so a crash cannot lose it.
 			hasDisplayedPopupInCurrentSession = true;
