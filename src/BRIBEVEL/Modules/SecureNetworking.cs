@@ -66,8 +66,7 @@ namespace BRIBEVEL.Modules
 		/// </summary>
 		public static void Put (string url, string path, string login = null, string password = null, IDictionary<string, string> parameters = null, Action<Response> callback = null, NameValueCollection queryParameters = null)
 		{
-			var byteParams = DictionaryToDataArray (parameters);
-			GetResponse(CreateRequest (url, path, HTTPMethods.Put, login, password, byteParams, queryParameters), callback);
+			GetResponse(CreateRequest (url, path, HTTPMethods.Put, login, password, DictionaryToDataArray (parameters), queryParameters), callback);
 		}
 
 		/// <summary>
@@ -75,8 +74,7 @@ namespace BRIBEVEL.Modules
 		/// </summary>
 		public static void Patch (string url, string path, string login = null, string password = null, IDictionary<string, string> parameters = null, Action<Response> callback = null, NameValueCollection queryParameters = null)
 		{
-			var byteParams = DictionaryToDataArray (parameters);
-			GetResponse(CreateRequest (url, path, HTTPMethods.Patch, login, password, byteParams, queryParameters), callback);
+			GetResponse(CreateRequest (url, path, HTTPMethods.Patch, login, password, DictionaryToDataArray (parameters), queryParameters), callback);
 		}
 
 		/// <summary>
@@ -84,8 +82,7 @@ namespace BRIBEVEL.Modules
 		/// </summary>
 		public static void Post (string url, string path, string login = null, string password = null, IDictionary<string, string> parameters = null, Action<Response> callback = null, NameValueCollection queryParameters = null)
 		{
-			var byteParams = DictionaryToDataArray (parameters);
-			Post (url, path, login, password, byteParams, callback, queryParameters);
+			Post (url, path, login, password, DictionaryToDataArray (parameters), callback, queryParameters);
 		}
 
 		/// <summary>
@@ -121,7 +118,7 @@ namespace BRIBEVEL.Modules
 			// falling back to default validation.
 			if (m_certificates != null && m_certificates.Count > 0) {
 					//Authentication by custom verification delegate
-				request.CustomCertificationValidator += CustomCerticateValidator;
+				request.CustomCertificationValidator += CustomCertificateValidator;
 				if (m_certificatesClient != null) {
 					request.ClientCertificate = m_certificatesClient;
 				}
@@ -160,11 +157,11 @@ namespace BRIBEVEL.Modules
 
 			// Ensures exactly one slash joins url and path, e.g. "host" + "/api/" gives
 			// "host/api".
-			if (!url.EndsWith('/'.ToString()))
+			if (!url.EndsWith("/"))
 				url += "/";
 
 			// Slashes are trimmed only when path starts with one; "api/" keeps its trailing slash.
-			if (path.StartsWith('/'.ToString())) {
+			if (path.StartsWith("/")) {
 				path = path.TrimStart('/');
 				path = path.TrimEnd('/');
 			}
@@ -181,7 +178,7 @@ namespace BRIBEVEL.Modules
 				path += "?" + string.Join ("&", parameters);
 			}
 
-			var request = new HTTPRequest (new System.Uri (url + path));
+			var request = new HTTPRequest (new Uri (url + path));
 			request.MethodType = method;
 			request.SetHeader ("Content-Type", "application/json; charset=UTF-8");
 
@@ -200,7 +197,7 @@ namespace BRIBEVEL.Modules
 		/// Accepts a server only by matching its public key against the loaded certificates; chain
 		/// and hostname checks are not applied here.
 		/// </summary>
-		private static bool CustomCerticateValidator(HTTPRequest serverRequest, X509Certificate serverCertificate, X509Chain chain)
+		private static bool CustomCertificateValidator(HTTPRequest serverRequest, X509Certificate serverCertificate, X509Chain chain)
 		{
 			var serverSubject = GetSubjectCommonName(serverCertificate.Subject);
 			var serverIssuer = GetSubjectCommonName(serverCertificate.Issuer);
