@@ -131,10 +131,7 @@ namespace BRIBEVEL.Modules
                             if (callback != null)
                             {
                                 // A null response counts as a failure with empty text.
-                                bool success = response?.IsSuccess ?? false;
-                                string text = response != null ? response.DataAsText : string.Empty;
-
-                                callback(success, text);
+                                callback(response?.IsSuccess ?? false, response != null ? response.DataAsText : string.Empty);
                             }
                         },
                         queryParameters);
@@ -213,8 +210,7 @@ namespace BRIBEVEL.Modules
             queryParameters.Add("region", Region.Id);
             queryParameters.Add("language", Region.Locale);
 
-            string platform = string.Empty;
-            platform = "android";
+            string platform = "android";
 
             queryParameters.Add("platform", platform);
             queryParameters.Add("build_n", BuildInfo.BuildNumber);
