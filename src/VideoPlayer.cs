@@ -22,7 +22,7 @@ public class VideoPlayer : MonoBehaviour
 	/// </summary>
 	private void OnEnable()
 	{
-		_videoCounter = PlayerPrefs.GetInt("kVideoCounter");
+		_videoCounter = PlayerPrefs.GetInt(_kCounter);
 		Debug.Log("_videoCounter = " + _videoCounter);
 		_percentageLabel.text = "+" + Mathf.RoundToInt(App.Ads.VideoBonusPercentage * 100f) + "%";
 		Debug.Log("App.User.VideoRewardAvailable = " + App.User.VideoRewardAvailable);
@@ -57,13 +57,12 @@ public class VideoPlayer : MonoBehaviour
 	private void SetState(bool state)
 	{
 		_playButton.GetComponent<UIButton>().enabled = state;
-		_playButton.GetComponent<UISprite>().alpha = ((!state) ? 0f : 1f);
-		float num = ((!state) ? 1f : 0f);
-		Color color = new Color(num, num, num);
-		UILabel[] componentsInChildren = base.gameObject.GetComponentsInChildren<UILabel>();
-		foreach (UILabel uILabel in componentsInChildren)
+		_playButton.GetComponent<UISprite>().alpha = state ? 1f : 0f;
+		float shade = state ? 0f : 1f;
+		Color color = new Color(shade, shade, shade);
+		foreach (UILabel label in gameObject.GetComponentsInChildren<UILabel>())
 		{
-			uILabel.color = color;
+			label.color = color;
 		}
 	}
 
@@ -96,7 +95,7 @@ public class VideoPlayer : MonoBehaviour
 	{
 		if (_videoCounter <= 0)
 		{
-			base.gameObject.SetActive(true);
+			gameObject.SetActive(true);
 			_videoCounter = App.Ads.MissionsInterval;
 			Debug.Log("_videoCounter = " + _videoCounter);
 			SaveVideoCounter();
@@ -111,7 +110,7 @@ public class VideoPlayer : MonoBehaviour
 
 	private void SaveVideoCounter()
 	{
-		PlayerPrefs.SetInt("kVideoCounter", _videoCounter);
+		PlayerPrefs.SetInt(_kCounter, _videoCounter);
 		// Saving at once keeps the counter if the app quits before PlayerPrefs would save on its
 		// own.
 		PlayerPrefs.Save();
