@@ -52,7 +52,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogCacheSuccess(AttributedProvider attrProvider, long requestDuration, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			System.Collections.Generic.Dictionary<string, object> customParams = new System.Collections.Generic.Dictionary<string, object>
+			Dictionary<string, object> customParams = new Dictionary<string, object>
 			{
 				{ REQUEST_DURATION_KEY, requestDuration },
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
@@ -64,7 +64,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogCacheFail(AttributedProvider attrProvider, long requestDuration, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			System.Collections.Generic.Dictionary<string, object> customParams = new System.Collections.Generic.Dictionary<string, object>
+			Dictionary<string, object> customParams = new Dictionary<string, object>
 			{
 				{ REQUEST_DURATION_KEY, requestDuration },
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
@@ -83,11 +83,11 @@ namespace BRIBEVEL.Modules
 			{
 				if (!attrProvider.Valid())
 				{
-					AdsLogger.LogWarningFormat("AttributedProvider is not valid", Array.Empty<object>());
+					AdsLogger.LogWarningFormat("AttributedProvider is not valid");
 					return;
 				}
 				Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-				System.Collections.Generic.Dictionary<string, object> customParams = new System.Collections.Generic.Dictionary<string, object>();
+				Dictionary<string, object> customParams = new Dictionary<string, object>();
 				customParams.Add(CONFIGURED_TIMEOUT_KEY, configuredTimeout);
 				LogEvent(AdEvent.Timeout, adType, attrProvider, null, customParams);
 			}
@@ -111,7 +111,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogViewError(AttributedProvider attrProvider, string analyticsLocation, long viewDuration, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			System.Collections.Generic.Dictionary<string, object> customParams = new System.Collections.Generic.Dictionary<string, object>
+			Dictionary<string, object> customParams = new Dictionary<string, object>
 			{
 				{ REQUEST_DURATION_KEY, viewDuration },
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
@@ -123,7 +123,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogViewStart(AttributedProvider attrProvider, string analyticsLocation, long viewDuration, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			System.Collections.Generic.Dictionary<string, object> customParams = new System.Collections.Generic.Dictionary<string, object>
+			Dictionary<string, object> customParams = new Dictionary<string, object>
 			{
 				{ REQUEST_DURATION_KEY, viewDuration },
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
@@ -135,7 +135,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogViewClick(AttributedProvider attrProvider, string analyticsLocation, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			var customParams = new System.Collections.Generic.Dictionary<string, object>
+			var customParams = new Dictionary<string, object>
 			{
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
 				{ WATERFALL_SIZE_KEY, waterfallSize }
@@ -146,7 +146,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogViewClose(AttributedProvider attrProvider, string analyticsLocation, long viewDuration, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			System.Collections.Generic.Dictionary<string, object> customParams = new System.Collections.Generic.Dictionary<string, object>
+			Dictionary<string, object> customParams = new Dictionary<string, object>
 			{
 				{ VIEW_DURATION_KEY, viewDuration },
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
@@ -158,7 +158,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogViewReward(AttributedProvider attrProvider, string analyticsLocation, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			var customParams = new System.Collections.Generic.Dictionary<string, object>
+			var customParams = new Dictionary<string, object>
 			{
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
 				{ WATERFALL_SIZE_KEY, waterfallSize }
@@ -169,7 +169,7 @@ namespace BRIBEVEL.Modules
 		internal static void LogViewNoReward(AttributedProvider attrProvider, string analyticsLocation, int waterfallPosition, int waterfallSize)
 		{
 			Ads.Ad adType = attrProvider.ProviderInfo.AdType;
-			var customParams = new System.Collections.Generic.Dictionary<string, object>
+			var customParams = new Dictionary<string, object>
 			{
 				{ WATERFALL_POSITION_KEY, waterfallPosition },
 				{ WATERFALL_SIZE_KEY, waterfallSize }
@@ -191,8 +191,7 @@ namespace BRIBEVEL.Modules
 			{
 				// ProviderCode throws for an unknown provider id, so adding a network means adding
 				// its code below first.
-				string value = ProviderCode(attrProvider.Provider.Id);
-				customParams.Add(PROVIDER_KEY, value);
+				customParams.Add(PROVIDER_KEY, ProviderCode(attrProvider.Provider.Id));
 				customParams.Add(PROVIDER_PLACEMENT_KEY, attrProvider.Placement);
 			}
 			// An empty or null location is left out instead of being sent as a blank value.
