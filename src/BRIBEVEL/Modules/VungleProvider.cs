@@ -98,8 +98,7 @@ namespace BRIBEVEL.Modules {
         }
 
         bool IInterstitial.HasInterstitialAvailable(AttributedProvider attrProvider){
-            bool available = Vungle.isAdvertAvailable (attrProvider.Placement);
-            return available;
+            return Vungle.isAdvertAvailable (attrProvider.Placement);
         }
         #endregion IInterstitial
         #region IVideo
@@ -117,8 +116,7 @@ namespace BRIBEVEL.Modules {
         }
 
         bool IVideo.HasVideoAvailable(AttributedProvider attrProvider){
-            bool available = Vungle.isAdvertAvailable (attrProvider.Placement);
-            return available;
+            return Vungle.isAdvertAvailable (attrProvider.Placement);
         }
         #endregion IVideo
 
