@@ -44,7 +44,7 @@ public class ValidateCertificatesRequestDecorator : IRequestDecorator
 		byte[] serverPublicKey = serverCertificate.GetPublicKey();
 		// Public keys are compared byte by byte, so a renewed certificate with the same key still
 		// passes.
-		if (_serverPublicCertificates.Any((X509Certificate c) => serverPublicKey.SequenceEqual(c.GetPublicKey())))
+		if (_serverPublicCertificates.Any(c => serverPublicKey.SequenceEqual(c.GetPublicKey())))
 		{
 			return true;
 		}
@@ -54,18 +54,18 @@ public class ValidateCertificatesRequestDecorator : IRequestDecorator
 	private bool IsCertificateSelfSigned(X509Certificate serverCertificate)
 	{
 		string subjectCommonName = GetSubjectCommonName(serverCertificate.Subject);
-		string subjectCommonName2 = GetSubjectCommonName(serverCertificate.Issuer);
-		return subjectCommonName == subjectCommonName2;
+		string issuerCommonName = GetSubjectCommonName(serverCertificate.Issuer);
+		return subjectCommonName == issuerCommonName;
 	}
 
 	private string GetSubjectCommonName(string subject)
 	{
-		string[] array = subject.Split(',');
-		if (array.Length > 0)
+		string[] subjectParts = subject.Split(',');
+		if (subjectParts.Length > 0)
 		{
 			// A subject with no "CN=" part makes First throw. Only the text after the last '=' is
 			// returned.
-			return array.First((string s) => s.Contains("CN=")).Split('=').LastOrDefault();
+			return subjectParts.First(s => s.Contains("CN=")).Split('=').LastOrDefault();
 		}
 		return null;
 	}
