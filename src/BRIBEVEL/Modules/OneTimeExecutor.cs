@@ -44,9 +44,9 @@ namespace BRIBEVEL.Modules
         /// </summary>
         public bool Stop()
         {
-            bool result = didStop;
+            bool wasStopped = didStop;
             didStop = true;
-            return !result;
+            return !wasStopped;
         }
 
         MonoBehaviour behaviour;
