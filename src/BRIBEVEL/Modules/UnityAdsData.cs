@@ -24,10 +24,10 @@ public class UnityAdsData : ProviderData
 			if (m_data == null)
 				m_data = Load<UnityAdsData>();
 
-			UnityAdsConfig result = m_data.AndroidConfig;
-			LoadProviderConfig("unityads", "gameId", ref result.GameId);
+			UnityAdsConfig config = m_data.AndroidConfig;
+			LoadProviderConfig("unityads", "gameId", ref config.GameId);
 
-			return result;
+			return config;
 		}
 	}
 
