@@ -151,14 +151,14 @@ internal class VideoController
 			return null;
 
 		for (int i = iterator; i < waterfall.Count; i++) {
-			var provider = waterfall [i];
-			if (!blacklist.IsBlacklisted (provider.Provider.Id, Ads.Config.providerBlacklistTimeout)) {
+			var attrProvider = waterfall [i];
+			if (!blacklist.IsBlacklisted (attrProvider.Provider.Id, Ads.Config.providerBlacklistTimeout)) {
 				// Points past the returned provider so the next call continues from the following
 				// one.
 				iterator = i + 1;
-				return provider;
+				return attrProvider;
 			} else {
-				AdsLogger.LogFormat ("Provider [{0}] is blacklisted. {1}", provider.Provider.Id, provider);
+				AdsLogger.LogFormat ("Provider [{0}] is blacklisted. {1}", attrProvider.Provider.Id, attrProvider);
 			}
 		}
 
