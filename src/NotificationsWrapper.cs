@@ -34,8 +34,7 @@ public class NotificationsWrapper : MonoBehaviour
 		}
 		set
 		{
-			int value2 = (value ? 1 : 0);
-			PlayerPrefs.SetInt(AskedForPermissionKey, value2);
+			PlayerPrefs.SetInt(AskedForPermissionKey, value ? 1 : 0);
 		}
 	}
 
@@ -67,21 +66,19 @@ public class NotificationsWrapper : MonoBehaviour
 		// for them.
 		Notifications.RegisterCustomRetentationMessages(delegate
 		{
-			List<Notifications.GameNotification> list = new List<Notifications.GameNotification>();
-			List<string>.Enumerator enumerator = _comeBackMessages.GetEnumerator();
-			while (enumerator.MoveNext())
+			List<Notifications.GameNotification> notifications = new List<Notifications.GameNotification>();
+			foreach (string messageKey in _comeBackMessages)
 			{
-				string current = enumerator.Current;
-				string message = Localization.Get(current);
+				string message = Localization.Get(messageKey);
 				// The id is bumped per message but not attached to these notifications.
 				_currentId++;
-				Notifications.GameNotification item = new Notifications.GameNotification
+				Notifications.GameNotification notification = new Notifications.GameNotification
 				{
 					Message = message
 				};
-				list.Add(item);
+				notifications.Add(notification);
 			}
-			return list.ToArray();
+			return notifications.ToArray();
 		});
 	}
 
@@ -93,13 +90,13 @@ public class NotificationsWrapper : MonoBehaviour
 		{
 			return;
 		}
-		DateTime result;
-		if (DateTime.TryParse(PlayerPrefs.GetString(FirstDisplayDateTimeSaveKey, string.Empty), out result))
+		DateTime firstDisplay;
+		if (DateTime.TryParse(PlayerPrefs.GetString(FirstDisplayDateTimeSaveKey, string.Empty), out firstDisplay))
 		{
 			// Fires two hours before the window closes: 48 - 2 = 46 hours after the first display.
-			DateTime fireDate = result.AddHours(SpecialPackDurationHours - 2);
+			DateTime fireDate = firstDisplay.AddHours(SpecialPackDurationHours - 2);
 			// Skips the reminder once that moment has passed.
-			if (!(fireDate <= DateTime.Now))
+			if (fireDate > DateTime.Now)
 			{
 				_currentId++;
 				Notifications.GameNotification notification = new Notifications.GameNotification
@@ -116,7 +113,7 @@ public class NotificationsWrapper : MonoBehaviour
 	private void RegisterLotteryRewardNotifications()
 	{
 		// Needs a validated clock; MinValue means no lottery reward is pending.
-		if (AppDateTime.Validated && !(App.User.LotteryRewardDate == DateTime.MinValue))
+		if (AppDateTime.Validated && App.User.LotteryRewardDate != DateTime.MinValue)
 		{
 			_currentId++;
 			Notifications.GameNotification notification = new Notifications.GameNotification
