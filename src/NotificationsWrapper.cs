@@ -64,7 +64,7 @@ public class NotificationsWrapper : MonoBehaviour
 	{
 		// The messages are built inside the callback, so localization is read when the plugin asks
 		// for them.
-		Notifications.RegisterCustomRetentationMessages(delegate
+		Notifications.RegisterCustomRetentionMessages(delegate
 		{
 			List<Notifications.GameNotification> notifications = new List<Notifications.GameNotification>();
 			foreach (string messageKey in _comeBackMessages)

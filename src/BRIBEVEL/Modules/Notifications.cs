@@ -52,7 +52,7 @@ namespace BRIBEVEL.Modules
             }
         }
 
-        private Func<GameNotification[]> _customRetentationMessages;
+        private Func<GameNotification[]> _customRetentionMessages;
 
         /// <summary>
         /// Falls back to Data.Config when the config text is empty or lacks this root; RemoteConfig
@@ -76,9 +76,9 @@ namespace BRIBEVEL.Modules
         }
 
 
-        public static void RegisterCustomRetentationMessages(Func<GameNotification[]> customRetentationMessages)
+        public static void RegisterCustomRetentionMessages(Func<GameNotification[]> customRetentionMessages)
         {
-            Instance._customRetentationMessages = customRetentationMessages;
+            Instance._customRetentionMessages = customRetentionMessages;
         }
 
         public static void SendRemoteNotificationToUser(string receiverId, string senderName, string message, IDictionary<string, string> parameters)
@@ -173,7 +173,7 @@ namespace BRIBEVEL.Modules
                 ScheduleNotifications();
             }
 
-            ScheduleRetationNotifications();
+            ScheduleRetentionNotifications();
         }
 
 
@@ -211,7 +211,7 @@ namespace BRIBEVEL.Modules
             }
         }
 
-        private void ScheduleRetationNotifications()
+        private void ScheduleRetentionNotifications()
         {
             if (!Config.RetentionEnable)
             {
@@ -219,7 +219,7 @@ namespace BRIBEVEL.Modules
             }
 
             // Get retention messages.
-            GameNotification[] messages = _customRetentationMessages != null ? _customRetentationMessages() : Config.RetentionNotifications;
+            GameNotification[] messages = _customRetentionMessages != null ? _customRetentionMessages() : Config.RetentionNotifications;
             // A registered custom source replaces the config list even when it yields nothing, and
             // then nothing is scheduled.
             if (messages == null || messages.Length == 0)
