@@ -4,7 +4,7 @@ using UnityEngine;
 /// This script demonstrates how to apply a random item from the database onto the equipment.
 /// </summary>
 
-[AddComponentMenu("NGUI/Examples/Equip UnityEngine.Random Item")]
+[AddComponentMenu("NGUI/Examples/Equip Random Item")]
 public class EquipRandomItem : MonoBehaviour
 {
   public InvEquipment equipment;
@@ -23,12 +23,12 @@ public class EquipRandomItem : MonoBehaviour
       var item = items[index];
 
       // The list index is passed as the item ID here.
-      var itemg = new InvGameItem(index, item);
+      var gameItem = new InvGameItem(index, item);
       // Qualities 0 to 11; the int max is exclusive.
-      itemg.quality = (InvGameItem.Quality)Random.Range(0, qualityLevels);
-      itemg.itemLevel = NGUITools.RandomRange(item.minItemLevel, item.maxItemLevel);
+      gameItem.quality = (InvGameItem.Quality)Random.Range(0, qualityLevels);
+      gameItem.itemLevel = NGUITools.RandomRange(item.minItemLevel, item.maxItemLevel);
 
-      equipment.Equip(itemg);
+      equipment.Equip(gameItem);
     }
   }
 }
