@@ -105,54 +105,51 @@ public class AirplaneSelectUIController : UIScreen
 		}
 		// With a required-airplanes list, only mission airplanes are offered; otherwise the whole
 		// inventory, and the loop below still moves every mission airplane to the front.
-		List<AirplaneData> list = ((!_mission.AirplanesRequired) ? new List<AirplaneData>(App.User.Inventory.GetItemsData<AirplaneData>()) : new List<AirplaneData>(_mission.MissionAirplanes));
-		bool enabled = RemoteConfigWrapper.GetIapPlanesFirstConfig(Config.Default).Enabled;
-		AirplaneData[] missionAirplanes = _mission.MissionAirplanes;
+		List<AirplaneData> airplanes = _mission.AirplanesRequired ? new List<AirplaneData>(_mission.MissionAirplanes) : new List<AirplaneData>(App.User.Inventory.GetItemsData<AirplaneData>());
+		bool iapPlanesFirst = RemoteConfigWrapper.GetIapPlanesFirstConfig(Config.Default).Enabled;
 		// Each one is inserted at index 0, so the last mission airplane ends up first; Remove of a
 		// null Find result is a no-op, which also adds missing mission airplanes.
-		foreach (AirplaneData airplane in missionAirplanes)
+		foreach (AirplaneData airplane in _mission.MissionAirplanes)
 		{
-			list.Remove(list.Find((AirplaneData x) => x.UniqueId == airplane.UniqueId));
-			list.Insert(0, airplane);
+			airplanes.Remove(airplanes.Find((AirplaneData x) => x.UniqueId == airplane.UniqueId));
+			airplanes.Insert(0, airplane);
 		}
 		// A second pass pulls only IAP (or only non-IAP) mission airplanes further forward,
 		// depending on the remote config flag.
 		if (_mission.AirplanesRequired)
 		{
-			if (enabled)
+			if (iapPlanesFirst)
 			{
-				missionAirplanes = _mission.MissionAirplanes;
-				foreach (AirplaneData airplane4 in missionAirplanes)
+				foreach (AirplaneData airplane in _mission.MissionAirplanes)
 				{
-					if (airplane4.IsIAP)
+					if (airplane.IsIAP)
 					{
-						list.Remove(list.Find((AirplaneData x) => x.UniqueId == airplane4.UniqueId));
-						list.Insert(0, airplane4);
+						airplanes.Remove(airplanes.Find((AirplaneData x) => x.UniqueId == airplane.UniqueId));
+						airplanes.Insert(0, airplane);
 					}
 				}
 			}
 			else
 			{
-				missionAirplanes = _mission.MissionAirplanes;
-				foreach (AirplaneData airplane3 in missionAirplanes)
+				foreach (AirplaneData airplane in _mission.MissionAirplanes)
 				{
-					if (!airplane3.IsIAP)
+					if (!airplane.IsIAP)
 					{
-						list.Remove(list.Find((AirplaneData x) => x.UniqueId == airplane3.UniqueId));
-						list.Insert(0, airplane3);
+						airplanes.Remove(airplanes.Find((AirplaneData x) => x.UniqueId == airplane.UniqueId));
+						airplanes.Insert(0, airplane);
 					}
 				}
 			}
 		}
 		// The currently selected airplane goes to the very front last, so it always heads the list
 		// when present.
-		AirplaneData airplaneData = list.Find((AirplaneData x) => x.UniqueId == App.User.SelectedAirplane.UniqueId);
-		if ((bool)airplaneData)
+		AirplaneData airplaneData = airplanes.Find((AirplaneData x) => x.UniqueId == App.User.SelectedAirplane.UniqueId);
+		if (airplaneData)
 		{
-			list.Remove(airplaneData);
-			list.Insert(0, airplaneData);
+			airplanes.Remove(airplaneData);
+			airplanes.Insert(0, airplaneData);
 		}
-		BuildHorizontalList(list, ref pos);
+		BuildHorizontalList(airplanes, ref pos);
 		_listAnchor.ResetPosition();
 		if (_listAnchor.shouldMoveHorizontally)
 		{
@@ -161,17 +158,16 @@ public class AirplaneSelectUIController : UIScreen
 		_requiredLabel.SetActive(_mission.AirplanesRequired);
 		// Falls back to index 0 when no mission airplane is owned; IndexOf returns -1 if an owned
 		// mission airplane was filtered out of the list.
-		int a = 0;
-		AirplaneData[] missionAirplanes2 = _mission.MissionAirplanes;
-		foreach (AirplaneData airplaneData2 in missionAirplanes2)
+		int spawnIndex = 0;
+		foreach (AirplaneData missionAirplane in _mission.MissionAirplanes)
 		{
-			if (App.User.Inventory[airplaneData2].Amount > 0)
+			if (App.User.Inventory[missionAirplane].Amount > 0)
 			{
-				a = list.IndexOf(airplaneData2);
+				spawnIndex = airplanes.IndexOf(missionAirplane);
 				break;
 			}
 		}
-		SpawnAirplane(list[a]);
+		SpawnAirplane(airplanes[spawnIndex]);
 		_screenController.GetScreen<StoreBoxScreen>().EventBoughtPlanePack += RefreshItems;
 		MusicContainer.PlayMusic();
 		StartAutoScroll();
@@ -248,12 +244,12 @@ public class AirplaneSelectUIController : UIScreen
 		if (airplane.IsReady)
 		{
 			_instance = UnityEngine.Object.Instantiate(airplane.AirplaneHangar, _spawnPoint.position, _spawnPoint.rotation);
-			HangarAirplane component = _instance.GetComponent<HangarAirplane>();
-			_hangarCamera.DistanceMax = component.CameraDistanceMax;
-			_hangarCamera.DistanceMin = component.CameraDistanceMin;
-			_maxSpeedBar.value = component.MaxSpeed;
-			_handlingBar.value = component.Handling;
-			_weightBar.value = component.Weight;
+			HangarAirplane hangarAirplane = _instance.GetComponent<HangarAirplane>();
+			_hangarCamera.DistanceMax = hangarAirplane.CameraDistanceMax;
+			_hangarCamera.DistanceMin = hangarAirplane.CameraDistanceMin;
+			_maxSpeedBar.value = hangarAirplane.MaxSpeed;
+			_handlingBar.value = hangarAirplane.Handling;
+			_weightBar.value = hangarAirplane.Weight;
 			_seatsLabel.text = airplane.PassengersCapacity.ToString();
 			_infoWindow.SetActive(true);
 		}
@@ -326,22 +322,23 @@ public class AirplaneSelectUIController : UIScreen
 		SetupBuyButton(_selected);
 		App.Bundles.EventFinishedRequest -= InstantiatePlane;
 		_instance = UnityEngine.Object.Instantiate(_selected.AirplaneHangar, _spawnPoint.position, _spawnPoint.rotation);
-		HangarAirplane component = _instance.GetComponent<HangarAirplane>();
-		_hangarCamera.DistanceMax = component.CameraDistanceMax;
-		_hangarCamera.DistanceMin = component.CameraDistanceMin;
-		_maxSpeedBar.value = component.MaxSpeed;
-		_handlingBar.value = component.Handling;
-		_weightBar.value = component.Weight;
+		HangarAirplane hangarAirplane = _instance.GetComponent<HangarAirplane>();
+		_hangarCamera.DistanceMax = hangarAirplane.CameraDistanceMax;
+		_hangarCamera.DistanceMin = hangarAirplane.CameraDistanceMin;
+		_maxSpeedBar.value = hangarAirplane.MaxSpeed;
+		_handlingBar.value = hangarAirplane.Handling;
+		_weightBar.value = hangarAirplane.Weight;
 		_seatsLabel.text = _selected.PassengersCapacity.ToString();
 		_infoWindow.SetActive(true);
 	}
 
 	private void SetupBuyButton(AirplaneData airplane)
 	{
-		// flag means the airplane is limited to specific missions and this mission does not
-		// require a list; flag2 means the airplane type is not supported by the mission.
-		bool flag = !_mission.AirplanesRequired && airplane.SpecificMissionOnly;
-		bool flag2 = !(_mission.SupportsGlider || !airplane.IsGlider) || !(_mission.SupportsSeaAirplanes || !airplane.IsWater) || (!_mission.SupportsAmphibiusAirplanes && airplane.IsAmphibius);
+		// specificMissionOnly means the airplane is limited to specific missions and this mission
+		// does not require a list; typeNotSupported means the airplane type is not supported by
+		// the mission.
+		bool specificMissionOnly = !_mission.AirplanesRequired && airplane.SpecificMissionOnly;
+		bool typeNotSupported = !(_mission.SupportsGlider || !airplane.IsGlider) || !(_mission.SupportsSeaAirplanes || !airplane.IsWater) || (!_mission.SupportsAmphibiusAirplanes && airplane.IsAmphibius);
 		if (!airplane.IsReady)
 		{
 			_specificMissionsButton.SetActive(value: false);
@@ -350,14 +347,14 @@ public class AirplaneSelectUIController : UIScreen
 			_buyButton.gameObject.SetActive(value: false);
 			_lotteryPrizeButton.SetActive(value: false);
 		}
-		else if (flag || flag2)
+		else if (specificMissionOnly || typeNotSupported)
 		{
 			_specificMissionsButton.SetActive(value: true);
 			_equippedButton.SetActive(value: false);
 			_equipButton.SetActive(value: false);
 			_buyButton.gameObject.SetActive(value: false);
 			_lotteryPrizeButton.SetActive(value: false);
-			if (!flag2)
+			if (!typeNotSupported)
 			{
 				return;
 			}
@@ -370,12 +367,12 @@ public class AirplaneSelectUIController : UIScreen
 				{
 					continue;
 				}
-				UILabel componentInChildren = _specificMissionsButton.GetComponentInChildren<UILabel>();
-				if (!(componentInChildren != null))
+				UILabel label = _specificMissionsButton.GetComponentInChildren<UILabel>();
+				if (label == null)
 				{
 					break;
 				}
-				componentInChildren.text = string.Format(Localization.Get("AirplaneSelectUnlocksOn"), current.Title);
+				label.text = string.Format(Localization.Get("AirplaneSelectUnlocksOn"), current.Title);
 				break;
 			}
 		}
@@ -428,7 +425,7 @@ public class AirplaneSelectUIController : UIScreen
         // this.
         App.Store.Buy(_selected.StoreItem, delegate (Store.BuyResult result)
 		{
-			if (!(this == null))
+			if (this != null)
 			{
 				switch (result)
 				{
@@ -442,7 +439,7 @@ public class AirplaneSelectUIController : UIScreen
 					screen.Show();
 					// DeclinedCoinsOffer removes itself, so the handler fires once per failed
 					// purchase.
-					screen.EventCancelled = (Action)Delegate.Combine(screen.EventCancelled, new Action(DeclinedCoinsOffer));
+					screen.EventCancelled += DeclinedCoinsOffer;
 					RefreshItems();
 					break;
 				}
@@ -475,8 +472,8 @@ public class AirplaneSelectUIController : UIScreen
         }
         
         InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
-		screen.EventButtonPressed = (Action)Delegate.Remove(screen.EventButtonPressed, new Action(MoreCoinsPressed));
-		screen.EventCancelPressed = (Action)Delegate.Remove(screen.EventCancelPressed, new Action(NoCoinsRegisters));
+		screen.EventButtonPressed -= MoreCoinsPressed;
+		screen.EventCancelPressed -= NoCoinsRegisters;
 		Invoke("NoCoinstTip", 0.3f);
 	}
 
@@ -487,11 +484,11 @@ public class AirplaneSelectUIController : UIScreen
             return;
         }
         
-        int @int = PlayerPrefs.GetInt("NoCoinsTipCount", 0);
+        int tipCount = PlayerPrefs.GetInt("NoCoinsTipCount", 0);
 		// The earn-coins hint is shown at most twice over the life of the saved preferences.
-		if (@int < 2)
+		if (tipCount < 2)
 		{
-			PlayerPrefs.SetInt("NoCoinsTipCount", @int + 1);
+			PlayerPrefs.SetInt("NoCoinsTipCount", tipCount + 1);
 			PlayerPrefs.Save();
 			InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
 			screen.Setup(Localization.Get("PopupTitleInfo"), Localization.Get("PopupEarnCoins"), InfoPopupScreen.PopupButtonGotIt);
@@ -594,17 +591,17 @@ public class AirplaneSelectUIController : UIScreen
 			{
 				continue;
 			}
-			AirplaneButton component = InstantiateListItem(ref pos, _listItem, _listAnchor.transform).GetComponent<AirplaneButton>();
+			AirplaneButton button = InstantiateListItem(ref pos, _listItem, _listAnchor.transform).GetComponent<AirplaneButton>();
 			if (item == _recommended)
 			{
-				component.Setup(item, true);
+				button.Setup(item, true);
 			}
 			else
 			{
-				component.Setup(item, false);
+				button.Setup(item, false);
 			}
-			component.EventAirplaneSelected += OnAirplaneSelected;
-			component.EventPress = new Action(OnPress);
+			button.EventAirplaneSelected += OnAirplaneSelected;
+			button.EventPress = OnPress;
 		}
 	}
 
@@ -614,17 +611,15 @@ public class AirplaneSelectUIController : UIScreen
 	/// </summary>
 	private GameObject InstantiateListItem(ref float pos, GameObject item, Transform parent)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(item);
-		gameObject.SetActive(value: true);
-		gameObject.transform.parent = parent;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale = Vector3.one;
-		float x = gameObject.GetComponent<BoxCollider2D>().size.x;
-		Vector3 localScale = gameObject.transform.localScale;
-		float num = x * localScale.x;
-		gameObject.transform.localPosition += new Vector3(pos, 0f, 0f);
-		pos += num;
-		return gameObject;
+		GameObject instance = UnityEngine.Object.Instantiate(item);
+		instance.SetActive(value: true);
+		instance.transform.parent = parent;
+		instance.transform.localPosition = Vector3.zero;
+		instance.transform.localScale = Vector3.one;
+		float width = instance.GetComponent<BoxCollider2D>().size.x * instance.transform.localScale.x;
+		instance.transform.localPosition += new Vector3(pos, 0f, 0f);
+		pos += width;
+		return instance;
 	}
 
 	private void RefreshItems()
