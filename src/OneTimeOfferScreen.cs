@@ -60,11 +60,11 @@ public class OneTimeOfferScreen : UIScreen
 	{
 		_topBarController.RegisterBack(BackPressed);
 		_topBarController.EventMoreCoinsPressed += MoreCoinsPressed;
-		UITweener component = _spawnPoint.GetComponent<UITweener>();
-		if (component != null)
+		UITweener tweener = _spawnPoint.GetComponent<UITweener>();
+		if (tweener != null)
 		{
-			component.ResetToBeginning();
-			component.PlayForward();
+			tweener.ResetToBeginning();
+			tweener.PlayForward();
 		}
 	}
 
@@ -91,12 +91,12 @@ public class OneTimeOfferScreen : UIScreen
 			{
 				return false;
 			}
-			AirplaneData obj = _selected.StoreItem.Item as AirplaneData;
+			AirplaneData airplane = _selected.StoreItem.Item as AirplaneData;
 			// Model data not loaded yet: the request is started and the screen is skipped this
 			// time.
-			if (!obj.IsReady)
+			if (!airplane.IsReady)
 			{
-				obj.Request();
+				airplane.Request();
 				return false;
 			}
 		}
@@ -107,17 +107,17 @@ public class OneTimeOfferScreen : UIScreen
 	{
 		if (_selected != null)
 		{
-			AirplaneData obj = _selected.StoreItem.Item as AirplaneData;
-			if (!obj.IsReady)
+			AirplaneData airplane = _selected.StoreItem.Item as AirplaneData;
+			if (!airplane.IsReady)
 			{
-				obj.Request();
+				airplane.Request();
 				Exit();
 				return;
 			}
 			// Price after discount; cost 100000 at 0.8 gives 20000.
-			int num = Mathf.RoundToInt((float)_selected.StoreItem.SoftCurrencyCost * (1f - _discount));
+			int price = Mathf.RoundToInt(_selected.StoreItem.SoftCurrencyCost * (1f - _discount));
 			_name.text = _selected.StoreItem.Item.Name;
-			_price.text = $"{num:N0}";
+			_price.text = $"{price:N0}";
 			// Shows 80% for a discount of 0.8.
 			_percentage.text = ((int)(_discount * 100f)).ToString() + "%";
 			_originalPrice.text = $"{_selected.StoreItem.SoftCurrencyCost:N0}";
@@ -126,18 +126,18 @@ public class OneTimeOfferScreen : UIScreen
 			{
 				Destroy(child.gameObject);
 			}
-			GameObject gameObject = UnityEngine.Object.Instantiate(obj.AirplaneHangar);
-			if (gameObject == null)
+			GameObject model = UnityEngine.Object.Instantiate(airplane.AirplaneHangar);
+			if (model == null)
 			{
 				Exit();
 				return;
 			}
 			// Resets the local transform under the spawn point, so ModelScale alone sets the
 			// model's size.
-			gameObject.transform.parent = _spawnPoint;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.transform.localRotation = Quaternion.identity;
+			model.transform.parent = _spawnPoint;
+			model.transform.localPosition = Vector3.zero;
+			model.transform.localScale = Vector3.one;
+			model.transform.localRotation = Quaternion.identity;
 			_spawnPoint.transform.localScale = new Vector3(_selected.ModelScale, _selected.ModelScale, _selected.ModelScale);
 			// Hiding and then showing after a delay restarts the reveal of the model.
 			HideItem();
@@ -174,17 +174,17 @@ public class OneTimeOfferScreen : UIScreen
 	{
 		int softCurrency = App.User.SoftCurrency;
 		Offer result = null;
-		int num = int.MaxValue;
+		int bestDiff = int.MaxValue;
 		foreach (Offer possibleOffer in _possibleOffers)
 		{
 			if (!App.User.Inventory.Contains(possibleOffer.StoreItem.Item as AirplaneData))
 			{
-				int num2 = Mathf.RoundToInt((float)possibleOffer.StoreItem.SoftCurrencyCost * (1f - discount)) - softCurrency;
+				int diff = Mathf.RoundToInt(possibleOffer.StoreItem.SoftCurrencyCost * (1f - discount)) - softCurrency;
 				// The price must exceed the player's coins by less than _maxDiff; a price already
 				// affordable never qualifies.
-				if (num2 > 0 && num2 < _maxDiff && num2 < num)
+				if (diff > 0 && diff < _maxDiff && diff < bestDiff)
 				{
-					num = num2;
+					bestDiff = diff;
 					result = possibleOffer;
 				}
 			}
@@ -199,19 +199,19 @@ public class OneTimeOfferScreen : UIScreen
 			return;
 		}
 		HideItem();
-		int num = Mathf.RoundToInt((float)_selected.StoreItem.SoftCurrencyCost * (1f - _discount));
+		int price = Mathf.RoundToInt(_selected.StoreItem.SoftCurrencyCost * (1f - _discount));
 		// Too few coins opens a popup; its handlers are removed again in both callbacks.
-		if (App.User.SoftCurrency < num)
+		if (App.User.SoftCurrency < price)
 		{
 			InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
 			screen.Show();
 			screen.Setup(Localization.Get("PopupTitleMoreCoins"), Localization.Get("PopupMoreCoinsNeeded"), InfoPopupScreen.PopupButtonNo, InfoPopupScreen.PopupButtonGetCoins);
-			screen.EventButtonPressed = (Action)Delegate.Combine(screen.EventButtonPressed, new Action(GetMoreCoinsPressed));
-			screen.EventCancelPressed = (Action)Delegate.Combine(screen.EventCancelPressed, new Action(NoCoinsRegisters));
+			screen.EventButtonPressed += GetMoreCoinsPressed;
+			screen.EventCancelPressed += NoCoinsRegisters;
 		}
 		else if (_selected.StoreItem.Apply(1))
 		{
-			App.User.SoftCurrency -= num;
+			App.User.SoftCurrency -= price;
 			App.SaveGame();
 			Exit();
 		}
@@ -220,8 +220,8 @@ public class OneTimeOfferScreen : UIScreen
 	private void GetMoreCoinsPressed()
 	{
 		InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
-		screen.EventButtonPressed = (Action)Delegate.Remove(screen.EventButtonPressed, new Action(GetMoreCoinsPressed));
-		screen.EventCancelPressed = (Action)Delegate.Remove(screen.EventCancelPressed, new Action(NoCoinsRegisters));
+		screen.EventButtonPressed -= GetMoreCoinsPressed;
+		screen.EventCancelPressed -= NoCoinsRegisters;
 		MoreCoinsPressed();
 	}
 
@@ -229,8 +229,8 @@ public class OneTimeOfferScreen : UIScreen
 	{
 		ShowItem();
 		InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
-		screen.EventButtonPressed = (Action)Delegate.Remove(screen.EventButtonPressed, new Action(GetMoreCoinsPressed));
-		screen.EventCancelPressed = (Action)Delegate.Remove(screen.EventCancelPressed, new Action(NoCoinsRegisters));
+		screen.EventButtonPressed -= GetMoreCoinsPressed;
+		screen.EventCancelPressed -= NoCoinsRegisters;
 	}
 
 	public void BackPressed()
@@ -242,8 +242,8 @@ public class OneTimeOfferScreen : UIScreen
 			InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
 			// The Leave and Stay labels are passed in the same order as for the coins popup, so
 			// the main button keeps the offer open.
-			screen.EventButtonPressed = (Action)Delegate.Combine(screen.EventButtonPressed, new Action(BackOffer));
-			screen.EventCancelPressed = (Action)Delegate.Combine(screen.EventCancelPressed, new Action(ExitAnyway));
+			screen.EventButtonPressed += BackOffer;
+			screen.EventCancelPressed += ExitAnyway;
 			screen.Setup(Localization.Get("PopupTitleWarning"), Localization.Get("PopupQuitOneTimeOffer"), InfoPopupScreen.PopupButtonLeave, InfoPopupScreen.PopupButtonStay);
 			screen.Show();
 		}
@@ -255,8 +255,8 @@ public class OneTimeOfferScreen : UIScreen
 	private void ExitAnyway()
 	{
 		InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
-		screen.EventButtonPressed = (Action)Delegate.Remove(screen.EventButtonPressed, new Action(BackOffer));
-		screen.EventCancelPressed = (Action)Delegate.Remove(screen.EventCancelPressed, new Action(ExitAnyway));
+		screen.EventButtonPressed -= BackOffer;
+		screen.EventCancelPressed -= ExitAnyway;
 		Exit();
 	}
 
@@ -264,8 +264,8 @@ public class OneTimeOfferScreen : UIScreen
 	{
 		ShowItem();
 		InfoPopupScreen screen = _screenController.GetScreen<InfoPopupScreen>();
-		screen.EventButtonPressed = (Action)Delegate.Remove(screen.EventButtonPressed, new Action(BackOffer));
-		screen.EventCancelPressed = (Action)Delegate.Remove(screen.EventCancelPressed, new Action(ExitAnyway));
+		screen.EventButtonPressed -= BackOffer;
+		screen.EventCancelPressed -= ExitAnyway;
 	}
 
 	private void Exit()
