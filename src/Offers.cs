@@ -39,13 +39,13 @@ public class Offers : MonoBehaviour
 
 	private void CheckUpdateOffers()
 	{
-		string text = PlayerPrefs.GetString("OfferStartTime", string.Empty);
+		string startTime = PlayerPrefs.GetString("OfferStartTime", string.Empty);
 		_coinsAtStart = PlayerPrefs.GetInt("OfferStartCoins", 0);
 		_Offer1 = PlayerPrefs.GetString("Offer1", string.Empty);
 		_Offer2 = PlayerPrefs.GetString("Offer2", string.Empty);
-		if (text != string.Empty)
+		if (startTime != string.Empty)
 		{
-			_timeAtStart = System.DateTime.Parse(text, null, System.Globalization.DateTimeStyles.RoundtripKind);
+			_timeAtStart = System.DateTime.Parse(startTime, null, System.Globalization.DateTimeStyles.RoundtripKind);
 			_timeSpan = System.DateTime.UtcNow - _timeAtStart;
 		}
 		// Planes of the earlier set lose their flag, so a new set is priced and drawn at full cost.
@@ -54,19 +54,19 @@ public class Offers : MonoBehaviour
 			offer.IsOffer = false;
 		}
 		// The first run, with no saved start time, always builds a new set.
-		if (_timeSpan.TotalHours >= 6 || text == string.Empty)
+		if (_timeSpan.TotalHours >= 6 || startTime == string.Empty)
 		{
 			NewOfferSet();
 		}
-		List<AirplaneStoreItem> list = new List<AirplaneStoreItem>(App.Store.GetItems<AirplaneStoreItem>());
-		AirplaneStoreItem item = list.Find((AirplaneStoreItem x) => x.Item.UniqueId == _Offer1);
+		List<AirplaneStoreItem> storeItems = new List<AirplaneStoreItem>(App.Store.GetItems<AirplaneStoreItem>());
+		AirplaneStoreItem item = storeItems.Find((AirplaneStoreItem x) => x.Item.UniqueId == _Offer1);
 		_offersList.Clear();
 		if (item != null)
 		{
 			_offersList.Add(item);
 			item.IsOffer = true;
 		}
-		item = list.Find((AirplaneStoreItem x) => x.Item.UniqueId == _Offer2);
+		item = storeItems.Find((AirplaneStoreItem x) => x.Item.UniqueId == _Offer2);
 		if (item != null)
 		{
 			item.IsOffer = true;
@@ -130,15 +130,15 @@ public class Offers : MonoBehaviour
 				}
 				AirplaneStoreItem airplaneStoreItem = new List<AirplaneStoreItem>(App.Store.GetItems<AirplaneStoreItem>()).Find((AirplaneStoreItem x) => x.Item.UniqueId == mission.MissionAirplanes[j].UniqueId);
 				// Skips planes missing from the store or already owned.
-				if (!(airplaneStoreItem != null) || App.User.Inventory[(AirplaneData)airplaneStoreItem.Item].Amount > 0)
+				if (airplaneStoreItem == null || App.User.Inventory[(AirplaneData)airplaneStoreItem.Item].Amount > 0)
 				{
 					continue;
 				}
 				// Discounted price; e.g. cost 10000 with discount 0.2 gives 8000.
-				int num = (int)((float)airplaneStoreItem.SoftCurrencyCost * (1f - airplaneStoreItem.SoftCurrencyDiscount));
+				int price = (int)(airplaneStoreItem.SoftCurrencyCost * (1f - airplaneStoreItem.SoftCurrencyDiscount));
 				// With 5000 coins, a min of 1000 and a max of 5000, a price of 6000 to 10000
 				// qualifies.
-				if (num - _coinsAtStart >= _minOfferDelta && num - _coinsAtStart <= _maxOfferDelta)
+				if (price - _coinsAtStart >= _minOfferDelta && price - _coinsAtStart <= _maxOfferDelta)
 				{
 					_possibleOffersList.Add(airplaneStoreItem);
 				}
@@ -148,18 +148,18 @@ public class Offers : MonoBehaviour
 		{
 			return;
 		}
-		List<int> list = new List<int>();
+		List<int> indices = new List<int>();
 		for (int k = 0; k < _possibleOffersList.Count; k++)
 		{
-			list.Add(k);
+			indices.Add(k);
 		}
 		// Drawing from an index list and removing the first pick keeps the two offers distinct.
-		int index = list[UnityEngine.Random.Range(0, list.Count)];
+		int index = indices[UnityEngine.Random.Range(0, indices.Count)];
 		_Offer1 = _possibleOffersList[index].Item.UniqueId;
-		list.Remove(index);
+		indices.Remove(index);
 		if (_possibleOffersList.Count >= 2)
 		{
-			int index2 = list[UnityEngine.Random.Range(0, list.Count)];
+			int index2 = indices[UnityEngine.Random.Range(0, indices.Count)];
 			_Offer2 = _possibleOffersList[index2].Item.UniqueId;
 		}
 	}
