@@ -80,17 +80,17 @@ public class MissionBriefingController : UIScreen
         _star2DescriptionLabel.text = Localization.Get("MissionSelectObjectiveStar2");
         _star3DescriptionLabel.text = Localization.Get("MissionSelectObjectiveStar3");
 
-        // These flags are true when the star is still to be earned, despite their names; completed
-        // stars show a reward of 0.
-        bool star1IsCompleted = !mission.Star1IsCompleted;
-        bool star2IsCompleted = !mission.Star2IsCompleted;
-        bool star3IsCompleted = !mission.Star3IsCompleted;
+        // These flags are true when the star is still to be earned; completed stars show a reward
+        // of 0.
+        bool star1Open = !mission.Star1IsCompleted;
+        bool star2Open = !mission.Star2IsCompleted;
+        bool star3Open = !mission.Star3IsCompleted;
 
         // The fixed reward is always added to the first line, so a mission with all stars done
         // still shows its fixed reward there.
-        _reward1Label.text = string.Format("{0:N0}", ((!star1IsCompleted) ? 0 : mission.Star1Reward) + mission.FixedReward);
-        _reward2Label.text = string.Format("{0:N0}", ((!star2IsCompleted) ? 0 : mission.Star2Reward));
-        _reward3Label.text = string.Format("{0:N0}", ((!star3IsCompleted) ? 0 : mission.Star3Reward));
+        _reward1Label.text = string.Format("{0:N0}", (star1Open ? mission.Star1Reward : 0) + mission.FixedReward);
+        _reward2Label.text = string.Format("{0:N0}", star2Open ? mission.Star2Reward : 0);
+        _reward3Label.text = string.Format("{0:N0}", star3Open ? mission.Star3Reward : 0);
 
         _star1Check.gameObject.SetActive(mission.Star1IsCompleted);
         _star2Check.gameObject.SetActive(mission.Star2IsCompleted);
@@ -100,7 +100,7 @@ public class MissionBriefingController : UIScreen
 
         // The variable XP reward counts only until xpAwarded is set; after that only FixedXpReward
         // remains, and a total of 0 hides the label.
-        int xp = ((!mission.xpAwarded) ? (mission.XpReward + mission.FixedXpReward) : mission.FixedXpReward);
+        int xp = mission.xpAwarded ? mission.FixedXpReward : mission.XpReward + mission.FixedXpReward;
         if (xp > 0)
         {
             _xpReward.gameObject.SetActive(true);
@@ -137,8 +137,8 @@ public class MissionBriefingController : UIScreen
     {
         bool isPlayerOfTheRequiredAge = true;
         bool hasAskedForRating = App.HasAskedForRating;
-        bool flag = App.User.VideoRewardAvailable;
-        return (isPlayerOfTheRequiredAge && hasAskedForRating) || flag;
+        bool videoRewardAvailable = App.User.VideoRewardAvailable;
+        return (isPlayerOfTheRequiredAge && hasAskedForRating) || videoRewardAvailable;
     }
     public void Accpet()
     {
