@@ -135,7 +135,7 @@ public class MissionDownloadStatus : MonoBehaviour
         if(ok)
         {
             // An empty total shows the bar as full rather than dividing by zero.
-            _progressBar.value = (totalBytes != 0) ? ((float)readyBytes / (float)totalBytes) : 1.0f;
+            _progressBar.value = totalBytes != 0 ? (float)readyBytes / totalBytes : 1.0f;
             _progressLabel.text = FormatBytes(readyBytes, totalBytes);
             _progressRoot.SetActive(true);
             _errorRoot.SetActive(false);
@@ -148,31 +148,31 @@ public class MissionDownloadStatus : MonoBehaviour
     }
     
 	/// <summary>
-	/// Picks the unit from the total b. Example: b = 1,048,576 becomes 1024 KB after the first
+	/// Picks the unit from the total. Example: total = 1,048,576 becomes 1024 KB after the first
 	/// division and then shows as 1.0 MB.
 	/// </summary>
-	private string FormatBytes(long a, long b)
+	private string FormatBytes(long ready, long total)
 	{
 		// Negative sizes give an empty label.
-		if (a < 0L || b < 0L)
+		if (ready < 0L || total < 0L)
 			return string.Empty;
 
-		if (b < 512L)
-			return string.Format("{0} / {1} B", (object) a, (object) b);
+		if (total < 512L)
+			return string.Format("{0} / {1} B", ready, total);
 		
-		if (b < 524288L)
-			return string.Format("{0:0.00} / {1:0.0} KB", (object) ((double) a / 1024.0), (object) ((double) b / 1024.0));
+		if (total < 524288L)
+			return string.Format("{0:0.00} / {1:0.0} KB", (double) ready / 1024.0, (double) total / 1024.0);
 		
-		a /= 1024L;
-		b /= 1024L;
+		ready /= 1024L;
+		total /= 1024L;
 
-		if (b < 524288L)
-			return string.Format("{0:0.00} / {1:0.0} MB", (object) ((double) a / 1024.0), (object) ((double) b / 1024.0));
+		if (total < 524288L)
+			return string.Format("{0:0.00} / {1:0.0} MB", (double) ready / 1024.0, (double) total / 1024.0);
 
-		a /= 1024L;
-		b /= 1024L;
+		ready /= 1024L;
+		total /= 1024L;
 
-		return string.Format("{0:0.00} / {1:0.00} GB", (object) ((double) a / 1024.0), (object) ((double) b / 1024.0));
+		return string.Format("{0:0.00} / {1:0.00} GB", (double) ready / 1024.0, (double) total / 1024.0);
 	}
 
 }
