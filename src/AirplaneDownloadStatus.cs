@@ -106,38 +106,38 @@ public class AirplaneDownloadStatus : MonoBehaviour
     }
 
     /// <summary>
-    /// a is the downloaded size and b the total size, both in bytes. The unit is picked from the
-    /// total. A negative size gives an empty string.
+    /// ready is the downloaded size and total the total size, both in bytes. The unit is picked
+    /// from the total. A negative size gives an empty string.
     /// </summary>
-    private string FormatBytes(long a, long b)
+    private string FormatBytes(long ready, long total)
     {
-        if (a < 0 || b < 0)
+        if (ready < 0 || total < 0)
         {
             return string.Empty;
         }
 
-        if (b < 512)
+        if (total < 512)
         {
-            return string.Format("{0} / {1} B", a, b);
+            return string.Format("{0} / {1} B", ready, total);
         }
 
-        if (b < 512 * 1024)
+        if (total < 512 * 1024)
         {
-            // For example, a = 1536 and b = 10240 gives "1.50 / 10.0 KB".
-            return string.Format("{0:0.00} / {1:0.0} KB", (double)a / 1024, (double)b / 1024);
+            // For example, ready = 1536 and total = 10240 gives "1.50 / 10.0 KB".
+            return string.Format("{0:0.00} / {1:0.0} KB", (double)ready / 1024, (double)total / 1024);
         }
 
         // Integer division cuts off the remainder before MB and GB values are formatted, so the
         // fractions are slightly low.
-        a /= 1024;
-        b /= 1024;
-        if (b < 512 * 1024)
+        ready /= 1024;
+        total /= 1024;
+        if (total < 512 * 1024)
         {
-            return string.Format("{0:0.00} / {1:0.0} MB", (double)a / 1024, (double)b / 1024);
+            return string.Format("{0:0.00} / {1:0.0} MB", (double)ready / 1024, (double)total / 1024);
         }
 
-        a /= 1024;
-        b /= 1024;
-        return string.Format("{0:0.00} / {1:0.00} GB", (double)a / 1024, (double)b / 1024);
+        ready /= 1024;
+        total /= 1024;
+        return string.Format("{0:0.00} / {1:0.00} GB", (double)ready / 1024, (double)total / 1024);
     }
 }
