@@ -83,26 +83,26 @@ public class TipSystemManager : Manager<TipSystemManager>
 
     void ShowTipInternal(string nameId, float time = 0f)
     {
-        foreach (var a in _listeners)
+        foreach (var tip in _listeners)
         {
-            if (a.NameId == nameId)
+            if (tip.NameId == nameId)
             {
                 // Only the first listener with this name is considered. If that tip is done or
                 // already showing, the search ends there.
-                if (a.IsTipDone() || _active.Contains(a))
+                if (tip.IsTipDone() || _active.Contains(tip))
                 {
                     break;
                 }
 
-                _active.Add(a);
+                _active.Add(tip);
                 // Delays of about 1 ms or less show the tip at once.
                 if (time > 0.001f)
                 {
-                    a.ShowTip(time);
+                    tip.ShowTip(time);
                 }
                 else
                 {
-                    a.ShowTip();
+                    tip.ShowTip();
                 }
                 return;
             }
@@ -111,23 +111,23 @@ public class TipSystemManager : Manager<TipSystemManager>
 
     void HideInternal(string nameId, float time = 0f)
     {
-        foreach (var a in _active)
+        foreach (var tip in _active)
         {
-            if (a.NameId == nameId && _active.Contains(a))
+            if (tip.NameId == nameId && _active.Contains(tip))
             {
                 // Leaves the loop right after removing, so the foreach never continues over the
                 // changed list.
-                _active.Remove(a);
+                _active.Remove(tip);
                 if (time > 0.001f)
                 {
-                    a.HideTip(time);
+                    tip.HideTip(time);
                 }
                 else
                 {
-                    a.HideTip();
+                    tip.HideTip();
                     // An immediate hide also marks the tip done. A delayed hide reaches TipDone
                     // through Invoke.
-                    a.TipDone();
+                    tip.TipDone();
                 }
                 break;
             }
@@ -138,22 +138,22 @@ public class TipSystemManager : Manager<TipSystemManager>
 
     void ResetInternal(string nameId)
     {
-        foreach (var a in _listeners)
+        foreach (var tip in _listeners)
         {
-            if (a.NameId == nameId)
+            if (tip.NameId == nameId)
             {
-                a.Reset();
+                tip.Reset();
             }
         }
     }
 
     private bool IsTipDoneInternal(string nameId)
     {
-        foreach (var a in _listeners)
+        foreach (var tip in _listeners)
         {
-            if (a.NameId == nameId)
+            if (tip.NameId == nameId)
             {
-                return a.IsTipDone();
+                return tip.IsTipDone();
             }
         }
         // An unregistered name counts as done, so callers will not wait to show it.
@@ -164,19 +164,19 @@ public class TipSystemManager : Manager<TipSystemManager>
     {
         // Iterates a copy because _active is modified inside the loop. Tips are not marked done
         // here, so they can be shown again.
-        foreach (var a in _active.ToArray())
+        foreach (var tip in _active.ToArray())
         {
-            _active.Remove(a);
-            a.HideTip();
+            _active.Remove(tip);
+            tip.HideTip();
         }
     }
 
 	private Tip GetTipInternal(string nameId)
 	{
-		foreach (var a in _listeners)
+		foreach (var tip in _listeners)
 		{
-			if(a.NameId == nameId)
-				return a;
+			if(tip.NameId == nameId)
+				return tip;
 		}
 		return null;
 	}
