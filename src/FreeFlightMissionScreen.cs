@@ -87,11 +87,11 @@ public class FreeFlightMissionScreen : UIScreen {
     void BuildVerticalList(ref float pos) {
     	for(int i = 0; i < _objectivesList.Count; i++) {
             GameObject newItem = InstantiateListItem(ref pos, _listItem, _listAnchor.transform);
-    		FreeFlightMissionButton comp = newItem.GetComponent<FreeFlightMissionButton>();
-    		comp.SetUp(_objectivesList, i);
+    		FreeFlightMissionButton button = newItem.GetComponent<FreeFlightMissionButton>();
+    		button.SetUp(_objectivesList, i);
             // A new handler is attached to each new item; Hide destroys the items, so old handlers
             // go with them.
-            comp.EventAcceptedMission += this.MissionSelected;
+            button.EventAcceptedMission += this.MissionSelected;
     	}
     }
 
@@ -177,29 +177,29 @@ public class FreeFlightMissionScreen : UIScreen {
             App.GotoAirplaneSelect();
             return;
         }
-        List<PassengersObjectiveSave> list = new List<PassengersObjectiveSave>();
-        foreach (FreeFlightObjective obj in _objectivesList)
+        List<PassengersObjectiveSave> saves = new List<PassengersObjectiveSave>();
+        foreach (FreeFlightObjective objective in _objectivesList)
         {
-            if (obj is PassengersObjective)
+            if (objective is PassengersObjective)
             {
-                PassengersObjectiveSave newP = new PassengersObjectiveSave();
-                newP.CreateP(((PassengersObjective)obj)._from.SpotName, ((PassengersObjective)obj)._to.SpotName, ((PassengersObjective)obj).ProgressTotal);
-                list.Add(newP);
+                PassengersObjectiveSave save = new PassengersObjectiveSave();
+                save.CreateP(((PassengersObjective)objective)._from.SpotName, ((PassengersObjective)objective)._to.SpotName, ((PassengersObjective)objective).ProgressTotal);
+                saves.Add(save);
             }
-            else if (obj is RescueObjective)
+            else if (objective is RescueObjective)
             {
-                PassengersObjectiveSave newP2 = new PassengersObjectiveSave();
-                newP2.CreateR(((RescueObjective)obj)._areanumber, obj.MissionSpot.SpotName);
-                list.Add(newP2);
+                PassengersObjectiveSave save = new PassengersObjectiveSave();
+                save.CreateR(((RescueObjective)objective)._areanumber, objective.MissionSpot.SpotName);
+                saves.Add(save);
             }
-            else if (obj is DropObjective)
+            else if (objective is DropObjective)
             {
-                PassengersObjectiveSave newP2 = new PassengersObjectiveSave();
-                newP2.CreateD(((DropObjective)obj)._areanumber, ((DropObjective)obj)._dropnumber, obj.MissionSpot.SpotName);
-                list.Add(newP2);
+                PassengersObjectiveSave save = new PassengersObjectiveSave();
+                save.CreateD(((DropObjective)objective)._areanumber, ((DropObjective)objective)._dropnumber, objective.MissionSpot.SpotName);
+                saves.Add(save);
             }
         }
-        App.SavedObjectives = list;
+        App.SavedObjectives = saves;
         App.GotoAirplaneSelect();
     }
 }
