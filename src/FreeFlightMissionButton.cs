@@ -94,14 +94,14 @@ public class FreeFlightMissionButton : MonoBehaviour {
         // PassengersObjective.
         if(_objectives[0] is PassengersObjective)
         {
-            List<PassengersObjectiveSave> list = new List<PassengersObjectiveSave>();
-            foreach(FreeFlightObjective obj in _objectives)
+            List<PassengersObjectiveSave> saves = new List<PassengersObjectiveSave>();
+            foreach(FreeFlightObjective objective in _objectives)
             {
-                PassengersObjectiveSave newP = new PassengersObjectiveSave();
-                newP.CreateP(((PassengersObjective)obj)._from.SpotName, ((PassengersObjective)obj)._to.SpotName, ((PassengersObjective)obj).ProgressTotal);
-                list.Add(newP);
+                PassengersObjectiveSave save = new PassengersObjectiveSave();
+                save.CreateP(((PassengersObjective)objective)._from.SpotName, ((PassengersObjective)objective)._to.SpotName, ((PassengersObjective)objective).ProgressTotal);
+                saves.Add(save);
             }
-            App.SavedObjectives = list;
+            App.SavedObjectives = saves;
         }
         App.GotoAirplaneSelect();
     }
