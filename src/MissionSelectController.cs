@@ -38,7 +38,7 @@ public class MissionSelectController : UIScreen {
 		
 		BuildList();
 
-        ((Component)_listAnchor).GetComponent<UICenterOnChild>().onFinished += new SpringPanel.OnFinished(ScrollFinished);		
+        _listAnchor.GetComponent<UICenterOnChild>().onFinished += ScrollFinished;		
 		// Deferred so the list items exist and are laid out before the jump to a region.
 		Invoke("AutoScroll", 0.1f);
 
@@ -52,7 +52,7 @@ public class MissionSelectController : UIScreen {
 
         MusicContainer.PlayMusic();
 
-        ((Behaviour)_listAnchor).enabled = true;
+        _listAnchor.enabled = true;
 
         CloudSaveUI.PopupScreenController = screenController;
         CloudSaveUI.CheckCloudProgress();
@@ -84,7 +84,7 @@ public class MissionSelectController : UIScreen {
     private Dictionary<RegionData, Transform> regions;
 	private void BuildList() {
         regions = new Dictionary<RegionData, Transform>();
-		((Behaviour)_listAnchor).enabled = false;
+		_listAnchor.enabled = false;
 		float pos = 0;
 		BuildHorizontalList (App.User.Regions, ref pos);
 		// One scrollbar step per visible region, plus one for the coming-soon card.
@@ -116,11 +116,11 @@ public class MissionSelectController : UIScreen {
             position.y = position.z = 0;
             _listAnchor.MoveRelative(position);
 
-            ((Component)_listAnchor).GetComponent<UICenterOnChild>().CenterOn(regionTransform);
+            _listAnchor.GetComponent<UICenterOnChild>().CenterOn(regionTransform);
         }
         else
         {
-            ((Component)_listAnchor).GetComponent<UICenterOnChild>().CenterOn(regionTransform);
+            _listAnchor.GetComponent<UICenterOnChild>().CenterOn(regionTransform);
         }
 
         return true;
@@ -141,8 +141,8 @@ public class MissionSelectController : UIScreen {
 		// Completing region 1 level 1 counts as finishing the LandMission tip even if it never
 		// showed. It must run before the check below so the tip is not shown afterwards.
 		if(App.User.Regions[1][1].IsCompleted){
-			ITutorialTip buildRoads = TipSystemManager.GetTip ("LandMission");
-			buildRoads.TipDone ();
+			ITutorialTip landMissionTip = TipSystemManager.GetTip ("LandMission");
+			landMissionTip.TipDone ();
 		}
 
 		if(App.User.Regions.Top.Number == 1 && !TipSystemManager.IsTipDone("LandMission")){
@@ -239,7 +239,7 @@ public class MissionSelectController : UIScreen {
         // A separate flag is needed because ScrollRegion is driven by buttons, not the disabled
         // scroll view.
         scrollDisabled = !active;
-        ((Behaviour)_listAnchor).enabled = active;
+        _listAnchor.enabled = active;
     }
 
     private void CheckRegionUnlocked(){
@@ -281,8 +281,8 @@ public class MissionSelectController : UIScreen {
 		if(topBar != null){
 			// Mirrors the registrations in OnEnable so handlers are not added twice when the
 			// screen is re-enabled.
-			topBar.UnregisterBack(new Action(TopBarBackPressed));
-			topBar.EventMoreCoinsPressed -= new System.Action(MoreCoinsPressed);
+			topBar.UnregisterBack(TopBarBackPressed);
+			topBar.EventMoreCoinsPressed -= MoreCoinsPressed;
             topBar.UnregisterLottery(ShowLottery);
             topBar.UnregisterSpecialPack(ShowStarterPackScreen);
 		}
@@ -370,8 +370,8 @@ public class MissionSelectController : UIScreen {
             }
         }
 
-		topBar.RegisterBack(new Action(TopBarBackPressed));
-		topBar.EventMoreCoinsPressed += new System.Action(MoreCoinsPressed);
+		topBar.RegisterBack(TopBarBackPressed);
+		topBar.EventMoreCoinsPressed += MoreCoinsPressed;
         topBar.RegisterLottery(ShowLottery);
         // OnEnable runs before Start, so topBar from Awake must already be set here.
         topBar.RegisterSpecialPack(ShowStarterPackScreen, CanShowStarterPackScreen());
@@ -429,7 +429,7 @@ public class MissionSelectController : UIScreen {
 	/// here. For example, widths of 400 give x = 0, 400, 800.
 	/// </summary>
 	private GameObject InstantiateListItem(ref float pos,GameObject item, Transform parent){
-		GameObject go = (GameObject)Instantiate(item);
+		GameObject go = Instantiate(item);
 		go.SetActive(true);
 		go.transform.parent = parent;
 		go.transform.localPosition = Vector3.zero;
