@@ -23,9 +23,7 @@ public class ScrollbarMirror : MonoBehaviour {
         _icons = new Transform[_pages];
         _pageIcon.SetActive(true);
 
-        float columWitdh = _pageIcon.GetComponent<BoxCollider2D>().size.x;
-
-        float itemWidth = columWitdh;
+        float itemWidth = _pageIcon.GetComponent<BoxCollider2D>().size.x;
 
         _pageIcon.SetActive(false);
 
@@ -47,35 +45,35 @@ public class ScrollbarMirror : MonoBehaviour {
     {
         // Maps the value to a step, for example 5 pages at 0.6 gives round(2.4) = 2. The selector
         // springs there.
-        int num = Mathf.RoundToInt((_pages-1) * _scrollbar.value);
+        int step = Mathf.RoundToInt((_pages-1) * _scrollbar.value);
 
-        if (num != _currentIdx) {
-            _currentIdx = num;
+        if (step != _currentIdx) {
+            _currentIdx = step;
             SpringPanel.Begin(_selectorIcon, _icons[_currentIdx].localPosition, 8); 
         }
     }
 
     private GameObject InstantiateListItem(ref float pos, GameObject item, Transform parent)
     {
-        GameObject itInstantiate_ = Instantiate(item) as GameObject;
+        GameObject instance = Instantiate(item);
 
-        itInstantiate_.SetActive(true);
+        instance.SetActive(true);
 
-        itInstantiate_.transform.parent = parent;
-        itInstantiate_.transform.localPosition = Vector3.zero;
+        instance.transform.parent = parent;
+        instance.transform.localPosition = Vector3.zero;
         // Scale is reset before the width is read, so each icon advances pos by its collider
         // width.
-        itInstantiate_.transform.localScale = Vector3.one;
+        instance.transform.localScale = Vector3.one;
 
-        float columWitdh = itInstantiate_.GetComponent<BoxCollider2D>().size.x;
-        Vector3 scale = itInstantiate_.transform.localScale;
+        float colliderWidth = instance.GetComponent<BoxCollider2D>().size.x;
+        Vector3 scale = instance.transform.localScale;
 
-        float itemWidth = columWitdh*scale.x;
+        float itemWidth = colliderWidth*scale.x;
 
-        itInstantiate_.transform.localPosition += new Vector3(pos, 0, 0) ; 
+        instance.transform.localPosition += new Vector3(pos, 0, 0) ; 
 
         pos += itemWidth;        
 
-        return itInstantiate_; 
+        return instance; 
     }
 }
