@@ -51,11 +51,11 @@ public class RouletteScreen : UIScreen
 
 	float spinspeed;
 
-	bool _d40 = true;
+	bool _fortyPercent = true;
 
 	int soundPointer;
 
-	int i;
+	int _slot;
 
 	void Awake()
 	{
@@ -131,24 +131,24 @@ public class RouletteScreen : UIScreen
 			// Once stopped, the slot holding z picks the blink texture and the value passed to
 			// setDiscount.
 			if (_roulette.transform.rotation.eulerAngles.z > spots [0] && _roulette.transform.rotation.eulerAngles.z < spots [1]) {
-				i = 0;
-				_d40=false;
+				_slot = 0;
+				_fortyPercent=false;
 				StartCoroutine("blink");
 				_roulettet[0].gameObject.SetActive (true);
 				_spinning = 3;
 			} else if (_roulette.transform.rotation.eulerAngles.z > spots [2] && _roulette.transform.rotation.eulerAngles.z < spots [3]) {
-				i=1;
-				_d40=true;
+				_slot=1;
+				_fortyPercent=true;
 				StartCoroutine("blink");
 					_spinning = 3;
 			} else if (_roulette.transform.rotation.eulerAngles.z > spots [4] && _roulette.transform.rotation.eulerAngles.z < spots [5]) {
-				i=2;
-				_d40=false;
+				_slot=2;
+				_fortyPercent=false;
 				StartCoroutine("blink");
 					_spinning = 3;
 			} else if (_roulette.transform.rotation.eulerAngles.z > spots [6] && _roulette.transform.rotation.eulerAngles.z < spots [7]) {
-				i=3;
-				_d40=true;
+				_slot=3;
+				_fortyPercent=true;
 				StartCoroutine("blink");
 					_spinning = 3;
 			} 
@@ -180,21 +180,21 @@ public class RouletteScreen : UIScreen
 	/// </summary>
 	IEnumerator blink()
 	{
-			_roulettet [i].gameObject.SetActive (true);
+			_roulettet [_slot].gameObject.SetActive (true);
 			yield return new WaitForSeconds (0.3f);
-			_roulettet [i].gameObject.SetActive (false);
+			_roulettet [_slot].gameObject.SetActive (false);
 			yield return new WaitForSeconds (0.3f);
-			_roulettet [i].gameObject.SetActive (true);
+			_roulettet [_slot].gameObject.SetActive (true);
 			yield return new WaitForSeconds (0.3f);
-			_roulettet [i].gameObject.SetActive (false);
+			_roulettet [_slot].gameObject.SetActive (false);
 			yield return new WaitForSeconds (0.3f);
-			_roulettet [i].gameObject.SetActive (true);
+			_roulettet [_slot].gameObject.SetActive (true);
 			yield return new WaitForSeconds (0.3f);
-			_roulettet [i].gameObject.SetActive (false);
+			_roulettet [_slot].gameObject.SetActive (false);
 			yield return new WaitForSeconds (0.3f);
-			_roulettet [i].gameObject.SetActive (true);
+			_roulettet [_slot].gameObject.SetActive (true);
 			yield return new WaitForSeconds (0.3f);
-		_rouletteDiscountStore.setDiscount(_d40);
+		_rouletteDiscountStore.setDiscount(_fortyPercent);
 			_rouletteDiscountStore.gameObject.SetActive (true);
 			gameObject.SetActive (false);
 	}
