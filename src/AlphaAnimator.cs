@@ -58,16 +58,15 @@ public class AlphaAnimator : MonoBehaviour
 	private void GetRenderers()
 	{
 		renderers.Clear();
-		Renderer component = GetComponent<Renderer>();
+		Renderer rootRenderer = GetComponent<Renderer>();
 		// The root renderer is also returned by GetComponentsInChildren, so it can be added twice.
-		if ((bool)component && component.material.HasProperty(shaderColorParamName))
+		if (rootRenderer && rootRenderer.material.HasProperty(shaderColorParamName))
 		{
-			renderers.Add(component);
+			renderers.Add(rootRenderer);
 		}
-		Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
-		foreach (Renderer renderer in componentsInChildren)
+		foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
 		{
-			if ((bool)renderer && renderer.material.HasProperty(shaderColorParamName))
+			if (renderer && renderer.material.HasProperty(shaderColorParamName))
 			{
 				renderers.Add(renderer);
 			}
@@ -111,7 +110,7 @@ public class AlphaAnimator : MonoBehaviour
 	{
 		for (int i = 0; i < renderers.Count; i++)
 		{
-			if ((bool)renderers[i])
+			if (renderers[i])
 			{
 				Color color = renderers[i].material.GetColor(shaderColorParamName);
 				renderers[i].material.SetColor(shaderColorParamName, new Color(color.r, color.g, color.b, alphaBkps[i] * alpha));
@@ -141,7 +140,7 @@ public class AlphaAnimator : MonoBehaviour
 			}
 			else
 			{
-				_time += _onEnable.speed * UnityEngine.Time.deltaTime;
+				_time += _onEnable.speed * Time.deltaTime;
 			}
 			break;
 		}
@@ -149,7 +148,7 @@ public class AlphaAnimator : MonoBehaviour
 		{
 			float t = _onLoop.curve.Evaluate(Mathf.Clamp01(_time));
 			alpha = Mathf.Lerp(_onLoop.alpha1, _onLoop.alpha2, t);
-			_time += _onLoop.speed * UnityEngine.Time.deltaTime;
+			_time += _onLoop.speed * Time.deltaTime;
 			if (_time > 1f)
 			{
 				_time = 0f;
@@ -165,18 +164,18 @@ public class AlphaAnimator : MonoBehaviour
 		{
 			float t = _onDisable.curve.Evaluate(Mathf.Clamp01(_time));
 			alpha = Mathf.Lerp(_onDisable.alpha1, _onDisable.alpha2, t);
-			_time += _onDisable.speed * UnityEngine.Time.deltaTime;
+			_time += _onDisable.speed * Time.deltaTime;
 			// Reaching the end of the fade-out either destroys or deactivates, chosen by Destroy
 			// or Disable.
 			if (_time > 1f)
 			{
 				if (toDestroy)
 				{
-					UnityEngine.Object.Destroy(base.gameObject);
+					UnityEngine.Object.Destroy(gameObject);
 				}
 				else
 				{
-					base.gameObject.SetActive(value: false);
+					gameObject.SetActive(value: false);
 				}
 			}
 			break;
@@ -195,7 +194,7 @@ public class AlphaAnimator : MonoBehaviour
 		}
 		else
 		{
-			base.gameObject.SetActive(value: false);
+			gameObject.SetActive(value: false);
 		}
 	}
 
@@ -209,7 +208,7 @@ public class AlphaAnimator : MonoBehaviour
 		}
 		else
 		{
-			UnityEngine.Object.Destroy(base.gameObject);
+			UnityEngine.Object.Destroy(gameObject);
 		}
 	}
 }
