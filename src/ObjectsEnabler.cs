@@ -10,19 +10,17 @@ public class ObjectsEnabler : MonoBehaviour
 
 	public void Enable()
 	{
-		GameObject[] objects = _objects;
-		foreach (GameObject gameObject in objects)
+		foreach (GameObject target in _objects)
 		{
-			gameObject.SetActive(true);
+			target.SetActive(true);
 		}
 	}
 
 	public void Disable()
 	{
-		GameObject[] objects = _objects;
-		foreach (GameObject gameObject in objects)
+		foreach (GameObject target in _objects)
 		{
-			gameObject.SetActive(false);
+			target.SetActive(false);
 		}
 	}
 }
