@@ -10,9 +10,9 @@ public class NoAutoResizeScrollBar : UIScrollBar
 		// presses on the handle drive the bar.
 		if (mFG != null && mFG.GetComponent<Collider>() != null && mFG.gameObject != gameObject)
 		{
-			UIEventListener uIEventListener = UIEventListener.Get(mFG.gameObject);
-			uIEventListener.onPress = (UIEventListener.BoolDelegate)Delegate.Combine(uIEventListener.onPress, new UIEventListener.BoolDelegate(OnPressForeground));
-			uIEventListener.onDrag = (UIEventListener.VectorDelegate)Delegate.Combine(uIEventListener.onDrag, new UIEventListener.VectorDelegate(OnDragForeground));
+			UIEventListener listener = UIEventListener.Get(mFG.gameObject);
+			listener.onPress += OnPressForeground;
+			listener.onDrag += OnDragForeground;
 			// Keeps NGUI from resizing the handle's collider to match the foreground sprite.
 			mFG.autoResizeBoxCollider = false;
 		}
