@@ -42,7 +42,7 @@ public class Tip : MonoBehaviour, ITutorialTip
     {
         if (_once)
         {
-            return PlayerPrefs.GetInt(NameId, 0) == 1 ? true : false;
+            return PlayerPrefs.GetInt(NameId, 0) == 1;
         }
         return _tipDone;
     }
