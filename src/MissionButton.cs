@@ -71,7 +71,7 @@ public class MissionButton : MonoBehaviour
 
     public void Selected(bool selected)
     {
-        _buttonBG.color = ((!selected) ? Color.white : new Color(155f / 255f, 1f, 86f / 255f));
+        _buttonBG.color = selected ? new Color(155f / 255f, 1f, 86f / 255f) : Color.white;
     }
 
     protected virtual void OnClick()
