@@ -42,9 +42,9 @@ public class MissionBriefingAirplaneCard : MonoBehaviour
         _airplane = airplane;
         // Reference comparison, so the recommended badge shows only when both refer to the same
         // AirplaneData instance.
-        bool flag = airplane == recomendedAirplane;
+        bool recommended = airplane == recomendedAirplane;
         _titleLabel.text = airplane.Name;
-        _recomendedGroup.SetActive(flag);
+        _recomendedGroup.SetActive(recommended);
         _texture.mainTexture = airplane.Thumbnail2D;
         // An owned airplane shows only the fly button and never an offer; the buy buttons and
         // discount apply only when Amount is zero.
@@ -67,7 +67,7 @@ public class MissionBriefingAirplaneCard : MonoBehaviour
                 ProductInfo productInfo = App.Store.ProductInfo(airplane.StoreItem, 1);
                 // Falls back to a localized label when the store has no product info, for example
                 // before prices have loaded.
-                _priceIapLabel.text = ((productInfo == null) ? Localization.Get("PopupButtonGetIt") : productInfo.Price);
+                _priceIapLabel.text = productInfo == null ? Localization.Get("PopupButtonGetIt") : productInfo.Price;
             }
             else
             {
@@ -77,14 +77,13 @@ public class MissionBriefingAirplaneCard : MonoBehaviour
                 _priceSoftLabel.text = airplane.StoreItem.SoftCurrencyCost.ToString();
             }
 
-            AirplaneStoreItem getAirplane = null;
-            getAirplane = App.Offers.OffersList.Find(delegate (AirplaneStoreItem x) { return x.Item.UniqueId == _airplane.UniqueId; });
-            if (getAirplane != null)
+            AirplaneStoreItem offer = App.Offers.OffersList.Find(delegate (AirplaneStoreItem x) { return x.Item.UniqueId == _airplane.UniqueId; });
+            if (offer != null)
             {
                 _offer.SetActive(true);
                 // SoftCurrencyDiscount is a fraction, truncated to a whole percent: 0.257 shows as
                 // "25%".
-                _offerPercentage.text = ((int)(getAirplane.SoftCurrencyDiscount*100)).ToString() + "%";
+                _offerPercentage.text = ((int)(offer.SoftCurrencyDiscount*100)).ToString() + "%";
             }
             else 
             {
