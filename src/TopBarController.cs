@@ -147,8 +147,8 @@ public class TopBarController : MonoBehaviour
 		if(App.User.LotteryTickets > 0)
 		{
 			// The badge shows at most one digit. With 12 tickets it reads "9".
-			int label = Mathf.Clamp(App.User.LotteryTickets, 0, 9);
-			_lotteryNotifierLabel.text = label.ToString();
+			int shownTickets = Mathf.Clamp(App.User.LotteryTickets, 0, 9);
+			_lotteryNotifierLabel.text = shownTickets.ToString();
 			_lotteryNotifier.SetActive(true);
 		}
 		else
