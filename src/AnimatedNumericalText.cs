@@ -33,8 +33,8 @@ public class AnimatedNumericalText : MonoBehaviour
 			{
 				// Interpolates from the last finished value, so a new SetValue mid-animation
 				// restarts from the old start, not the shown number.
-				int num = Mathf.RoundToInt(Mathf.Lerp(_currentValue, _goalValue, _currentAnimationTime / _animationTime));
-				_myLabel.text = string.Format(_stringFormat, num);
+				int shownValue = Mathf.RoundToInt(Mathf.Lerp(_currentValue, _goalValue, _currentAnimationTime / _animationTime));
+				_myLabel.text = string.Format(_stringFormat, shownValue);
 			}
 			else
 			{
