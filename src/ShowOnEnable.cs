@@ -4,9 +4,9 @@ public class ShowOnEnable : MonoBehaviour
 {
 	void OnEnable () 
 	{
-		UITweener _tw = GetComponent<UITweener>();
+		UITweener tween = GetComponent<UITweener>();
 		// Replays the tween from its beginning on every enable.
-		_tw.PlayForward();
-		_tw.ResetToBeginning();
+		tween.PlayForward();
+		tween.ResetToBeginning();
 	}
 }
