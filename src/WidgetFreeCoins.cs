@@ -65,9 +65,7 @@ public class WidgetFreeCoins : MonoBehaviour
         }
         screen.Show();
 
-        const int numCoins = 5000;
-
-        string message = string.Format(Localization.Get("PopupFreeCoinsSuccessMessage"), numCoins);
+        string message = string.Format(Localization.Get("PopupFreeCoinsSuccessMessage"), FreeCoinsConfig.coinsPerCrossReward);
 
         screen.Setup(Localization.Get("PopupFreeCoinsSuccessTitle")
             , message
@@ -85,7 +83,7 @@ public class WidgetFreeCoins : MonoBehaviour
         // at 18:30 makes it available at 00:00 the next day.
         CrossRewards.NextDateCrossRewardIsAvailable = new DateTime(now.Year, now.Month, now.Day).AddDays(1);
 
-        App.User.SoftCurrency += 5000;
+        App.User.SoftCurrency += FreeCoinsConfig.coinsPerCrossReward;
 
         InfoPopupScreen screen = FindObjectOfType<ScreenController>().GetScreen<InfoPopupScreen>();
 
