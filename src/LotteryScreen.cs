@@ -73,8 +73,8 @@ public class LotteryScreen : UIScreen
 
         UIWidget widget = _baseCell.GetComponent<UIWidget>();
 
-        var list = App.User.LotteryRewardsData.Distinct().ToList();
-        int count = list.Count;
+        var rewards = App.User.LotteryRewardsData.Distinct().ToList();
+        int count = rewards.Count;
         // Picks the upper-middle item for even counts: 5 items gives index 2, 4 items gives index
         // 1. Max keeps it at 0 for an empty list.
         _middleCellIndex = Mathf.CeilToInt((float)count / 2) - 1; // <- get the near to half bigger list item
@@ -86,13 +86,13 @@ public class LotteryScreen : UIScreen
         Vector3 viewportPos = _panel.transform.localPosition;
         // Recycle threshold half a cell below the list's lower half: with 5 items and height 100
         // it is panel y minus 250. Spacing is not included here, unlike the cell positions.
-        _listEndingY = viewportPos.y - (Mathf.Floor((float)count / 2) + (float)0.5) * _cellHeight;
-        MyExtensions.Shuffle(list);
-        foreach (var i in list)
+        _listEndingY = viewportPos.y - (Mathf.Floor((float)count / 2) + 0.5f) * _cellHeight;
+        MyExtensions.Shuffle(rewards);
+        foreach (var reward in rewards)
         {
             GameObject cell = Instantiate(_baseCell);
             cell.SetActive(true);
-            cell.GetComponent<LotteryCell>().Setup(i);
+            cell.GetComponent<LotteryCell>().Setup(reward);
             cell.transform.SetParent(_panel.transform);
             cell.transform.localScale = Vector3.one;
             // Cells are stacked downward from the middle index, each one cell height plus spacing
@@ -105,7 +105,7 @@ public class LotteryScreen : UIScreen
 
         // Result cells sit one step above, at and below the centre, matching the reel's spacing so
         // the swap to them is seamless.
-        CreateResultCells(list);
+        CreateResultCells(rewards);
     }
 
     void CreateResultCells(List<LotteryRewardData> lotteryPrizes)
