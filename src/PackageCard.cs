@@ -35,10 +35,10 @@ public class PackageCard : MonoBehaviour
 		}
 		_textures.mainTexture = _packagePack.Thumbnail2D;
 		_packName.text = _packagePack.Name;
-		ProductInfo p = App.Store.ProductInfo((PackageStoreItem)_packagePack.StoreItem, 1);
-		if(p != null)
+		ProductInfo productInfo = App.Store.ProductInfo((PackageStoreItem)_packagePack.StoreItem, 1);
+		if(productInfo != null)
 		{
-			_realPrices.text = string.Empty + p.Price;
+			_realPrices.text = string.Empty + productInfo.Price;
 		}
 		else
 		{
