@@ -129,7 +129,7 @@ public class MissionSelectController : UIScreen {
 	private void ScrollFinished(){
 		RegionData region = App.User.Regions.Top;
 		// Key is unset (0) until the unlock feedback for this region has been shown once.
-		bool popup = PlayerPrefs.GetInt ("regionUnlocked" + region.Number, 0) == 0;
+		bool showUnlockFeedback = PlayerPrefs.GetInt ("regionUnlocked" + region.Number, 0) == 0;
 
 		if(App.User.Regions.Top.Number == 0){
 			TipSystemManager.ShowTip("StartMission",0.2f);
@@ -148,10 +148,10 @@ public class MissionSelectController : UIScreen {
 		if(App.User.Regions.Top.Number == 1 && !TipSystemManager.IsTipDone("LandMission")){
 			ScrollActive(false);
 			// Waits longer when the unlock feedback is also about to play.
-			TipSystemManager.ShowTip("LandMission",popup?2.5f:0.2f);
+			TipSystemManager.ShowTip("LandMission",showUnlockFeedback?2.5f:0.2f);
 		}
 
-		if (region.Number > 0 && region.IsUnlocked && popup) {
+		if (region.Number > 0 && region.IsUnlocked && showUnlockFeedback) {
 			PlayerPrefs.SetInt ("regionUnlocked" + region.Number, 1);
             Transform regionTransform;
             if(regions.TryGetValue(region, out regionTransform))
