@@ -156,7 +156,7 @@ public class AirplaneButton : MonoBehaviour
 
         // Offers are matched by UniqueId rather than by reference.
         AirplaneStoreItem offer = App.Offers.OffersList.Find(x => x.Item.UniqueId == _airplane.UniqueId);
-        if (offer && !(App.User.Inventory[_airplane].Amount > 0))
+        if (offer && App.User.Inventory[_airplane].Amount <= 0)
         {
             _offer.SetActive(true);
             // A SoftCurrencyDiscount of 0.25 shows "25%". The cast truncates, so 0.256 also shows
