@@ -111,7 +111,7 @@ public class MissionDownloadStatus : MonoBehaviour
 
             // Negative status values are errors. The first failing asset stops the totals and
             // shows the error view instead of the progress view.
-            if(((int)state.CurrentStatus) < 0)
+            if(state.CurrentStatus < 0)
             {
                 _progressRoot.SetActive(false);
                 _errorRoot.SetActive(true);
