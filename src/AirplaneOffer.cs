@@ -19,7 +19,7 @@ public class AirplaneOffer : UIScreen
     /// </summary>
     public void ShowOffer()
     {
-        var currentMission = (App.User.Regions.SelectedLevel as MissionData);
+        var currentMission = App.User.Regions.SelectedLevel as MissionData;
 
         AirplaneData toOffer = null;
         foreach (var airplane in currentMission.MissionAirplanes)
