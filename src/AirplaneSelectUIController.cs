@@ -629,8 +629,7 @@ public class AirplaneSelectUIController : UIScreen
             return;
         }
         
-        AirplaneButton[] componentsInChildren = _listAnchor.GetComponentsInChildren<AirplaneButton>();
-		foreach (AirplaneButton airplaneButton in componentsInChildren)
+        foreach (AirplaneButton airplaneButton in _listAnchor.GetComponentsInChildren<AirplaneButton>())
 		{
 			airplaneButton.Refresh();
 		}
@@ -644,8 +643,7 @@ public class AirplaneSelectUIController : UIScreen
             return;
         }
         
-        AirplaneButton[] componentsInChildren = _listAnchor.GetComponentsInChildren<AirplaneButton>();
-		foreach (AirplaneButton airplaneButton in componentsInChildren)
+        foreach (AirplaneButton airplaneButton in _listAnchor.GetComponentsInChildren<AirplaneButton>())
 		{
 			airplaneButton.SetSelected(_selected);
 		}
