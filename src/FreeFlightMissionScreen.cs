@@ -108,8 +108,8 @@ public class FreeFlightMissionScreen : UIScreen {
             OpenWindow();
     }
 
-    void ToggleTriangle(bool _toDown) {
-        if(_toDown)
+    void ToggleTriangle(bool toDown) {
+        if(toDown)
             _triangleSprite.transform.localEulerAngles = new Vector3(0, 0, 90f);
         else
             _triangleSprite.transform.localEulerAngles = new Vector3(0, 0, -90f);
