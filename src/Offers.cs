@@ -39,10 +39,10 @@ public class Offers : MonoBehaviour
 
 	private void CheckUpdateOffers()
 	{
-		string startTime = PlayerPrefs.GetString("OfferStartTime", string.Empty);
-		_coinsAtStart = PlayerPrefs.GetInt("OfferStartCoins", 0);
-		_Offer1 = PlayerPrefs.GetString("Offer1", string.Empty);
-		_Offer2 = PlayerPrefs.GetString("Offer2", string.Empty);
+		string startTime = PlayerPrefs.GetString(OfferStartTime, string.Empty);
+		_coinsAtStart = PlayerPrefs.GetInt(OfferStartCoins, 0);
+		_Offer1 = PlayerPrefs.GetString(Offer1, string.Empty);
+		_Offer2 = PlayerPrefs.GetString(Offer2, string.Empty);
 		if (startTime != string.Empty)
 		{
 			_timeAtStart = System.DateTime.Parse(startTime, null, System.Globalization.DateTimeStyles.RoundtripKind);
@@ -102,13 +102,13 @@ public class Offers : MonoBehaviour
 		_timeAtStart = System.DateTime.UtcNow;
 		_Offer1 = string.Empty;
 		_Offer2 = string.Empty;
-		PlayerPrefs.SetInt("OfferStartCoins", _coinsAtStart);
-		PlayerPrefs.SetString("OfferStartTime", _timeAtStart.ToString("o"));
+		PlayerPrefs.SetInt(OfferStartCoins, _coinsAtStart);
+		PlayerPrefs.SetString(OfferStartTime, _timeAtStart.ToString("o"));
 		_possibleOffersList.Clear();
 		CreateOffers();
 		// Saved after CreateOffers, so empty ids are stored when nothing qualifies.
-		PlayerPrefs.SetString("Offer1", _Offer1);
-		PlayerPrefs.SetString("Offer2", _Offer2);
+		PlayerPrefs.SetString(Offer1, _Offer1);
+		PlayerPrefs.SetString(Offer2, _Offer2);
 	}
 
 	private void CreateOffers()
