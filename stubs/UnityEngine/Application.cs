@@ -23,9 +23,9 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		static string pdp;
+		static string _persistentDataPath;
 		/// Settable here (the start or a test points it at a folder).
-		public static string persistentDataPath { get { return pdp ??= Path.Combine(AppContext.BaseDirectory, "PersistentData"); } set { pdp = value; } }
+		public static string persistentDataPath { get { return _persistentDataPath ??= Path.Combine(AppContext.BaseDirectory, "PersistentData"); } set { _persistentDataPath = value; } }
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static string version { get; set; } = "1.0";
 		public static string identifier { get; set; } = "";
@@ -43,50 +43,50 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		static void W(string level, object m) { Console.WriteLine("[" + level + "] " + m); }
-		public static void Log(object message) { W("Log", message); }
-		public static void LogWarning(object message) { W("Warning", message); }
-		public static void LogError(object message) { W("Error", message); }
-		public static void LogException(Exception exception) { W("Exception", exception); }
-		public static void LogFormat(string format, params object[] args) { W("Log", string.Format(format, args)); }
-		public static void LogWarningFormat(string format, params object[] args) { W("Warning", string.Format(format, args)); }
+		static void Write(string level, object message) { Console.WriteLine("[" + level + "] " + message); }
+		public static void Log(object message) { Write("Log", message); }
+		public static void LogWarning(object message) { Write("Warning", message); }
+		public static void LogError(object message) { Write("Error", message); }
+		public static void LogException(Exception exception) { Write("Exception", exception); }
+		public static void LogFormat(string format, params object[] args) { Write("Log", string.Format(format, args)); }
+		public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args)); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
 	}
 
 	/// Kept in PlayerPrefs.json under persistentDataPath, loaded lazily, written by Save (and at quit).
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, object> d;
-		static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
-		static Dictionary<string, object> D
+		static Dictionary<string, object> _values;
+		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+		static Dictionary<string, object> Values
 		{
 			get
 			{
-				if (d != null) return d;
-				d = new Dictionary<string, object>();
-				if (File.Exists(File_))
-					foreach (var p in JObject.Parse(File.ReadAllText(File_)).Properties())
-						d[p.Name] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value : p.Value.Type == JTokenType.Float ? (object)(float)p.Value : (string)p.Value;
-				return d;
+				if (_values != null) return _values;
+				_values = new Dictionary<string, object>();
+				if (File.Exists(FilePath))
+					foreach (var p in JObject.Parse(File.ReadAllText(FilePath)).Properties())
+						_values[p.Name] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value : p.Value.Type == JTokenType.Float ? (object)(float)p.Value : (string)p.Value;
+				return _values;
 			}
 		}
-		internal static void Clear() { d = null; }
-		static T Get<T>(string key, T def) { return D.TryGetValue(key, out var v) && v is T t ? t : def; }
+		internal static void Clear() { _values = null; }
+		static T Get<T>(string key, T def) { return Values.TryGetValue(key, out var v) && v is T t ? t : def; }
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
 		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
-		public static void SetInt(string key, int value) { D[key] = value; }
-		public static void SetFloat(string key, float value) { D[key] = value; }
-		public static void SetString(string key, string value) { D[key] = value ?? ""; }
-		public static bool HasKey(string key) { return D.ContainsKey(key); }
-		public static void DeleteKey(string key) { D.Remove(key); }
+		public static void SetInt(string key, int value) { Values[key] = value; }
+		public static void SetFloat(string key, float value) { Values[key] = value; }
+		public static void SetString(string key, string value) { Values[key] = value ?? ""; }
+		public static bool HasKey(string key) { return Values.ContainsKey(key); }
+		public static void DeleteKey(string key) { Values.Remove(key); }
 		public static void Save()
 		{
-			if (d == null) return;
+			if (_values == null) return;
 			var o = new JObject();
-			foreach (var kv in d) o[kv.Key] = kv.Value is float f ? new JValue((double)f) : JToken.FromObject(kv.Value);
+			foreach (var kv in _values) o[kv.Key] = kv.Value is float f ? new JValue((double)f) : JToken.FromObject(kv.Value);
 			Directory.CreateDirectory(Application.persistentDataPath);
-			File.WriteAllText(File_, o.ToString());
+			File.WriteAllText(FilePath, o.ToString());
 		}
 	}
 }
