@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public class YieldInstruction { }
-	public sealed class WaitForSeconds : YieldInstruction { internal readonly float s; public WaitForSeconds(float seconds) { s = seconds; } }
+	public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
@@ -26,8 +26,8 @@ namespace UnityEngine
 
 	public class ResourceRequest : AsyncOperation
 	{
-		internal Object a;
-		public Object asset { get { return a; } }
+		internal Object loadedAsset;
+		public Object asset { get { return loadedAsset; } }
 	}
 
 	public sealed class Coroutine : YieldInstruction
@@ -50,10 +50,10 @@ namespace UnityEngine
 				try { moved = top.MoveNext(); }
 				catch (Exception e) { Runner.Fail(e); done = true; return; }
 				if (!moved) { stack.Pop(); continue; }
-				var y = top.Current;
-				if (y is IEnumerator ie) { stack.Push(ie); continue; }
-				wait = y; frame = Time.frameCount; step = Runner.FixedSteps;
-				if (y is WaitForSeconds ws) until = Time.timeD + ws.s;
+				var current = top.Current;
+				if (current is IEnumerator ie) { stack.Push(ie); continue; }
+				wait = current; frame = Time.frameCount; step = Runner.FixedSteps;
+				if (current is WaitForSeconds ws) until = Time.timeD + ws.seconds;
 				return;
 			}
 			done = true;

@@ -37,7 +37,7 @@ namespace UnityEngine
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
-			var r = new ResourceRequest { a = Load(path, type) };
+			var r = new ResourceRequest { loadedAsset = Load(path, type) };
 			Runner.Later(r.Ready);
 			return r;
 		}
