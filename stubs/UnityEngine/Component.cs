@@ -28,14 +28,14 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		internal bool en = true, enabledCalled, started;
+		internal bool _enabled = true, enabledCalled, started;
 		public bool enabled
 		{
-			get { return en; }
+			get { return _enabled; }
 			set
 			{
-				if (en == value) return;
-				en = value;
+				if (_enabled == value) return;
+				_enabled = value;
 				if (go == null || !go.activeInHierarchy || !awoken) return;
 				if (value && !enabledCalled) { enabledCalled = true; Msg.Send(this, "OnEnable"); }
 				else if (!value && enabledCalled) { enabledCalled = false; Msg.Send(this, "OnDisable"); }

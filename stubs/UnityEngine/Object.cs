@@ -105,7 +105,7 @@ namespace UnityEngine
 				if (c is Transform) continue;
 				var n = (Component)Ser.New(c.GetType());
 				n.go = go; go.comps.Add(n); map[c] = n;
-				if (c is Behaviour b) ((Behaviour)n).en = b.en;
+				if (c is Behaviour b) ((Behaviour)n)._enabled = b._enabled;
 			}
 			foreach (var ch in st.kids) CloneTree(ch.go, map).transform.SetParentRaw(t, false);
 			return go;

@@ -125,7 +125,7 @@ namespace UnityEngine
 		{
 			foreach (var mb in Behaviours.ToArray())
 			{
-				if (mb.started || mb.destroyed || !mb.awoken || !mb.en || !mb.go.activeInHierarchy) continue;
+				if (mb.started || mb.destroyed || !mb.awoken || !mb._enabled || !mb.go.activeInHierarchy) continue;
 				mb.started = true;
 				var m = Msg.Pick(Msg.Find(mb.GetType(), "Start"), null);
 				if (m != null && Msg.Call(m, mb, null) is IEnumerator e) mb.StartCoroutine(e);
@@ -135,7 +135,7 @@ namespace UnityEngine
 		{
 			foreach (var mb in Behaviours.ToArray())
 			{
-				if (!mb.started || mb.destroyed || !mb.en || !mb.go.activeInHierarchy) continue;
+				if (!mb.started || mb.destroyed || !mb._enabled || !mb.go.activeInHierarchy) continue;
 				var m = Msg.Find(mb.GetType(), msg);
 				if (m.Length > 0) Msg.Call(m[0], mb, null);
 			}
@@ -213,7 +213,7 @@ namespace UnityEngine
 		{
 			bool first = !c.awoken;
 			if (first) { c.awoken = true; if (c is Behaviour) Msg.Send(c, "Awake"); }
-			if (c is Behaviour b && b.en && !b.enabledCalled && !c.destroyed && c.go.activeInHierarchy) { b.enabledCalled = true; Msg.Send(b, "OnEnable"); }
+			if (c is Behaviour b && b._enabled && !b.enabledCalled && !c.destroyed && c.go.activeInHierarchy) { b.enabledCalled = true; Msg.Send(b, "OnEnable"); }
 			// As Unity does, every MonoBehaviour hears OnApplicationPause(false) while it initializes.
 			if (first && c is MonoBehaviour && !c.destroyed) Msg.Send(c, "OnApplicationPause", false);
 		}
