@@ -9,7 +9,7 @@ namespace UnityEngine
 	{
 		internal string _name;
 		internal readonly List<Component> comps = new List<Component>();
-		internal bool activeSelf0 = true, live, dontDestroy;
+		internal bool _activeSelf = true, live, dontDestroy;
 		internal string scene;
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
@@ -20,15 +20,15 @@ namespace UnityEngine
 
 		public Transform transform { get { return (Transform)comps[0]; } }
 		public GameObject gameObject { get { return this; } }
-		public bool activeSelf { get { return activeSelf0; } }
-		internal bool ActiveTree { get { return activeSelf0 && (transform._parent == null || transform._parent.go.ActiveTree); } }
+		public bool activeSelf { get { return _activeSelf; } }
+		internal bool ActiveTree { get { return _activeSelf && (transform._parent == null || transform._parent.go.ActiveTree); } }
 		public bool activeInHierarchy { get { return live && !destroyed && ActiveTree; } }
 
 		public void SetActive(bool value)
 		{
-			if (activeSelf0 == value) return;
+			if (_activeSelf == value) return;
 			bool was = activeInHierarchy;
-			activeSelf0 = value;
+			_activeSelf = value;
 			if (was != activeInHierarchy) Runner.Activate(this, !was);
 		}
 
@@ -68,7 +68,7 @@ namespace UnityEngine
 			if (!inactive && !ActiveTree) yield break;
 			foreach (var c in comps) if (type.IsInstanceOfType(c)) yield return c;
 			foreach (var k in transform.kids.ToArray())
-				if (inactive || k.go.activeSelf0)
+				if (inactive || k.go._activeSelf)
 					foreach (var c in k.go.InChildren(type, inactive)) yield return c;
 		}
 

@@ -95,7 +95,7 @@ namespace UnityEngine
 		}
 		static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
 		{
-			var go = new GameObject(src._name, false) { tag = src.tag, layer = src.layer, activeSelf0 = src.activeSelf0, hideFlags = src.hideFlags };
+			var go = new GameObject(src._name, false) { tag = src.tag, layer = src.layer, _activeSelf = src._activeSelf, hideFlags = src.hideFlags };
 			map[src] = go;
 			var st = src.transform; var t = go.transform;
 			map[st] = t;

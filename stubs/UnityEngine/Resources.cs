@@ -208,7 +208,7 @@ namespace UnityEngine
 		static GameObject Build(JObject j, Transform parent, Ctx ctx)
 		{
 			var go = new GameObject((string)j["name"] ?? "GameObject", false);
-			if (j["active"] != null) go.activeSelf0 = (bool)j["active"];
+			if (j["active"] != null) go._activeSelf = (bool)j["active"];
 			if (j["tag"] != null) go.tag = (string)j["tag"];
 			if (j["layer"] != null) go.layer = (int)j["layer"];
 			var t = go.transform;

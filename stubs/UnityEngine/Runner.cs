@@ -207,7 +207,7 @@ namespace UnityEngine
 				}
 				if (!on) foreach (var co in Coroutines) if (co.owner == (object)c) co.done = true;
 			}
-			foreach (var k in go.transform.kids.ToArray()) if (k.go.activeSelf0 && !k.go.destroyed) Activate(k.go, on);
+			foreach (var k in go.transform.kids.ToArray()) if (k.go._activeSelf && !k.go.destroyed) Activate(k.go, on);
 		}
 		internal static void Wake(Component c)
 		{
