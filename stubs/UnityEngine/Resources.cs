@@ -241,7 +241,7 @@ namespace UnityEngine
 				if (pr != null && pr.CanWrite && !serializedOnly) pr.SetValue(o, Val(p.Value, pr.PropertyType, ctx, false));
 			}
 		}
-		static object Val(JToken v, Type t, Ctx ctx, bool so)
+		static object Val(JToken v, Type t, Ctx ctx, bool serializedOnly)
 		{
 			if (v == null || v.Type == JTokenType.Null) return t.IsValueType ? Activator.CreateInstance(t) : null;
 			if (t == typeof(string)) return v.Type == JTokenType.String ? (string)v : v.ToString();
@@ -264,20 +264,20 @@ namespace UnityEngine
 			if (t.IsArray && v is JArray ja)
 			{
 				var a = Array.CreateInstance(t.GetElementType(), ja.Count);
-				for (int i = 0; i < ja.Count; i++) a.SetValue(Val(ja[i], t.GetElementType(), ctx, so), i);
+				for (int i = 0; i < ja.Count; i++) a.SetValue(Val(ja[i], t.GetElementType(), ctx, serializedOnly), i);
 				return a;
 			}
 			if (IsList(t) && v is JArray jl)
 			{
 				var l = (IList)Activator.CreateInstance(t);
-				foreach (var x in jl) l.Add(Val(x, t.GetGenericArguments()[0], ctx, so));
+				foreach (var x in jl) l.Add(Val(x, t.GetGenericArguments()[0], ctx, serializedOnly));
 				return l;
 			}
 			if (v is JObject obj && !t.IsInterface && !t.IsAbstract && (t.IsValueType || UserClass(t)))
 			{
 				var o = New(t);
-				if (!t.IsValueType) Defaults(o, 0, !so);
-				Fill(o, obj, ctx, so);
+				if (!t.IsValueType) Defaults(o, 0, !serializedOnly);
+				Fill(o, obj, ctx, serializedOnly);
 				if (o is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
 				return o;
 			}
