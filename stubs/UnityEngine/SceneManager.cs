@@ -15,17 +15,17 @@ namespace UnityEngine.SceneManagement
 
 	public struct Scene
 	{
-		internal string n;
-		public string name { get { return n; } }
-		public static bool operator ==(Scene a, Scene b) { return a.n == b.n; }
-		public static bool operator !=(Scene a, Scene b) { return a.n != b.n; }
-		public override bool Equals(object o) { return o is Scene s && s.n == n; }
-		public override int GetHashCode() { return n?.GetHashCode() ?? 0; }
+		internal string _name;
+		public string name { get { return _name; } }
+		public static bool operator ==(Scene a, Scene b) { return a._name == b._name; }
+		public static bool operator !=(Scene a, Scene b) { return a._name != b._name; }
+		public override bool Equals(object o) { return o is Scene s && s._name == _name; }
+		public override int GetHashCode() { return _name?.GetHashCode() ?? 0; }
 	}
 
 	public static class SceneManager
 	{
-		internal static Scene active = new Scene { n = "" };
+		internal static Scene active = new Scene { _name = "" };
 		internal static readonly List<string> loaded = new List<string> { "" };
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
@@ -49,7 +49,7 @@ namespace UnityEngine.SceneManagement
 				Time.levelD = Time.timeD;
 			}
 			if (!loaded.Contains(name)) loaded.Add(name);
-			var sc = new Scene { n = name };
+			var sc = new Scene { _name = name };
 			if (mode == LoadSceneMode.Single) active = sc;
 			sceneLoaded?.Invoke(sc, mode);
 		}
@@ -57,9 +57,9 @@ namespace UnityEngine.SceneManagement
 		{
 			if (!loaded.Remove(name)) return;
 			if (destroy) foreach (var g in Runner.Objects.ToArray()) if (g.transform.parent == null && g.scene == name && !g.dontDestroy) Runner.DestroyNow(g);
-			if (active.n == name) active = new Scene { n = loaded.FirstOrDefault() };
-			sceneUnloaded?.Invoke(new Scene { n = name });
+			if (active._name == name) active = new Scene { _name = loaded.FirstOrDefault() };
+			sceneUnloaded?.Invoke(new Scene { _name = name });
 		}
-		internal static void Reset() { active = new Scene { n = "" }; loaded.Clear(); loaded.Add(""); }
+		internal static void Reset() { active = new Scene { _name = "" }; loaded.Clear(); loaded.Add(""); }
 	}
 }
