@@ -56,10 +56,10 @@ namespace UnityEngine
 			p?.kids.Add(this);
 			if (!worldStays) return;
 			position = wp; rotation = wr;
-			if (p != null) { var ps = p.lossyScale; ls = new Vector3(D(sc.x, ps.x), D(sc.y, ps.y), D(sc.z, ps.z)); }
+			if (p != null) { var ps = p.lossyScale; ls = new Vector3(SafeDivide(sc.x, ps.x), SafeDivide(sc.y, ps.y), SafeDivide(sc.z, ps.z)); }
 			else ls = sc;
 		}
-		static float D(float a, float b) { return b == 0f ? a : a / b; }
+		static float SafeDivide(float a, float b) { return b == 0f ? a : a / b; }
 		public Transform Find(string n)
 		{
 			var t = this;
@@ -81,7 +81,7 @@ namespace UnityEngine
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			var v = Quaternion.Inverse(lr) * ((_parent == null ? p : _parent.InverseTransformPoint(p)) - lp);
-			return new Vector3(D(v.x, ls.x), D(v.y, ls.y), D(v.z, ls.z));
+			return new Vector3(SafeDivide(v.x, ls.x), SafeDivide(v.y, ls.y), SafeDivide(v.z, ls.z));
 		}
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
