@@ -8,7 +8,7 @@ public static class NGUITools
 	/// A copy of prefab under parent, at the parent's origin with no rotation and unit scale.
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		GameObject go = (GameObject)Object.Instantiate(prefab);
+		GameObject go = Object.Instantiate(prefab);
 		Attach(parent, go);
 		return go;
 	}
