@@ -18,7 +18,7 @@ namespace StandIns
 		public X509Certificate2 LastClientCertificate { get; private set; }
 		public int RequestCount { get; private set; }
 
-		/// <param name="certificate">Server certificate with its private key (tests/Data/server.p12).</param>
+		/// <param name="certificate">Server certificate with its private key (Servers/server.p12).</param>
 		/// <param name="jsonPath">File served as the config; read on every request.</param>
 		public ConfigServer(X509Certificate2 certificate, string jsonPath, string user = "rcuser", string password = "REMOTE_CONFIG_PASSWORD")
 			: base(certificate, true)
