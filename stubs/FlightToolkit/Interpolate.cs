@@ -13,7 +13,7 @@ public static class Interpolate
 		yield return nodes[0].position;
 		for (int i = 0; i < last; i++)
 		{
-			Vector3 p0 = P(nodes, i - 1, loop), p1 = nodes[i].position, p2 = P(nodes, i + 1, loop), p3 = P(nodes, i + 2, loop);
+			Vector3 p0 = ControlPoint(nodes, i - 1, loop), p1 = nodes[i].position, p2 = ControlPoint(nodes, i + 1, loop), p3 = ControlPoint(nodes, i + 2, loop);
 			for (int s = 1; s <= slices + 1; s++)
 			{
 				float t = s / (float)(slices + 1), t2 = t * t, t3 = t2 * t;
@@ -22,7 +22,7 @@ public static class Interpolate
 		}
 	}
 
-	static Vector3 P(Transform[] nodes, int i, bool loop)
+	static Vector3 ControlPoint(Transform[] nodes, int i, bool loop)
 	{
 		int n = nodes.Length;
 		if (loop) return nodes[((i % n) + n) % n].position;
