@@ -70,7 +70,7 @@ public class SteerableNosewheel : AircraftAttachment
 
 	void Update()
 	{
-		float a = Controllable ? Controller.GetAxisInput() * MaxDeflectionDegrees : 0f;
-		transform.localRotation = _rest * Quaternion.Euler(0f, a, 0f);
+		float deflection = Controllable ? Controller.GetAxisInput() * MaxDeflectionDegrees : 0f;
+		transform.localRotation = _rest * Quaternion.Euler(0f, deflection, 0f);
 	}
 }
