@@ -20,9 +20,9 @@ public class InputController
 	/// <summary>True once per press, even if the button was released again before the reader looked.</summary>
 	public bool GetButtonPressed()
 	{
-		bool p = _pressed;
+		bool pressed = _pressed;
 		_pressed = false;
-		return p;
+		return pressed;
 	}
 }
 
