@@ -37,8 +37,8 @@ public class Wing : AircraftAttachment
 		}
 		else
 		{
-			float a = aoa * Mathf.Deg2Rad, sin = Mathf.Sin(a);
-			cl = Mathf.Abs(aoa) <= 15f || Mathf.Abs(aoa) >= 165f ? 2f * Mathf.PI * AspectRatio / (AspectRatio + 2f) * Mathf.Sin(a) * Mathf.Sign(Mathf.Cos(a)) : 0.9f * Mathf.Sin(2f * a);
+			float radians = aoa * Mathf.Deg2Rad, sin = Mathf.Sin(radians);
+			cl = Mathf.Abs(aoa) <= 15f || Mathf.Abs(aoa) >= 165f ? 2f * Mathf.PI * AspectRatio / (AspectRatio + 2f) * Mathf.Sin(radians) * Mathf.Sign(Mathf.Cos(radians)) : 0.9f * Mathf.Sin(2f * radians);
 			cd = Induced(cl) + (Mathf.Abs(aoa) > 15f ? 1.2f * sin * sin : 0f);
 		}
 		float q = 0.5f * AirDensity * speed * speed * Area;
