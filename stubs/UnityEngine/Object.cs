@@ -95,7 +95,7 @@ namespace UnityEngine
 		}
 		static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
 		{
-			var go = new GameObject(src._name, false) { tag = src.tag, layer = src.layer, activeSelf0 = src.activeSelf0, hideFlags = src.hideFlags };
+			var go = new GameObject(src._name, false) { tag = src.tag, layer = src.layer, _activeSelf = src._activeSelf, hideFlags = src.hideFlags };
 			map[src] = go;
 			var st = src.transform; var t = go.transform;
 			map[st] = t;
@@ -105,7 +105,7 @@ namespace UnityEngine
 				if (c is Transform) continue;
 				var n = (Component)Ser.New(c.GetType());
 				n.go = go; go.comps.Add(n); map[c] = n;
-				if (c is Behaviour b) ((Behaviour)n).en = b.en;
+				if (c is Behaviour b) ((Behaviour)n)._enabled = b._enabled;
 			}
 			foreach (var ch in st.kids) CloneTree(ch.go, map).transform.SetParentRaw(t, false);
 			return go;
