@@ -133,7 +133,7 @@ public class MissionCompleteScreen : UIScreen
         videoRewardAmount = videoReward;
         // The base reward is kept for DoubleReward, which pays it a second time.
         reward_Double = reward;
-        Debug.Log("oldXP = "+oldXP+"        num = "+videoRewardAmount+"\t\t\treward = "+reward_Double);
+        Debug.Log("oldXP = "+oldXP+"        videoRewardAmount = "+videoRewardAmount+"\t\t\treward = "+reward_Double);
 
             _reward.SetNonAnimatedValue(0);
             _reward.gameObject.SetActive(false);
